@@ -3,6 +3,7 @@ using System.Web.UI;
 using System.Configuration;
 using System.Data.SqlClient;
 
+namespace EvmeRen.Data {
 public class wcfDBconnection
 {
 	public wcfDBconnection()
@@ -21,4 +22,5 @@ public class wcfDBconnection
         }
     }
 
+}
 }

@@ -5,7 +5,7 @@ using System.Web;
 using System.Data;
 using System.Data.SqlClient;
 
-namespace GarvaRix
+namespace EvmeRen.Data
 {
     [Serializable]
     [System.Runtime.Serialization.DataContract]

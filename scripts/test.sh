@@ -1,0 +1,11 @@
+#!/bin/bash
+# The README's test command: builds everything, starts the servers the tests call, runs the tests
+# and stops the servers again.
+set -e
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+cd "$ROOT"
+export MONO_IOMAP=all
+dotnet build BackEnd.sln
+trap '"$ROOT/scripts/garvarix.sh" stop' EXIT
+scripts/garvarix.sh start
+dotnet test BackEnd.sln --no-build
