@@ -15,7 +15,7 @@ namespace CyvaNex.DataAccess
         ///Swap lock
         ///</summary>
         ///<returns>List<string></returns>
-        public List<string> SwapLock(SqlConnection connect, string imei, string sourceSiteId, string sourceAssetName, string sourceLockId, string destSiteId, string destAssetName, string destLockId, string pin)
+        public List<string> SwapLock(SqlConnection connect, string imei, string sourceSiteId, string sourceAssetName, string sourceLockId, string destSiteId, string destAssetName, string destLockId, string pin, int ReferenceId)
         {
             // Holds Result then ResDesc for every row read, so the list length is twice the row
             // count and is empty when no row comes back.
@@ -35,6 +35,7 @@ namespace CyvaNex.DataAccess
             objParm.Add(new SqlParameter("@destAssetName", destAssetName));
             objParm.Add(new SqlParameter("@destLockId", destLockId));
             objParm.Add(new SqlParameter("@pin", pin));
+            objParm.Add(new SqlParameter("@ReferenceId", ReferenceId));
             if (!String.IsNullOrEmpty(spName))
             {
                 reader = SqlDataHelper.ExecuteDataReader(connect, spName, CommandType.StoredProcedure, objParm);
@@ -83,7 +84,7 @@ namespace CyvaNex.DataAccess
         /// IsUserEnabled
         /// </summary>
         /// <returns>DataSet</returns>
-        public DataSet isUserEnabled(SqlConnection connect, string imei, string LockId = "")
+        public DataSet isUserEnabled(SqlConnection connect, string imei, string LockId = "", int UserId = 0, string SiteID = "")
         {
             DataSet ds = new DataSet();
             // A fresh connection is built from the caller's connection string, so the caller's
@@ -99,6 +100,8 @@ namespace CyvaNex.DataAccess
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.Add(new SqlParameter("@IMEI", imei));
                     cmd.Parameters.Add(new SqlParameter("@LockId", LockId));
+                    cmd.Parameters.Add(new SqlParameter("@UserId", UserId));
+                    cmd.Parameters.Add(new SqlParameter("@SiteID", SiteID));
 
                     SqlDataAdapter dat = new SqlDataAdapter(cmd);
                     dat.Fill(ds);

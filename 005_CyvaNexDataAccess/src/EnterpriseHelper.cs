@@ -286,7 +286,7 @@ namespace CyvaNex.DataAccess
             return dt;
         }
 
-        public DataSet GetUserIdsDetails(SqlConnection connect, string IMEI, string SiteId,long UserId, string TicketId, string LockId)
+        public DataSet GetUserIdsDetails(SqlConnection connect, string IMEI, string SiteId,long UserId, string TicketId, string LockId, string waypoint)
         {
             Dictionary<string, object> sp_Params = new Dictionary<string, object>();
             sp_Params.Add("@imei", IMEI);
@@ -295,6 +295,7 @@ namespace CyvaNex.DataAccess
             sp_Params.Add("@UserId", UserId);
             sp_Params.Add("@TicketId", TicketId);
             sp_Params.Add("@LockId", LockId);
+            sp_Params.Add("@waypoint", waypoint);
             DataSet dset = SqlDataHelper.GetDataSet("iams_GetUserIdsDetails", sp_Params, true);
 
             return dset;
@@ -318,6 +319,175 @@ namespace CyvaNex.DataAccess
 
             }
             return dt;
+        }
+
+        public DataTable GetDateTimeformat(SqlConnection connect, int ClientId)
+        {
+            DataTable dt = new DataTable();
+            string strSQL = "iams_GetDateTimeformat";
+            using (SqlConnection dormeniaConnection = connect)
+            {
+                SqlCommand cmd = new SqlCommand(strSQL, dormeniaConnection);
+                cmd.Parameters.AddWithValue("@ClientId", ClientId);
+                cmd.CommandType = CommandType.StoredProcedure;
+                SqlDataAdapter sda = new SqlDataAdapter(cmd);
+                sda.Fill(dt);
+
+            }
+            return dt;
+        }
+
+        /// <summary>
+        /// Opens its own connection through SqlDataHelper, so no connection is passed in.
+        /// </summary>
+        public DataSet PushNotifyDetailByKeyId(int UserKeyId)
+        {
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@UserKeyId", UserKeyId);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_PushNotifyDetailByKeyId", sp_Params, true);
+
+            return dset;
+        }
+
+        /// <summary>
+        /// Result takes the procedure's @Result output, read after Fill has closed the reader.
+        /// </summary>
+        public DataSet GetSiteAssetForUserId(SqlConnection connect, string IMEI, long UserId, out int Result)
+        {
+            DataSet dset = new DataSet();
+            string strSQL = "iams_GetSiteAssetForUserId";
+            using (SqlConnection dormeniaConnection = connect)
+            {
+                SqlCommand cmd = new SqlCommand(strSQL, dormeniaConnection);
+                cmd.Parameters.AddWithValue("@IMEI", IMEI);
+                cmd.Parameters.AddWithValue("@UserId", UserId);
+                SqlParameter paramOut = new SqlParameter("@Result", SqlDbType.Int, 0);
+                paramOut.Direction = ParameterDirection.Output;
+                cmd.Parameters.Add(paramOut);
+                cmd.CommandType = CommandType.StoredProcedure;
+                SqlDataAdapter sda = new SqlDataAdapter(cmd);
+                sda.Fill(dset);
+                Result = Convert.ToInt32(paramOut.Value);
+            }
+            return dset;
+        }
+
+        /// <summary>
+        /// Returns the procedure's @Result output.
+        /// </summary>
+        public int AssignAccessRightsForUserId(SqlConnection connect, string IMEI, long UserId, string SiteId, string AssetId)
+        {
+            int result = 0;
+            string strSQL = "iams_AssignAccessRightsForUserId";
+            using (SqlConnection dormeniaConnection = connect)
+            {
+                SqlCommand cmd = new SqlCommand(strSQL, dormeniaConnection);
+                cmd.Parameters.AddWithValue("@IMEI", IMEI);
+                cmd.Parameters.AddWithValue("@UserId", UserId);
+                cmd.Parameters.AddWithValue("@SiteId", SiteId);
+                cmd.Parameters.AddWithValue("@AssetId", AssetId);
+                SqlParameter paramOut = new SqlParameter("@Result", SqlDbType.Int, 0);
+                paramOut.Direction = ParameterDirection.Output;
+                cmd.Parameters.Add(paramOut);
+                cmd.CommandType = CommandType.StoredProcedure;
+                dormeniaConnection.Open();
+                cmd.ExecuteNonQuery();
+                result = Convert.ToInt32(paramOut.Value);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Opens its own connection through SqlDataHelper and returns the first result set.
+        /// </summary>
+        public DataTable GetDeviceIdForUser(int UserId, string AssetId, string SiteId = "")
+        {
+            DataTable dt = new DataTable();
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@UserId", UserId);
+            sp_Params.Add("@AssetId", AssetId);
+            sp_Params.Add("@SiteId", SiteId);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_GetDeviceIdForUser", sp_Params, true);
+            if (dset != null && dset.Tables.Count > 0)
+            {
+                dt = dset.Tables[0];
+            }
+
+            return dt;
+        }
+
+        public DataSet GetDashboard(SqlConnection connect, string IMEI)
+        {
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@IMEI", IMEI);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_GetDashboard", sp_Params, true);
+
+            return dset;
+        }
+
+        /// <summary>
+        /// Sends the swap to the manager for approval, with the parameters of BleLockHelper.SwapLock.
+        /// </summary>
+        public DataSet SwapLockAuthtoMgr(SqlConnection connect, string IMEI, string sourceSiteId, string sourceAssetName, string sourceLockId, string destSiteId,
+                                       string destAssetName, string destLockId, string pin)
+        {
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@IMEI", IMEI);
+            sp_Params.Add("@sourceSiteId", sourceSiteId);
+            sp_Params.Add("@sourceAssetName", sourceAssetName);
+            sp_Params.Add("@sourceLockId", sourceLockId);
+            sp_Params.Add("@destSiteId", destSiteId);
+            sp_Params.Add("@destAssetName", destAssetName);
+            sp_Params.Add("@destLockId", destLockId);
+            sp_Params.Add("@pin", pin);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_SwapLockAuthtoMgr", sp_Params, true);
+
+            return dset;
+        }
+
+        public DataSet SwapLockAuthoriseResponse(SqlConnection connect, string IMEI, string ReferenceId, string Status)
+        {
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@IMEI", IMEI);
+            sp_Params.Add("@ReferenceId", ReferenceId);
+            sp_Params.Add("@Status", Status);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_SwapLockAuthoriseResponse", sp_Params, true);
+
+            return dset;
+        }
+
+        public DataSet ResetUnAuthCount(SqlConnection connect, string IMEI)
+        {
+            Dictionary<string, object> sp_Params = new Dictionary<string, object>();
+            sp_Params.Add("@IMEI", IMEI);
+            DataSet dset = SqlDataHelper.GetDataSet("iams_ResetUnAuthCount", sp_Params, true);
+
+            return dset;
+        }
+
+        /// <summary>
+        /// CPIN is the current PIN and NPIN the new one. Returns the procedure's @Result output.
+        /// </summary>
+        public int ChangeUserKeyPin(SqlConnection connect, string IMEI, string KeySerialNumber, string CPIN, string NPIN)
+        {
+            int result = 0;
+            string strSQL = "iams_ChangeUserKeyPin";
+            using (SqlConnection dormeniaConnection = connect)
+            {
+                SqlCommand cmd = new SqlCommand(strSQL, dormeniaConnection);
+                cmd.Parameters.AddWithValue("@IMEI", IMEI);
+                cmd.Parameters.AddWithValue("@KeySerialNumber", KeySerialNumber);
+                cmd.Parameters.AddWithValue("@CPIN", CPIN);
+                cmd.Parameters.AddWithValue("@NPIN", NPIN);
+                SqlParameter paramOut = new SqlParameter("@Result", SqlDbType.Int, 0);
+                paramOut.Direction = ParameterDirection.Output;
+                cmd.Parameters.Add(paramOut);
+                cmd.CommandType = CommandType.StoredProcedure;
+                dormeniaConnection.Open();
+                cmd.ExecuteNonQuery();
+                result = Convert.ToInt32(paramOut.Value);
+            }
+            return result;
         }
 
         #endregion

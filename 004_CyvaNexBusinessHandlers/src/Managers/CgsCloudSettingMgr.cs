@@ -59,7 +59,7 @@ namespace CyvaNex.BusinessHandlers.Managers
         /// <returns>server ID</returns>
         public static string GetServerIdAndToken(ref string serverToken)
         {
-            return CgsCloudHelper.GetServerIdAndToken(ref serverToken);
+            return CgsCloudHelper.GetServerIdAndToken(ref serverToken, 1);
         }
         #endregion
     }
