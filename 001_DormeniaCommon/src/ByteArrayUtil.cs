@@ -103,7 +103,7 @@ namespace Dormenia.Common
         public static byte[] AESEncrypt(byte[] source, byte[] AESKey16)
         {
             byte[] encryptBlock = null;
-            AesLib.Aes aesObj = new AesLib.Aes(AesLib.Aes.KeySize.AES128Key, AESKey16);
+            AesLib.Aes aesObj = new AesLib.Aes(AesLib.Aes.KeySize.Aes128, AESKey16);
             int encryptarrayReturn = aesObj.CipherBlock(source, out encryptBlock);
 
             return encryptBlock;
@@ -115,7 +115,7 @@ namespace Dormenia.Common
         public static byte[] AESDecrypt(byte[] source, byte[] AESKey16)
         {
             byte[] decryptBlock = null;
-            AesLib.Aes aesObj = new AesLib.Aes(AesLib.Aes.KeySize.AES128Key, AESKey16);
+            AesLib.Aes aesObj = new AesLib.Aes(AesLib.Aes.KeySize.Aes128, AESKey16);
             int decryptarrayReturn = aesObj.InvCipherBlock(source, out decryptBlock);
 
             return decryptBlock;

@@ -1777,6 +1777,12 @@ namespace Dormenia.Common
         /// </summary>
         public const int Report_AccountOperations_imgSuperAdmin = 4939;
         /// <summary>
+        /// Position names of accounts: super_admin, admin, and the rest (guest).
+        /// </summary>
+        public const int super_admin = Report_AccountOperations_imgSuperAdmin;
+        public const int admin = Report_AccountOperations_imgAdmin;
+        public const int guest = Report_AccountOperations_imgOperator;
+        /// <summary>
         ///  帐户操作报告图片头位置
         /// </summary>
         public const int Report_AccountOpertions_imgPosition = 4940;
