@@ -25,5 +25,22 @@ namespace Dormenia.Common
                 }
             }
         }
+
+        /// <summary>
+        /// The same as WriteLine; the CyvaNex push notification service logs through it.
+        /// </summary>
+        public static void WriteLineForWinService(string msg, bool isSensitiveInfo)
+        {
+            WriteLine(msg, isSensitiveInfo);
+        }
+
+        /// <summary>
+        /// Writes through Logger.WriteCommand, so only when LoggerWorkMode is "debug". The callers
+        /// pass 1 as logType; it does not change what is written.
+        /// </summary>
+        public static void WriteCommand(string msg, int logType)
+        {
+            Logger.WriteCommand(msg);
+        }
     }
 }
