@@ -75,5 +75,11 @@ namespace Dormenia.Common.Entities
 
         [DataMember]
         public RenewableSchedule RenewableSchedule { get; set; }
+
+        /// <summary>
+        /// The daily time slots of a weekly right; starts with every list empty.
+        /// </summary>
+        [DataMember]
+        public DailySlots DailySlots { get; set; } = new DailySlots();
     }
 }

@@ -1,9 +1,12 @@
+using System.Runtime.Serialization;
+
 namespace Dormenia.Common.Entities
 {
     /// <summary>
     /// New lock record. The system and group codes and names are raw byte arrays. The getters hand
     /// out the stored array itself, so changes made by a caller show up in this object.
     /// </summary>
+    [DataContract]
     public class LockNew
     {
         int lockid;
@@ -15,36 +18,43 @@ namespace Dormenia.Common.Entities
         byte[] lockGroupSystemName;
 
 
+        [DataMember]
         public int Lockid
         {
             get { return lockid; }
             set { lockid = value; }
         }
+        [DataMember]
         public int LockGroupID
         {
             get { return lockGroupID; }
             set { lockGroupID = value; }
         }
+        [DataMember]
         public string LockGroupName
         {
             get { return lockGroupName; }
             set { lockGroupName = value; }
         }
+        [DataMember]
         public byte[] SystemCode
         {
             get { return systemCode; }
             set { systemCode = value; }
         }
+        [DataMember]
         public byte[] SystemName
         {
             get { return systemName; }
             set { systemName = value; }
         }
+        [DataMember]
         public byte[] LockGroupSystemCode
         {
             get { return lockGroupSystemCode; }
             set { lockGroupSystemCode = value; }
         }
+        [DataMember]
         public byte[] LockGroupSystemName
         {
             get { return lockGroupSystemName; }
