@@ -14,7 +14,6 @@ using System.Web.Script.Serialization;
 using CyvaNex.DataAccess;
 using System.Net.Mail;
 using Dormenia.Common;
-using Dormenia.Communication;
 
 namespace CyvaNex.BusinessHandlers.Common
 {
@@ -61,6 +60,16 @@ namespace CyvaNex.BusinessHandlers.Common
         {
             return GetCgsPlusCodeBySiteId(keyId, Operation, SiteId, mobileNumber, 0d, 0d,
                 EnumServiceType.Invendis,codeType,language);
+        }
+
+        /// <summary>
+        /// Get CGS+Plus Code For Calnorio
+        /// </summary>
+        public static KeyValuePair<EnumRequestResult, CGSCodeInfo> GetCgsPlusCodeBySiteIdForCalnorio(int keyId, string Operation, string SiteId, string mobileNumber,
+            EnumCodeType codeType, string language = "English")
+        {
+            return GetCgsPlusCodeBySiteId(keyId, Operation, SiteId, mobileNumber, 0d, 0d,
+                EnumServiceType.Calnorio, codeType, language);
         }
 
         /// <summary>

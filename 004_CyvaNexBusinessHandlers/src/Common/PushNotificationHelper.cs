@@ -13,6 +13,7 @@ using System.Net.Security;
 using System.Security.Authentication;
 
 using CyvaNex.BusinessHandlers.Entities;
+using Dormenia.Common;
 
 namespace CyvaNex.BusinessHandlers.Common
 {

@@ -21,12 +21,14 @@ namespace CyvaNex.BusinessHandlers.Enumerators
         AndriodApp = 0x03,
 
         /// <summary>
-        /// New service types take the next free byte value, 0x07.
+        /// New service types take the next free byte value, 0x08.
         /// </summary>
         Invendis = 0x04,
 
         MoPro = 0x05,
 
-        FootPrints = 0x06
+        FootPrints = 0x06,
+
+        Calnorio = 0x07
     }
 }

@@ -5,6 +5,7 @@ using System.Text;
 using CyvaNex.BusinessHandlers.Entities;
 using CyvaNex.BusinessHandlers.Enumerators;
 using CyvaNex.DataAccess;
+using Dormenia.Common;
 using System.Data;
 using System.Configuration;
 using CyvaNex.BusinessHandlers.Common;

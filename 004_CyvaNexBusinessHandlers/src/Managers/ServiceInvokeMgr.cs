@@ -1,6 +1,7 @@
 using CyvaNex.BusinessHandlers.Common;
 using CyvaNex.BusinessHandlers.Enumerators;
 using CyvaNex.DataAccess;
+using Dormenia.Common;
 using GarvaRix;
 using System;
 using System.Collections.Generic;
