@@ -402,7 +402,7 @@ namespace Dormenia.Communication
                 //Key is Blocked
                 if (keyContent1.KeyType == 0x57)
                 {
-                    keyInfo.KeyType = EnumKeyType.Block;
+                    keyInfo.KeyType = EnumKeyType.WRONGKEY;
                     Thread.Sleep(2000);
                     return false;
                 }
@@ -452,7 +452,7 @@ namespace Dormenia.Communication
             // key is restored right after the call.
             byte[] tempKey = aeskey;
             aeskey = encoderDynamicKey;
-            CommonCommand16BytesStructure responseStruct = SendCommandToEncoder<CommonCommand16BytesStructure>(EnumCommandsType.SetLedEncoderStatus, ref sendbuf, ref recvbuf, ref parameterss, ref issuccess);
+            CommonCommand16BytesStructure responseStruct = SendCommandToEncoder<CommonCommand16BytesStructure>(EnumCommandsType.SetEncoderLedStatus, ref sendbuf, ref recvbuf, ref parameterss, ref issuccess);
             aeskey = tempKey;
             return issuccess;
         }
@@ -706,7 +706,7 @@ namespace Dormenia.Communication
             // This local shadows the field, so EraseUserKey and the other methods that declare
             // their own flag leave the field untouched.
             bool issuccess = false;
-            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.EraseUserKey1, ref sendbuf, ref recvbuf, ref issuccess);
+            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.EraseUserKey, ref sendbuf, ref recvbuf, ref issuccess);
             return issuccess;
         }
 
@@ -748,21 +748,21 @@ namespace Dormenia.Communication
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.Done, true, ProtocolHelper.ToHexString(sendbuf)));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.Start, true, ProtocolHelper.ToHexString(sendbuf)));
                     }
                     // A send failure is only reported through the event. The receive loop still
                     // runs and then fails on its own timeout.
                     theReferenceUsbDevice.sendSingleReport(sendbuf, aeskey, true);
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.Sent, true, "sent successfully."));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.End, true, "sent successfully."));
                     }
                 }
                 catch (Exception e)
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.Exception, false, e.Message));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetUserKeyLogs1, EnumCommandsStatus.Error, false, e.Message));
                     }
                 }
 
@@ -837,7 +837,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyLogs1, false, EnumResponseError.ExceptionError, e.Message));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyLogs1, false, EnumResponseError.UnKnownError, e.Message));
                     }
                     //If exception then we should try to continue reply the next commands, not reply this and exit
                     Logger.WriteCommand("GetUserKeyLogs1(): received package exception, it will continue to send GetUserKeyLogs2 command to keep the status synchronize");
@@ -874,7 +874,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyBatteryStatus1, false, EnumResponseError.ExceptionError, "The check sum of response from user key is not correct."));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyBatteryStatus1, false, EnumResponseError.UnKnownError, "The check sum of response from user key is not correct."));
                     }
                     issuccess = false;
                 }
@@ -898,7 +898,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyVersion1, false, EnumResponseError.ExceptionError, "The check sum of response from user key is not correct."));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetUserKeyVersion1, false, EnumResponseError.UnKnownError, "The check sum of response from user key is not correct."));
                     }
                     issuccess = false;
                 }
@@ -917,7 +917,7 @@ namespace Dormenia.Communication
             byte[] content = new byte[16];
             // This method builds both frames itself instead of going through CommandsFactory. User
             // keys and transfer keys differ in content layout and command codes.
-            if (keyType == EnumKeyType.UserKey)
+            if (keyType == EnumKeyType.UKEY)
             {
                 //for user key, content length is 1
                 ContentStructure requestStruct = default(ContentStructure);
@@ -931,19 +931,19 @@ namespace Dormenia.Communication
                 content = StructArrayConvert.StructToBytes(requestStruct);
             }
             CommonCommand32BytesStructure requestOneStruct = default(CommonCommand32BytesStructure);
-            byte command = (keyType == EnumKeyType.UserKey ? (byte)0x59 : (byte)0x75);
+            byte command = (keyType == EnumKeyType.UKEY ? (byte)0x59 : (byte)0x75);
             requestOneStruct.Initialize(command, content, true, parameterManager.R_XOR_K);
             sendbuf = StructArrayConvert.StructToBytes(requestOneStruct);
             try
             {
-                Logger.WriteCommand(string.Format("Start to send command: {0}", keyType == EnumKeyType.UserKey ? "GetUserKeyCurrentTime1" : "GetTransferKeyCurrentTime1"));
+                Logger.WriteCommand(string.Format("Start to send command: {0}", keyType == EnumKeyType.UKEY ? "GetUserKeyCurrentTime1" : "GetTransferKeyCurrentTime1"));
                 Logger.WriteCommand(string.Format("Sent: {0}", ProtocolHelper.ToHexString(sendbuf)));
                 Logger.WriteCommand(string.Format("Sent time : {0}", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff")));
                 // recvbuf is reallocated to the 32-byte frame size, because an earlier
                 // multi-packet read may have left it with another length.
                 recvbuf = new byte[typeof(CommonCommand32BytesStructure).StructLayoutAttribute.Size];
                 theReferenceUsbDevice.sendOnePacketInAES16(sendbuf, ref recvbuf, recvbuf.Length, aeskey, true, true, 3300);
-                Logger.WriteCommand((keyType == EnumKeyType.UserKey ? "GetUserKeyCurrentTime1" : "GetTransferKeyCurrentTime1") + " sent successfully.");
+                Logger.WriteCommand((keyType == EnumKeyType.UKEY ? "GetUserKeyCurrentTime1" : "GetTransferKeyCurrentTime1") + " sent successfully.");
                 Logger.WriteCommand(string.Format("Received:{0}", ProtocolHelper.ToHexString(recvbuf)));
                 // There are two checksums: one over the whole encoder frame, then one over the
                 // decrypted key content.
@@ -968,17 +968,17 @@ namespace Dormenia.Communication
                         cDateTime = Encoding.ASCII.GetString(responseContent, 0, 12);
                         Logger.WriteCommand(string.Format("Execute end time:{0}", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff")) + Environment.NewLine);
                         CommonCommand32BytesStructure responseOneStruct = default(CommonCommand32BytesStructure);
-                        byte response = keyType == EnumKeyType.UserKey ? (byte)0x5B : (byte)0x77;
+                        byte response = keyType == EnumKeyType.UKEY ? (byte)0x5B : (byte)0x77;
                         // The second frame echoes the still-encrypted content under the response
                         // code.
                         responseOneStruct.Initialize(response, requestStruct.Content, true, parameterManager.R_XOR_K);
                         sendbuf = StructArrayConvert.StructToBytes(responseOneStruct);
-                        Logger.WriteCommand(string.Format("Start to send command: {0}", keyType == EnumKeyType.UserKey ? "GetUserKeyCurrentTime2" : "GetTransferKeyCurrentTime2"));
+                        Logger.WriteCommand(string.Format("Start to send command: {0}", keyType == EnumKeyType.UKEY ? "GetUserKeyCurrentTime2" : "GetTransferKeyCurrentTime2"));
                         Logger.WriteCommand(string.Format("Sent: {0}", ProtocolHelper.ToHexString(sendbuf)));
                         Logger.WriteCommand(string.Format("Sent time : {0}", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff")));
                         recvbuf = new byte[typeof(CommonCommand32BytesStructure).StructLayoutAttribute.Size];
                         theReferenceUsbDevice.send16BytesInAES16(sendbuf, ref recvbuf, aeskey, true, true);
-                        Logger.WriteCommand((keyType == EnumKeyType.UserKey ? "GetUserKeyCurrentTime2" : "GetTransferKeyCurrentTime2") + " sent successfully");
+                        Logger.WriteCommand((keyType == EnumKeyType.UKEY ? "GetUserKeyCurrentTime2" : "GetTransferKeyCurrentTime2") + " sent successfully");
                         Logger.WriteCommand(string.Format("Received:{0}", ProtocolHelper.ToHexString(recvbuf)));
                         CommonCommand32BytesStructure respBytes = (CommonCommand32BytesStructure)StructArrayConvert.BytesToStuct(recvbuf, typeof(CommonCommand32BytesStructure));
                         // Success requires the reply code to be the response code plus 1 and the
@@ -1006,13 +1006,13 @@ namespace Dormenia.Communication
         public bool SetDaylightSavingTimeToUserKey(byte[] DSTT, byte DST_ID)
         {
             issuccess = false;
-            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.SetDSTT1, ref sendbuf, ref recvbuf, ref issuccess);
+            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.SetUserKeyDaylight1, ref sendbuf, ref recvbuf, ref issuccess);
             if (issuccess)
             {
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("DSTT", DSTT);
                 parameters.Add("DST_ID", DST_ID);
-                CommonCommand32BytesStructure responseThreeStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.SetDSTT2, ref sendbuf, ref recvbuf, ref parameters, ref issuccess);
+                CommonCommand32BytesStructure responseThreeStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.SetUserKeyDaylight2, ref sendbuf, ref recvbuf, ref parameters, ref issuccess);
             }
             return issuccess;
         }
@@ -1053,7 +1053,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyVersion1, false, EnumResponseError.ExceptionError, "The check sum of response from transfer key is not correct."));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyVersion1, false, EnumResponseError.UnKnownError, "The check sum of response from transfer key is not correct."));
                     }
                     issuccess = false;
                 }
@@ -1090,7 +1090,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyBatteryStatus1, false, EnumResponseError.ExceptionError, "The check sum of response from transfer key is not correct."));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyBatteryStatus1, false, EnumResponseError.UnKnownError, "The check sum of response from transfer key is not correct."));
                     }
                     issuccess = false;
                 }
@@ -1106,7 +1106,7 @@ namespace Dormenia.Communication
         public bool WriteBlankLockInfoToTransferKey(byte[] lockSysName, byte[] lockSysCode, byte[] lockGroupSysName, byte[] lockGroupSysCode)
         {
             issuccess = false;
-            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteLockInfo1, ref sendbuf, ref recvbuf, ref issuccess);
+            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteBlankLocksToTransferKey1, ref sendbuf, ref recvbuf, ref issuccess);
             if (issuccess)
             {
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
@@ -1114,7 +1114,7 @@ namespace Dormenia.Communication
                 parameters.Add("LockSysCode", lockSysCode);
                 parameters.Add("LockGroupSysName", lockGroupSysName);
                 parameters.Add("LockGroupSysCode", lockGroupSysCode);
-                CommonCommand32BytesStructure responseThreeStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteLockInfo2, ref sendbuf, ref recvbuf, ref parameters, ref issuccess);
+                CommonCommand32BytesStructure responseThreeStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteBlankLocksToTransferKey2, ref sendbuf, ref recvbuf, ref parameters, ref issuccess);
             }
             // Logging only. The return value carries the result.
             if (issuccess)
@@ -1133,7 +1133,7 @@ namespace Dormenia.Communication
         public bool WriteLockBlackListToTransferKey(BlackListStructure blackList)
         {
             issuccess = false;
-            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteLockBlackList1, ref sendbuf, ref recvbuf, ref issuccess);
+            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.WriteBlackListToTransferKey1, ref sendbuf, ref recvbuf, ref issuccess);
             if (issuccess)
             {
                 byte[] dataBytes = StructArrayConvert.StructToBytes(blackList);
@@ -1162,34 +1162,34 @@ namespace Dormenia.Communication
                         if (i < totalPack - 1)
                         {
                             CommonCommand64BytesStructure requestInfo = default(CommonCommand64BytesStructure);
-                            requestInfo.Initialize((byte)i, (byte)EnumCommandsType.WriteLockBlackList2, singleData, false, null);
+                            requestInfo.Initialize((byte)i, (byte)EnumCommandsType.WriteBlackListToTransferKey2, singleData, false, null);
                             sendbuf = StructArrayConvert.StructToBytes(requestInfo);
 
                         }
                         else
                         {
                             CommonCommand32BytesExtStructure requestInfo = default(CommonCommand32BytesExtStructure);
-                            requestInfo.Initialize((byte)i, (byte)EnumCommandsType.WriteLockBlackList2, singleData);
+                            requestInfo.Initialize((byte)i, (byte)EnumCommandsType.WriteBlackListToTransferKey2, singleData);
                             sendbuf = StructArrayConvert.StructToBytes(requestInfo);
 
                         }
                         if (OnSendCommandToEncoder != null)
                         {
-                            OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteLockBlackList2, EnumCommandsStatus.Done, true, string.Format("packNo: {0} \r\n sent:{1}", i, ProtocolHelper.ToHexString(sendbuf))));
+                            OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteBlackListToTransferKey2, EnumCommandsStatus.Start, true, string.Format("packNo: {0} \r\n sent:{1}", i, ProtocolHelper.ToHexString(sendbuf))));
                         }
                         try
                         {
                             theReferenceUsbDevice.sendSingleReport(sendbuf, aeskey, true);
                             if (OnSendCommandToEncoder != null)
                             {
-                                OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteLockBlackList2, EnumCommandsStatus.Sent, true, "sent successfully."));
+                                OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteBlackListToTransferKey2, EnumCommandsStatus.End, true, "sent successfully."));
                             }
                         }
                         catch (Exception e)
                         {
                             if (OnSendCommandToEncoder != null)
                             {
-                                OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteLockBlackList2, EnumCommandsStatus.Exception, issuccess, e.Message));
+                                OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.WriteBlackListToTransferKey2, EnumCommandsStatus.Error, issuccess, e.Message));
                             }
                             throw e;
                         }
@@ -1204,11 +1204,11 @@ namespace Dormenia.Communication
                         // The reference content for the NACK comparison is 16 bytes from offset 7
                         // of the last frame sent, which is the final blacklist pack.
                         Array.Copy(sendbuf, 7, sentContent, 0, 16);
-                        CheckKeyResponse((byte)EnumCommandsType.WriteLockBlackList2, recvbuf, 0, sentContent, ref curPackNo);
+                        CheckKeyResponse((byte)EnumCommandsType.WriteBlackListToTransferKey2, recvbuf, 0, sentContent, ref curPackNo);
 
                         if (OnReceivedFromEncoder != null)
                         {
-                            OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.WriteLockBlackList2, true, EnumResponseError.Success, ProtocolHelper.ToHexString(recvbuf)));
+                            OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.WriteBlackListToTransferKey2, true, EnumResponseError.Success, ProtocolHelper.ToHexString(recvbuf)));
                         }
                         issuccess = true;
                     }
@@ -1218,7 +1218,7 @@ namespace Dormenia.Communication
                         {
                             string desc = ProtocolHelper.ToHexString(recvbuf);
                             string errorString = desc + Environment.NewLine + e.Message;
-                            OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.WriteLockBlackList2, false, EnumResponseError.ExceptionError, errorString));
+                            OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.WriteBlackListToTransferKey2, false, EnumResponseError.UnKnownError, errorString));
                         }
                         issuccess = false;
                     }
@@ -1294,19 +1294,19 @@ namespace Dormenia.Communication
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.Done, true, ProtocolHelper.ToHexString(sendbuf)));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.Start, true, ProtocolHelper.ToHexString(sendbuf)));
                     }
                     theReferenceUsbDevice.sendSingleReport(sendbuf, aeskey, true);
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.Sent, true, "sent completed."));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.End, true, "sent completed."));
                     }
                 }
                 catch (Exception e)
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.Exception, false, e.Message));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockLogs1, EnumCommandsStatus.Error, false, e.Message));
                     }
                 }
                 int i = 0;
@@ -1373,7 +1373,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetLockLogs1, false, EnumResponseError.ExceptionError, e.Message));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetLockLogs1, false, EnumResponseError.UnKnownError, e.Message));
                     }
                     Logger.WriteCommand("GetLockLogs1(): received package exception, it will continue to send GetLockLogs2 command to keep the status synchronize");
                     if (i > 0)
@@ -1405,7 +1405,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyStatus1, false, EnumResponseError.ExceptionError, "The check sum of response from transfer key is not correct."));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetTransferKeyStatus1, false, EnumResponseError.UnKnownError, "The check sum of response from transfer key is not correct."));
                     }
                     issuccess = false;
                 }
@@ -1444,12 +1444,12 @@ namespace Dormenia.Communication
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.Done, issuccess, ProtocolHelper.ToHexString(sendbuf)));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.Start, issuccess, ProtocolHelper.ToHexString(sendbuf)));
                     }
                     theReferenceUsbDevice.sendSingleReport(sendbuf, aeskey, true);
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.Sent, true, "sent completed."));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.End, true, "sent completed."));
                     }
 
                 }
@@ -1457,7 +1457,7 @@ namespace Dormenia.Communication
                 {
                     if (OnSendCommandToEncoder != null)
                     {
-                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.Exception, false, e.Message));
+                        OnSendCommandToEncoder(this, new CommandEventArgs(EnumCommandsType.GetLockEvents1, EnumCommandsStatus.Error, false, e.Message));
                     }
                 }
                 int i = 0;
@@ -1524,7 +1524,7 @@ namespace Dormenia.Communication
                 {
                     if (OnReceivedFromEncoder != null)
                     {
-                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetLockEvents1, false, EnumResponseError.ExceptionError, e.Message));
+                        OnReceivedFromEncoder(this, new ResponseEventArgs(EnumCommandsType.GetLockEvents1, false, EnumResponseError.UnKnownError, e.Message));
                     }
                     Logger.WriteCommand("GetLockEvents1(): received package exception, it will continue to send GetLockEvents2 command to keep the status synchronize");
                     if (i > 0)
@@ -1550,7 +1550,7 @@ namespace Dormenia.Communication
         public bool EraseTransferKey()
         {
             issuccess = false;
-            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.EraseTransferKey1, ref sendbuf, ref recvbuf, ref issuccess);
+            CommonCommand32BytesStructure responseOneStruct = SendCommandToEncoder<CommonCommand32BytesStructure>(EnumCommandsType.EraseTransferKey, ref sendbuf, ref recvbuf, ref issuccess);
             return issuccess;
         }
         #endregion
@@ -1627,7 +1627,7 @@ namespace Dormenia.Communication
                 //send command as bytes
                 if (OnSendCommandToEncoder != null)
                 {
-                    OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.Done, true, ProtocolHelper.ToHexString(sendbuf)));
+                    OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.Start, true, ProtocolHelper.ToHexString(sendbuf)));
                 }
 
                 bool isNeedEncrypted = IsNeedEncrypted(cmdType);
@@ -1652,13 +1652,13 @@ namespace Dormenia.Communication
                 exString = desc + Environment.NewLine + e.Message;
                 if (OnSendCommandToEncoder != null)
                 {
-                    OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.Exception, false, exString));
+                    OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.Error, false, exString));
                 }
                 throw e;
             }
             if (OnSendCommandToEncoder != null)
             {
-                OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.Sent, isSuccess, ProtocolHelper.ToHexString(recvbuf)));
+                OnSendCommandToEncoder(this, new CommandEventArgs(cmdType, EnumCommandsStatus.End, isSuccess, ProtocolHelper.ToHexString(recvbuf)));
             }
 
             if (isSuccess)
@@ -1709,12 +1709,12 @@ namespace Dormenia.Communication
             int timeout = 3300;
 
             //these commands timeout bigger
-            if (cmdType == EnumCommandsType.HandShakeWithKey1 || cmdType == EnumCommandsType.HandShakeWithKey3 || cmdType == EnumCommandsType.WriteLockInfo2
-                || cmdType == EnumCommandsType.WriteLockBlackList2)
+            if (cmdType == EnumCommandsType.HandShakeWithKey1 || cmdType == EnumCommandsType.HandShakeWithKey3 || cmdType == EnumCommandsType.WriteBlankLocksToTransferKey2
+                || cmdType == EnumCommandsType.WriteBlackListToTransferKey2)
             {
                 timeout = 6000;
             }
-            else if (cmdType == EnumCommandsType.EraseTransferKey1)
+            else if (cmdType == EnumCommandsType.EraseTransferKey)
             {
                 //for erase transfer key command
                 timeout = 31000;

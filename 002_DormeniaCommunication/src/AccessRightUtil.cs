@@ -19,7 +19,7 @@ namespace Dormenia.Communication
         /// </summary>
         public static void GenerateAccessRightStructure(ref UserKeyStructure uKey, AccessRight right)
         {
-            if (right.ScheduleType == EnumScheduleType.TemporaryAccess)
+            if (right.ScheduleType == EnumScheduleType.Temporary)
             {
                 var accessRightContent = new TemporaryAccessRightContentStructure();
                 byte[] startTime = ProtocolHelper.GetDateTimeBytes(DateTime.Parse(right.StartDate));
@@ -40,7 +40,7 @@ namespace Dormenia.Communication
                 // ID must appear once per key.
                 uKey.TemporaryRights.Add(right.ID, accessRightContent);
             }
-            else if (right.ScheduleType == EnumScheduleType.PermanentAccess)
+            else if (right.ScheduleType == EnumScheduleType.Permanent)
             {
                 var accessRightContent = new PermanentAccessRightContentStructure();
                 if (right.LockID > 0)
@@ -53,7 +53,7 @@ namespace Dormenia.Communication
                 }
                 uKey.PermanentRights.Add(right.ID, accessRightContent);
             }
-            else if (right.ScheduleType == EnumScheduleType.WeeklyAccess)
+            else if (right.ScheduleType == EnumScheduleType.Weekly)
             {
                 var accessRightContent = new WeeklyAccessRightContentStructure();
                 byte day = 0xFF;
@@ -114,7 +114,7 @@ namespace Dormenia.Communication
                 {
                     daySlice.SundaySlices = GetDaySlices(right, EnumDailySlotType.Sunday);
                     daySlice.MondaySlices = GetDaySlices(right, EnumDailySlotType.Monday);
-                    daySlice.TeusdaySlices = GetDaySlices(right, EnumDailySlotType.Teusday);
+                    daySlice.TeusdaySlices = GetDaySlices(right, EnumDailySlotType.Tuesday);
                     daySlice.WednesdaySlices = GetDaySlices(right, EnumDailySlotType.Wednesday);
                     daySlice.ThursdaySlices = GetDaySlices(right, EnumDailySlotType.Thursday);
                     daySlice.FridaySlices = GetDaySlices(right, EnumDailySlotType.Friday);
@@ -136,7 +136,7 @@ namespace Dormenia.Communication
                 case EnumDailySlotType.Monday:
                     slots = right.DailySlots.Monday;
                     break;
-                case EnumDailySlotType.Teusday:
+                case EnumDailySlotType.Tuesday:
                     slots = right.DailySlots.Tuesday;
                     break;
                 case EnumDailySlotType.Wednesday:
@@ -230,7 +230,7 @@ namespace Dormenia.Communication
             right.Renewable = false;
             // A permanent structure carries no end time, so a cut-off permanent right is written
             // as a temporary one to keep its cycle end.
-            if (right.ScheduleType == EnumScheduleType.PermanentAccess) right.ScheduleType = EnumScheduleType.TemporaryAccess;
+            if (right.ScheduleType == EnumScheduleType.Permanent) right.ScheduleType = EnumScheduleType.Temporary;
         }
 
         #endregion

@@ -668,13 +668,13 @@ namespace Dormenia.Communication
             EncoderManager em = new EncoderManager();
 
             // This range test depends on the numeric order of EnumDeviceType. Every value between
-            // NEW_CO_ENC and EXISTED_CL_ENC counts as an encoder, so adding or reordering enum
+            // UsbProgrammer and MoPro counts as an encoder, so adding or reordering enum
             // members changes which devices take this branch.
-            if (deviceType >= EnumDeviceType.NEW_CO_ENC && deviceType <= EnumDeviceType.EXISTED_CL_ENC)//CotypeEncoder
+            if (deviceType >= EnumDeviceType.UsbProgrammer && deviceType <= EnumDeviceType.MoPro)//CotypeEncoder
             {
                 if (encoderInfo != null)
                 {
-                    if (deviceStatus == EnumDeviceStatus.ONLINE)
+                    if (deviceStatus == EnumDeviceStatus.Online)
                     {
                         // The encoder's own device type is passed as both the device type and the
                         // programmer type.
@@ -697,11 +697,11 @@ namespace Dormenia.Communication
                     }
                 }
             }
-            else if (deviceType == EnumDeviceType.NEW_LP_COTYPE_KEY || deviceType == EnumDeviceType.EXISTED_LP_COTYPE_KEY)//LockProgrammerCotypeKey
+            else if (deviceType == EnumDeviceType.UserKey || deviceType == EnumDeviceType.TransferKey)//LockProgrammerCotypeKey
             {
                 if (keyInfo != null)
                 {
-                    if (deviceStatus == EnumDeviceStatus.ONLINE)
+                    if (deviceStatus == EnumDeviceStatus.Online)
                     {
                         // The key id identifies the device, but the programmer type and name are
                         // read from encoderInfo. Only keyInfo is checked for null, so callers must

@@ -41,7 +41,7 @@ namespace Dormenia.Communication
                     UserKeyLog normalLog = new UserKeyLog();
                     // Records whose access result is Unknown are dropped before any other field is
                     // read.
-                    if (log.AccessResult == EnumKeyAccessRight.Unknown)//6
+                    if (log.AccessResult == EnumKeyAccessRight.InvalidData)//6
                     {
                         continue;
                     }
@@ -97,7 +97,7 @@ namespace Dormenia.Communication
                     {
                         continue;
                     }
-                    if (log.AccessRight == EnumLockAccessRight.Unknown)//6
+                    if (log.AccessRight == EnumLockAccessRight.InvalidData)//6
                     {
                         continue;
                     }

@@ -174,22 +174,22 @@ namespace Dormenia.Communication
             try
             {
                 // 判断是否是空白卡
-                decyptedBytes = GetCommon32BytesDecryptedContent(EnumCommandsType.EnumCommands_Protocole_HandShakeWithKey, recvbuf, emptyBytes);
+                decyptedBytes = GetCommon32BytesDecryptedContent(EnumCommandsType.HandShakeWithKey1, recvbuf, emptyBytes);
                 keyInfo = (HandShakeWithKeyContentStructure1)StructArrayConvert.BytesToStuct(decyptedBytes, typeof(HandShakeWithKeyContentStructure1));
                 // The key is accepted as blank when its type is Common or Empty and its ID is all
                 // 00, or when its type is Empty and its ID is all FF.
-                if (((keyInfo.KeyType == (byte)EnumKeyType.EnumKeyType_Common
-                    || keyInfo.KeyType == (byte)EnumKeyType.EnumKeyType_Empty) &&
+                if (((keyInfo.KeyType == (byte)EnumKeyType.UKEY
+                    || keyInfo.KeyType == (byte)EnumKeyType.PKEY) &&
                     ProtocolHelper.IsByteArrayEqual(keyInfo.KeyID, emptyKeyID))
-                    || (keyInfo.KeyType == (byte)EnumKeyType.EnumKeyType_Empty &&
+                    || (keyInfo.KeyType == (byte)EnumKeyType.PKEY &&
                     ProtocolHelper.IsByteArrayEqual(keyInfo.KeyID, blankKeyID)))
                 {
                     return keyInfo;
                 }
                 else
                 {
-                    if (keyInfo.KeyType != (byte)EnumKeyType.EnumKeyType_Common
-                        && keyInfo.KeyType != (byte)EnumKeyType.EnumKeyType_Empty)
+                    if (keyInfo.KeyType != (byte)EnumKeyType.UKEY
+                        && keyInfo.KeyType != (byte)EnumKeyType.PKEY)
                     {
                         if (!ProtocolHelper.IsByteArrayEqual(keyInfo.KeyID, emptyKeyID)
                             && !ProtocolHelper.IsByteArrayEqual(keyInfo.KeyID, blankKeyID))
@@ -224,10 +224,10 @@ namespace Dormenia.Communication
                 {
                     // Second attempt with the system password. Only Common and Empty key types are
                     // accepted.
-                    decyptedBytes = GetCommon32BytesDecryptedContent(EnumCommandsType.EnumCommands_Protocole_HandShakeWithKey, recvbuf, syspwd);
+                    decyptedBytes = GetCommon32BytesDecryptedContent(EnumCommandsType.HandShakeWithKey1, recvbuf, syspwd);
                     keyInfo = (HandShakeWithKeyContentStructure1)StructArrayConvert.BytesToStuct(decyptedBytes, typeof(HandShakeWithKeyContentStructure1));
-                    if (keyInfo.KeyType != (byte)EnumKeyType.EnumKeyType_Common &&
-                        keyInfo.KeyType != (byte)EnumKeyType.EnumKeyType_Empty)
+                    if (keyInfo.KeyType != (byte)EnumKeyType.UKEY &&
+                        keyInfo.KeyType != (byte)EnumKeyType.PKEY)
                     {
                         Logger.WriteCommand("Wrong key type.");
                         throw new Exception("Wrong key type.");
@@ -241,7 +241,7 @@ namespace Dormenia.Communication
                     if (ex.Message == "The checksum validation of response is wrong")
                     {
                         keyInfo = new HandShakeWithKeyContentStructure1();
-                        keyInfo.KeyType = (byte)EnumKeyType.EnumKeyType_Door;
+                        keyInfo.KeyType = (byte)EnumKeyType.WRONGKEY;
                     }
                     else
                     {

@@ -99,7 +99,7 @@ namespace Dormenia.DataAccess
                 // reader call fails and the caller gets the unableGetPendingData exception.
                 switch (entityType)
                 {
-                    case EnumSystemStatus.pendingKey:
+                    case EnumSystemStatus.PendingDeletedKeys:
                         procName = "usp_ACGetPendingDeleteKeys";
                         description = Messages.GetMessageByKey("tobeDeleted");
                         // The blacklist is loaded only for pendingKey, so blacklisted stays null
@@ -107,22 +107,22 @@ namespace Dormenia.DataAccess
                         blacklisted = GetBlacklistedKeys(connectString);
                         break;
 
-                    case EnumSystemStatus.pendingLock:
+                    case EnumSystemStatus.PendingDeletedLocks:
                         procName = "usp_ACGetPendingDeleteLocks";
                         description = Messages.GetMessageByKey("tobeDeleted");
                         break;
 
-                    case EnumSystemStatus.pendingTransKey:
+                    case EnumSystemStatus.PendingDeletedTransferKeys:
                         procName = "usp_ACGetPendingDeleteTransKeys";
                         description = Messages.GetMessageByKey("tobeDeleted");
                         break;
 
-                    case EnumSystemStatus.pendingUpdateKey:
+                    case EnumSystemStatus.PendingRenewKeys:
                         procName = "usp_ACGetPendingRenewKeys";
                         description = Messages.GetMessageByKey("tobeRenewed");
                         break;
 
-                    case EnumSystemStatus.systemKeys:
+                    case EnumSystemStatus.PendingEditedKeys:
                         procName = "usp_ACGetPendingEditKeys";
                         description = Messages.GetMessageByKey("tobeInit");
                         break;
@@ -147,15 +147,15 @@ namespace Dormenia.DataAccess
                         statusEntity.Description = description;                        
                         // For the key types, the display name is replaced by the key's serial
                         // number, so the nameLang1 value read above is overwritten.
-                        if (entityType == EnumSystemStatus.pendingUpdateKey ||
-                           entityType == EnumSystemStatus.systemKeys ||
-                           entityType == EnumSystemStatus.pendingKey)
+                        if (entityType == EnumSystemStatus.PendingRenewKeys ||
+                           entityType == EnumSystemStatus.PendingEditedKeys ||
+                           entityType == EnumSystemStatus.PendingDeletedKeys)
                         {
                             statusEntity.Name = FunctionFactory.NullToEmpty(dataReader["serialnumber"]);
                         }
                         // This runs only when pendingKey loaded a non-empty blacklist. An empty
                         // table leaves every row with the plain "tobeDeleted" text.
-                        if (entityType == EnumSystemStatus.pendingKey &&
+                        if (entityType == EnumSystemStatus.PendingDeletedKeys &&
                             blacklisted != null && blacklisted.Count > 0)
                         {
                             // Only the key id (the pair's Key) is compared. The syncStatusId
@@ -177,7 +177,7 @@ namespace Dormenia.DataAccess
                             }
                         }
 
-                        if (entityType == EnumSystemStatus.pendingLock)
+                        if (entityType == EnumSystemStatus.PendingDeletedLocks)
                         {
                             // A null or DBNull syncStatus leaves SyncStatus unset on the entity,
                             // so the lock shows no sync text at all.

@@ -33,7 +33,7 @@ namespace Dormenia.DataAccess
 
                 // Any type other than AccessRight goes to the profile check. The two id arguments
                 // are then read as a profile id and a profile-detail id, as their names suggest.
-                if (accessType == EnumAccessRightType.AccessRight)
+                if (accessType == EnumAccessRightType.KeyAccessRight)
                 {
                     storeProcedure = "usp_CheckKeyAccessRightExist";
                 }

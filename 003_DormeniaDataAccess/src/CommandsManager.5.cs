@@ -390,7 +390,7 @@ namespace Dormenia.DataAccess
                             }
 
                             curReportId = FunctionFactory.NullToZero(reader["reportId"]);
-                            if (reportGroup.Reports.Find(t=>t.Id == curReportId)==null)
+                            if (reportGroup.Reports.Find(t=>t.ReportID == curReportId)==null)
                             {
                                 reportGroup.Reports.Add(
                                     reportCollection.GetReportById(curReportId)) ;
@@ -415,7 +415,7 @@ namespace Dormenia.DataAccess
                                     reportGroup.GroupId = FunctionFactory.NullToZero(reader["groupId"]);
                                     reportGroup.GroupName = FunctionFactory.NullToEmpty(reader["groupName"]);
                                     curReportId = FunctionFactory.NullToZero(reader["reportId"]);
-                                    if (reportGroup.Reports.Find(t=>t.Id==curReportId)==null)
+                                    if (reportGroup.Reports.Find(t=>t.ReportID==curReportId)==null)
                                     {
                                         reportGroup.Reports.Add(
                                             reportCollection.GetReportById(curReportId));
@@ -437,7 +437,7 @@ namespace Dormenia.DataAccess
                                     // Same user and same group as the previous row: only the
                                     // report is new, and duplicates within the group are skipped.
                                     curReportId = FunctionFactory.NullToZero(reader["reportId"]);
-                                    if (reportGroup.Reports.Find(r=>r.Id==curReportId)==null)
+                                    if (reportGroup.Reports.Find(r=>r.ReportID==curReportId)==null)
                                     {
                                         reportGroup.Reports.Add(
                                             reportCollection.GetReportById(curReportId));

@@ -833,8 +833,8 @@ namespace Dormenia.DataAccess
                             // unknown type with a null dailyType throws.
                             accessRight.ScheduleType = (reader["scheduleType"].ToString() == "temporary") ?
                                 EnumScheduleType.Temporary : (reader["scheduleType"].ToString() == "permenent") ?
-                                EnumScheduleType.Permanent : EnumScheduleType.Daily;
-                            if (accessRight.ScheduleType == EnumScheduleType.Daily)
+                                EnumScheduleType.Permanent : EnumScheduleType.Weekly;
+                            if (accessRight.ScheduleType == EnumScheduleType.Weekly)
                             {
                                 EnumDailySlotType dailyType = (EnumDailySlotType)reader["dailyType"];
                                 this.SetDailySlot(ref accessRight, dailyType, reader["startTime"].ToString(), reader["endTime"].ToString());
@@ -843,11 +843,11 @@ namespace Dormenia.DataAccess
                             if (spName == "usp_ACGetUpdatedKeyAccessRights")
                             {
                                 accessRight.EntityStatus = int.Parse(reader["statusId"].ToString()) == 1 ?
-                                    EnumEntityStatus.ToBeCreated : EnumEntityStatus.ToBeDeleted;
+                                    EnumEntityStatus.Added : EnumEntityStatus.Deleted;
                             }
                             else
                             {
-                                accessRight.EntityStatus = EnumEntityStatus.ToBeCreated;
+                                accessRight.EntityStatus = EnumEntityStatus.Added;
                             }
                             // A right counts as renewable only when ARRenewableTypeName is
                             // non-empty. DBNull gives an empty string through ToString, so both

@@ -62,10 +62,10 @@ namespace Dormenia.DataAccess
                             // Only the exact strings "temporary" and "permenent" are matched, and
                             // the match is case-sensitive. Any other value, including an empty
                             // one, is treated as a daily-slot schedule.
-                            right.ScheduleType = dr["scheduleType"].ToString() == "temporary" ? EnumScheduleType.Temorary : (dr["scheduleType"].ToString() == "permenent" ? EnumScheduleType.Permanent : EnumScheduleType.DailySlot);
+                            right.ScheduleType = dr["scheduleType"].ToString() == "temporary" ? EnumScheduleType.Temporary : (dr["scheduleType"].ToString() == "permenent" ? EnumScheduleType.Permanent : EnumScheduleType.Weekly);
                             // The first row of a daily-slot right carries its first slot. Later
                             // rows with the same ID add more slots through the branch above.
-                            if (right.ScheduleType == EnumScheduleType.DailySlot)
+                            if (right.ScheduleType == EnumScheduleType.Weekly)
                             {
                                 EnumDailySlotType dailyType = (EnumDailySlotType)dr["dailyType"];
 
@@ -76,11 +76,11 @@ namespace Dormenia.DataAccess
                             // the right is always Normal.
                             if (spName == "DormeniaX_AccessRightsForNormalKey")
                             {
-                                right.EntityStatus = int.Parse(dr["statusId"].ToString()) == 1 ? EnumEntityStatus.Normal : EnumEntityStatus.Deleted;
+                                right.EntityStatus = int.Parse(dr["statusId"].ToString()) == 1 ? EnumEntityStatus.Added : EnumEntityStatus.Deleted;
                             }
                             else 
                             {
-                                right.EntityStatus = EnumEntityStatus.Normal;
+                                right.EntityStatus = EnumEntityStatus.Added;
                             }
 
                             // An empty renewable type name marks the right as not renewable. In
@@ -354,7 +354,7 @@ namespace Dormenia.DataAccess
                 {
                     // Rights whose status is neither Normal nor Deleted are left out of both
                     // lists.
-                    if (right.EntityStatus == EnumEntityStatus.Normal)
+                    if (right.EntityStatus == EnumEntityStatus.Added)
                         normalRightIds += right.ID.ToString() + ",";
                     else if (right.EntityStatus == EnumEntityStatus.Deleted)
                         deletedRightIds += right.ID.ToString() + ",";

@@ -209,11 +209,11 @@ namespace Dormenia.DataAccess
 
             try
             {
-                if (accessRightType == EnumAccessRightType.Key)
+                if (accessRightType == EnumAccessRightType.KeyAccessRight)
                 {
                     procName = "usp_getAccessRightsByKeyID";
                 }
-                else if (accessRightType == EnumAccessRightType.Profile)
+                else if (accessRightType == EnumAccessRightType.AccessRightProfile)
                 {
                     procName = "usp_getAccessRightsByProfileID";
                 }
@@ -299,7 +299,7 @@ namespace Dormenia.DataAccess
                             beginRight.TimezoneOffset = FunctionFactory.NullToDoubleZero(reader["offset"]);
                             // Rights loaded from the database are marked SyncToTD, which sets them
                             // apart from rights that callers mark Deleted before saving.
-                            beginRight.EntityStatus = EnumEntityStatus.SyncToTD;
+                            beginRight.EntityStatus = EnumEntityStatus.Unchanged;
 
                             // A renewable schedule is attached only when a renewable type is
                             // present. Otherwise RenewableSchedule keeps whatever the AccessRight
@@ -346,7 +346,7 @@ namespace Dormenia.DataAccess
                             // expanded into individual days. Unknown types are dropped.
                             switch (beginSlot.DailySlotType)
                             {
-                                case EnumDailySlotType.Daily:
+                                case EnumDailySlotType.Everyday:
                                     beginRight.DailySlots.Everyday.Add(beginSlot);
                                     break;
                                 case EnumDailySlotType.Weekdays:
@@ -465,7 +465,7 @@ namespace Dormenia.DataAccess
                 if (accessRightProfile.AccessRightList == null || accessRightProfile.AccessRightList.Count == 0)
                 {
                     //need to load accessright
-                    accessRightProfile.AccessRightList = this.GetAccessRightsByKeyID(connectString, accountID, sessionID, accessRightProfile.ID, EnumAccessRightType.Profile, true);
+                    accessRightProfile.AccessRightList = this.GetAccessRightsByKeyID(connectString, accountID, sessionID, accessRightProfile.ID, EnumAccessRightType.AccessRightProfile, true);
                 }
 
                 // Rights marked Deleted are removed before serialising, so the procedure receives
@@ -644,7 +644,7 @@ namespace Dormenia.DataAccess
 
             switch (slotType)
             {
-                case EnumDailySlotType.Daily: 
+                case EnumDailySlotType.Everyday: 
                     right.DailySlots.Monday.Add(slot);
                     right.DailySlots.Tuesday.Add(slot);
                     right.DailySlots.Wednesday.Add(slot);
@@ -728,7 +728,7 @@ namespace Dormenia.DataAccess
                 slot.EndTime = m.EndTime;
                 switch (slot.DailySlotType)
                 {
-                    case EnumDailySlotType.Daily:
+                    case EnumDailySlotType.Everyday:
                         slots.Everyday.Add(slot);
                         break;
                     case EnumDailySlotType.Weekdays:

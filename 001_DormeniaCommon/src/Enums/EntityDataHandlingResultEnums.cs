@@ -11,6 +11,7 @@ namespace Dormenia.Common.Enums
         [EnumMember]Changed,
         [EnumMember]Deleted,
         [EnumMember]Unchanged,
+        [EnumMember]Expired,
     }
 
     /// <summary>

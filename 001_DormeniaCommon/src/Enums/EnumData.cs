@@ -39,12 +39,20 @@ namespace Dormenia.Common.Enums
         Offline
     }
 
+    /// <summary>
+    /// The ACSYSEVENT_* members name the kinds of lock event a transfer key brings back; they are
+    /// stored by name.
+    /// </summary>
     public enum EnumEventType : byte
     {
         Init=1,
         Delete,
         BlackList,
-        LogList
+        LogList,
+        ACSYSEVENT_INSERT,
+        ACSYSEVENT_KEYSTATUS,
+        ACSYSEVENT_WITHDRAW,
+        ACSYSEVENT_FAILED
     }
 
     public enum EnumKeyBatteryStatus : byte
@@ -88,9 +96,16 @@ namespace Dormenia.Common.Enums
         HandShakeWithEncoder3 = 0x05,
         HandShakeWithEncoder4 = 0x07,
         HandShakeWithEncoder5 = 0x09,
+        HandShakeWithEncoder6 = 0x0B,
         HandShakeWithKey1 = 0x11,
         HandShakeWithKey2 = 0x13,
+        HandShakeWithKey3 = 0x15,
         SetEncoderLedStatus = 0x24,
+        /// <summary>
+        /// Replies to codes up to and including this one are not checked (ProtocolHelper); the
+        /// encoder handshake and the LED command answer in forms of their own.
+        /// </summary>
+        EnumCommands_Protocole_Ping = 0x26,
         SetTemporaryAccessRight1 = 0x31,
         SetTemporaryAccessRight2 = 0x33,
         SetPermanentAccessRight1 = 0x35,
@@ -133,7 +148,30 @@ namespace Dormenia.Common.Enums
         GetTransferKeyStatus2 = 0x93,
         GetLockEvents1 = 0x95,
         GetLockEvents2 = 0x97,
-        EraseTransferKey = 0x99
+        EraseTransferKey = 0x99,
+        /// <summary>
+        /// Lock management commands. GetSerialNumber to GetTime answer 16 bytes starting "ACK" or
+        /// "NAC"; GetInfo, SetInfo, SetTime, ClearBlacklist, UploadBlacklist and the Key/UserKey
+        /// commands answer 32 bytes starting "ACK" or "NAC"; from GetLogCount on, a 32-byte answer
+        /// echoes the sent content (checked when PwdKey is given) unless it is a list download.
+        /// </summary>
+        EnumCommands_Lock_GetBatteryVol = 0xA1,
+        EnumCommands_Management_GetSerialNumber = 0xA3,
+        EnumCommands_Management_GetTime = 0xA5,
+        EnumCommands_Management_GetInfo = 0xA7,
+        EnumCommands_Management_SetInfo = 0xA9,
+        EnumCommands_Management_SetTime = 0xAB,
+        EnumCommands_Management_ClearBlacklist = 0xAD,
+        EnumCommands_Management_UploadBlacklist = 0xAF,
+        EnumCommands_Key_ClrKey = 0xB1,
+        EnumCommands_Key_ResumeKeyDatabase = 0xB3,
+        EnumCommands_UserKey_ClrNFCData = 0xB5,
+        EnumCommands_Management_GetLogCount = 0xB7,
+        EnumCommands_Management_GetFpList = 0xB9,
+        EnumCommands_Management_GetRFIDList = 0xBB,
+        EnumCommands_Management_GetUIDList = 0xBD,
+        EnumCommands_Management_DownloadBlacklist = 0xBF,
+        EnumCommands_Management_DownloadLicenseInfo = 0xC1
     }
 
     /// <summary>
@@ -174,7 +212,11 @@ namespace Dormenia.Common.Enums
         Idle=0,
         Busy=1,
         Error=2,
-        Retry=3
+        Retry=3,
+        /// <summary>
+        /// A key that was already handled is still in the encoder.
+        /// </summary>
+        usbKeyIn=4
     }
 
     public enum EnumEncoderType

@@ -197,7 +197,7 @@ namespace MineRia
 
             // Starts at Fail, so a request refused as busy or ending on time-out reports Fail
             // unless the encoder side writes a result first.
-            createUserKeyResult = EnumCreateUserKeyResult.Fail;
+            createUserKeyResult = EnumCreateUserKeyResult.Failed;
 
             if (isReady == false)
                 return createUserKeyResult;
@@ -242,12 +242,12 @@ namespace MineRia
             operationCallBack = OperationContext.Current.GetCallbackChannel<IOperationCallback>();
 
             // A None status is sent first to acknowledge the request before the busy check.
-            operationCallBack.OnCallbackReturn(new CreateLocksResult(null, EnumCreateLockStatus.None));
+            operationCallBack.OnCallbackReturn(new CreateLocksResult(null, EnumCreateLockStatus.ReadyForInitialization));
             operationResult = false;
 
             if (isReady == false)
             {
-                operationCallBack.OnCallbackReturn(new CreateLocksResult(null, EnumCreateLockStatus.Busy));
+                operationCallBack.OnCallbackReturn(new CreateLocksResult(null, EnumCreateLockStatus.ServerIsNotReady));
                 return;
             }
 

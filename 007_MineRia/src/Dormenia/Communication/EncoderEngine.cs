@@ -65,7 +65,7 @@ namespace Dormenia.Communication
         #endregion
 
         #region Member variables
-        private EnumEncoderStatus status = EnumEncoderStatus.noKey;
+        private EnumEncoderStatus status = EnumEncoderStatus.Idle;
         private ManualResetEvent eventDoRun;
         ACEncoderBridge encoderBridge;
         Thread encoderEngineThread;
@@ -218,7 +218,7 @@ namespace Dormenia.Communication
         #region private methods
         private void EncoderBridge_OnSendCommandToEncoder(object sender, CommandEventArgs e)
         {
-            if (e.CommandStatus == EnumCommandsStatus.Started)
+            if (e.CommandStatus == EnumCommandsStatus.Start)
             {
                 // The line number is advanced once per command. The later messages for the same
                 // command reuse it through Num.
@@ -246,9 +246,9 @@ namespace Dormenia.Communication
             if (e.IsSuccess)
             {
                 //Encoder Back-to-Back performance monitor
-                if (e.CommandType == EnumCommandsType.KeyTransaction ||
-                    e.CommandType == EnumCommandsType.SetKeyAccessRight ||
-                    e.CommandType == EnumCommandsType.ReceivedBlackList)
+                if (e.CommandType == EnumCommandsType.GetLockLogs1 ||
+                    e.CommandType == EnumCommandsType.SetTemporaryAccessRight1 ||
+                    e.CommandType == EnumCommandsType.GetLockEvents1)
                 {
                     Logger.WriteCommand(e.ReceivedMessage + Environment.NewLine);
                     Logger.WriteCommand("End Time:" + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff tt") + Environment.NewLine);
@@ -279,9 +279,9 @@ namespace Dormenia.Communication
 
             switch (cmdType)
             {
-                case EnumCommandsType.InitialKey:
+                case EnumCommandsType.HandShakeWithEncoder1:
                     {
-                        if (errorIndex == EnumResponseError.ErrorEncoderNotFound)
+                        if (errorIndex == EnumResponseError.NoEncoder)
                             strMessage = "encoder not found.";
                     }
                     break;
@@ -404,7 +404,7 @@ namespace Dormenia.Communication
                         {
 
                             WriteLine("Failed to handshaking with Key, No key or no valid key inside.");
-                            SetStatus(EnumEncoderStatus.noKey);
+                            SetStatus(EnumEncoderStatus.Idle);
                             Thread.Sleep(EncoderEngine.WaitTime.KeyLoopNoKey);
                             continue;
 
@@ -485,8 +485,8 @@ namespace Dormenia.Communication
                     if (null != CloseStatusWindowEvent)
                         CloseStatusWindowEvent();
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                    SetStatus(EnumEncoderStatus.writingKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
 
                     bFlag = InitializeNewKeyWithAccessRights(serviceInstance.Key);
                     if (bFlag)
@@ -503,8 +503,8 @@ namespace Dormenia.Communication
                         dbEnginee.UpdateKeyBatteryStatusAndVersion(encoderBridge.CurrentKeyInfo.KeyType,
                             encoderBridge.CurrentKeyInfo.KeySysName, keyBattery.BatteryStatus, keyVersion);
                     }
-                    GetKeyCurrentTime(EnumKeyType.UserKey);
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                    GetKeyCurrentTime(EnumKeyType.UKEY);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                 }
             }
             else
@@ -516,13 +516,13 @@ namespace Dormenia.Communication
                 if (encoderBridge.isSameLastKey())
                 {
                     WriteLine("Error: Same with the last key. Please unplug the user key from encoder.");
-                    SetStatus(EnumEncoderStatus.noKey);
+                    SetStatus(EnumEncoderStatus.Idle);
                     return;
                 }
-                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                SetStatus(EnumEncoderStatus.writingKey);
+                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                SetStatus(EnumEncoderStatus.Busy);
 
-                GetKeyCurrentTime(EnumKeyType.UserKey);
+                GetKeyCurrentTime(EnumKeyType.UKEY);
 
                 TransferKeyStatusStructrue currentTranskeyStatus =
                     new TransferKeyStatusStructrue();
@@ -557,8 +557,8 @@ namespace Dormenia.Communication
                     if (bPendingDelete)
                     {
                         this.DeleteKey();
-                        SetStatus(EnumEncoderStatus.noKey);
-                        encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                        SetStatus(EnumEncoderStatus.Idle);
+                        encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
 
                         return;
                     }
@@ -651,10 +651,10 @@ namespace Dormenia.Communication
                     }
                 }
 
-                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
-                GetKeyCurrentTime(EnumKeyType.UserKey);
+                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                GetKeyCurrentTime(EnumKeyType.UKEY);
             }
-            SetStatus(EnumEncoderStatus.noKey);
+            SetStatus(EnumEncoderStatus.Idle);
         }
         #endregion
 
@@ -673,8 +673,8 @@ namespace Dormenia.Communication
                     if (null != CloseStatusWindowEvent)
                         CloseStatusWindowEvent();
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                    SetStatus(EnumEncoderStatus.writingKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
 
 
                     bFlag = InitializeNewTransKey(serviceInstance.NewTransKey);
@@ -699,9 +699,9 @@ namespace Dormenia.Communication
                     }
 
                     WriteLine("UpdateKeyBatteryStatusAndVersion(): execute succeed.");
-                    GetKeyCurrentTime(EnumKeyType.TransferKey);
+                    GetKeyCurrentTime(EnumKeyType.PKEY);
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                 }
             }
             else
@@ -725,8 +725,8 @@ namespace Dormenia.Communication
                         try
                         {
                             List<LockEventStructure> lockEvents = new List<LockEventStructure>();
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                            SetStatus(EnumEncoderStatus.writingKey);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                            SetStatus(EnumEncoderStatus.Busy);
 
                             // Returning here, or at any later return inside this try, still runs
                             // the finally block. Every exit therefore sends exactly one final
@@ -747,7 +747,7 @@ namespace Dormenia.Communication
                             //step 1: initialize Locks on transfer key
                             bFlag = false;
 
-                            GetKeyCurrentTime(EnumKeyType.TransferKey);
+                            GetKeyCurrentTime(EnumKeyType.PKEY);
 
                             KeyVersionStructure transKeyVersion = new KeyVersionStructure();
                             GetKeyVersion(ref transKeyVersion);
@@ -788,8 +788,8 @@ namespace Dormenia.Communication
                             if (bFlag)
                             {
                                 this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                    new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.CreatedLocksSent));
-                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                                    new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.CommandsTransferedToTkey));
+                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                             }
                             else
                                 return;
@@ -799,7 +799,7 @@ namespace Dormenia.Communication
                             if (!bFlag)
                                 return;
 
-                            SetStatus(EnumEncoderStatus.noKey);
+                            SetStatus(EnumEncoderStatus.Idle);
                             Thread.Sleep(100);
 
                             //step 2.1: unplug Transfer Key
@@ -818,19 +818,19 @@ namespace Dormenia.Communication
                                 if (serviceInstance.NewLocks == null)
                                 {
                                     this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.CreatedLocksRollBack));
+                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.InitializeFailed));
                                     return;
                                 }
 
                                 Thread.Sleep(4500);
                                 WriteLine("Detect if transfer key is already been inserted back.");
                                 bFlag = this.HandShakeWithKey(2);
-                                if (encoderBridge.CurrentKeyInfo.KeyType == EnumKeyType.Unknown && bUnplugTranskey == false)
+                                if (encoderBridge.CurrentKeyInfo.KeyType == EnumKeyType.NOKEY && bUnplugTranskey == false)
                                 {
                                     this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                                new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.PendingRemoveKey));
+                                                new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.TKeyPullOut));
                                     bUnplugTranskey = true;
-                                    SetStatus(EnumEncoderStatus.noKey);
+                                    SetStatus(EnumEncoderStatus.Idle);
                                 }
                                 if (bUnplugTranskey && bFlag != false &&
                                     encoderBridge.CurrentKeyInfo.IsTransferKey)
@@ -841,7 +841,7 @@ namespace Dormenia.Communication
                                         encoderBridge.CurrentKeyInfo.KeySysName) == ProtocolHelper.ToHexString(ktInfo.KeySysName))
                                     {
                                         this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                            new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.TransKeyInserted));
+                                            new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.TKeyInserted));
                                         //current transfer key is the one that was unplugged
                                         break;
                                     }
@@ -855,8 +855,8 @@ namespace Dormenia.Communication
                                 }
                             }
 
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                            SetStatus(EnumEncoderStatus.writingKey);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                            SetStatus(EnumEncoderStatus.Busy);
                             //step 2.2: get all lock[lastname, syscode] 
                             //check if all locks are created successfully,
 
@@ -877,7 +877,7 @@ namespace Dormenia.Communication
                                         encoderBridge.CurrentKeyInfo.KeySysName, encoderBridge.CurrentKeyInfo.KeySysCode, 0);
                                 }
                             }
-                            GetKeyCurrentTime(EnumKeyType.TransferKey);
+                            GetKeyCurrentTime(EnumKeyType.PKEY);
                         }
                         catch (Exception ex)
                         {
@@ -896,17 +896,17 @@ namespace Dormenia.Communication
                                 if (bFlag && serviceInstance.CreatedLocks != null && serviceInstance.NewLocks != null &&
                                     serviceInstance.CreatedLocks.Count == serviceInstance.NewLocks.Count)
                                     this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.Success));
+                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.InitializeSuccessfully));
                                 else
                                     this.serviceInstance.OperationCallBack.OnCallbackReturn(
-                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.CreatedLocksRollBack));
+                                        new CreateLocksResult(this.serviceInstance.CreatedLocks, EnumCreateLockStatus.InitializeFailed));
                                 WriteLine("End to execute callback for created locks");
                             }
                             catch { }
                             finally
                             {
                                 serviceInstance.EventProcessCreateLocksStep1.Set();
-                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                             }
                         }
                     }
@@ -927,9 +927,9 @@ namespace Dormenia.Communication
                         SetStatus(EnumEncoderStatus.usbKeyIn);
                         return;
                     }
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, true);
-                    SetStatus(EnumEncoderStatus.writingKey);
-                    GetKeyCurrentTime(EnumKeyType.TransferKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
+                    GetKeyCurrentTime(EnumKeyType.PKEY);
 
                     KeyBatteryStatusStructure keyBat = new KeyBatteryStatusStructure();
                     KeyVersionStructure transKeyVersion = new KeyVersionStructure();
@@ -980,7 +980,7 @@ namespace Dormenia.Communication
                         if (bPendingDelete)
                         {
                             this.DeleteKey();
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                             return;
                         }
                     }
@@ -1072,8 +1072,8 @@ namespace Dormenia.Communication
 
             try
             {
-                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
-                SetStatus(EnumEncoderStatus.noKey);
+                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                SetStatus(EnumEncoderStatus.Idle);
             }
             catch
             {
@@ -1081,8 +1081,8 @@ namespace Dormenia.Communication
                 // switching the LED off again.
                 if (encoderBridge.ConnectToEncoder())
                 {
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.UserKeyCommunacation, false);
-                    SetStatus(EnumEncoderStatus.noKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                    SetStatus(EnumEncoderStatus.Idle);
                 }
             }
 
@@ -1263,7 +1263,7 @@ namespace Dormenia.Communication
                 // The key was blank when read. Its cached info is reset to the new identity so
                 // that SetTimeToKey and later calls take the user-key path and use the new system
                 // name.
-                encoderBridge.CurrentKeyInfo.Reset((byte)EnumKeyType.UserKey, key.SystemName, key.SystemCode);
+                encoderBridge.CurrentKeyInfo.Reset((byte)EnumKeyType.UKEY, key.SystemName, key.SystemCode);
                 Thread.Sleep(50);
 
                 if (bResult)
@@ -1274,9 +1274,9 @@ namespace Dormenia.Communication
                 if (bResult)
                     bResult = SetNewKeyAccessRight(key);
                 if (bResult)
-                    serviceInstance.CreateUserKeyResult = EnumCreateUserKeyResult.Success;
+                    serviceInstance.CreateUserKeyResult = EnumCreateUserKeyResult.Succeed;
                 else
-                    serviceInstance.CreateUserKeyResult = EnumCreateUserKeyResult.Canceled;
+                    serviceInstance.CreateUserKeyResult = EnumCreateUserKeyResult.AccessRightsFailed;
             }
             catch (Exception ex)
             {
@@ -1309,7 +1309,7 @@ namespace Dormenia.Communication
                 {
                     // The read-back check runs only after a successful set. Its exception
                     // propagates to the caller's handler.
-                    GetKeyTimeDuration(EnumKeyType.UserKey, svrTime.ToString("yyyyMMddHHmm"));
+                    GetKeyTimeDuration(EnumKeyType.UKEY, svrTime.ToString("yyyyMMddHHmm"));
                 }
             }
             else
@@ -1322,7 +1322,7 @@ namespace Dormenia.Communication
                 bSet = encoderBridge.SetTimeToTransferKey(theDateTime_w_bytes);
                 if (bSet)
                 {
-                    GetKeyTimeDuration(EnumKeyType.TransferKey, svrTime.ToString("yyyyMMddHHmm"));
+                    GetKeyTimeDuration(EnumKeyType.PKEY, svrTime.ToString("yyyyMMddHHmm"));
                 }
             }
             return bSet;
@@ -1582,7 +1582,7 @@ namespace Dormenia.Communication
                 {
                     // The cached key info is switched to the new transfer-key identity before the
                     // clock is set.
-                    encoderBridge.CurrentKeyInfo.Reset((byte)EnumKeyType.TransferKey,
+                    encoderBridge.CurrentKeyInfo.Reset((byte)EnumKeyType.PKEY,
                         transKey.SystemName,
                         transKey.SystemCode);
                     serviceInstance.OperationResult = true;
@@ -1930,8 +1930,8 @@ namespace Dormenia.Communication
             List<AccessRight> temp = new List<AccessRight>();
             foreach (AccessRight right in key.AccessRightList)
             {
-                if (right.EntityStatus == EnumEntityStatus.PendingDelete
-                    || right.EntityStatus == EnumEntityStatus.Outdated)
+                if (right.EntityStatus == EnumEntityStatus.Deleted
+                    || right.EntityStatus == EnumEntityStatus.Changed)
                 {
                     temp.Add(right);
                 }
@@ -1953,8 +1953,8 @@ namespace Dormenia.Communication
             List<AccessRight> temp = new List<AccessRight>();
             foreach (AccessRight right in key.AccessRightList)
             {
-                if (right.EntityStatus == EnumEntityStatus.PendingActive
-                    || right.EntityStatus == EnumEntityStatus.Outdated)
+                if (right.EntityStatus == EnumEntityStatus.Added
+                    || right.EntityStatus == EnumEntityStatus.Changed)
                 {
                     temp.Add(right);
                 }
@@ -2004,11 +2004,11 @@ namespace Dormenia.Communication
         private void GetKeyTimeDuration(EnumKeyType keyType, string setTime)
         {
             string keytime = string.Empty;
-            if (keyType == EnumKeyType.UserKey)
+            if (keyType == EnumKeyType.UKEY)
             {
                 encoderBridge.GetKeyCurrentTime(keyType, ref keytime);
             }
-            else if (keyType == EnumKeyType.TransferKey)
+            else if (keyType == EnumKeyType.PKEY)
             {
                 encoderBridge.GetKeyCurrentTime(keyType, ref keytime);
             }

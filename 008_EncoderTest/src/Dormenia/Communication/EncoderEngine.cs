@@ -76,7 +76,7 @@ namespace Dormenia.Communication
         #region  private properties
         private TransKeyNew transKeyNew = null;
         private bool isTransferkeyPullOut = false;
-        private EnumEncoderStatus status = EnumEncoderStatus.NoKey;
+        private EnumEncoderStatus status = EnumEncoderStatus.Idle;
 
         private CommandDBEnginee dbEnginee;
         private ACEncoderBridge encoderBridge;
@@ -339,7 +339,7 @@ namespace Dormenia.Communication
             {
                 // The listed command types log to file only, keeping bulky responses out of the UI
                 // message stream.
-                if (e.CommandType == EnumCommandsType.CREATE_TEMPORARY_ACCESS_RIGHT || (int)e.CommandType == 141 || (int)e.CommandType == 149)
+                if (e.CommandType == EnumCommandsType.SetTemporaryAccessRight1 || (int)e.CommandType == 141 || (int)e.CommandType == 149)
                 {
                     Logger.WriteCommand(e.ReceivedMessage + Environment.NewLine);
                     Logger.WriteCommand("End Time:"+ DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff tt")+ Environment.NewLine);
@@ -371,8 +371,8 @@ namespace Dormenia.Communication
             string msg = string.Empty;
             switch (cmdType)
             {
-                case EnumCommandsType.HANDSHAKE:
-                    if (errorIndex == EnumResponseError.EncoderNotFound)
+                case EnumCommandsType.HandShakeWithEncoder1:
+                    if (errorIndex == EnumResponseError.NoEncoder)
                     {
                         msg = "encoder not found.";
                     }
@@ -481,7 +481,7 @@ namespace Dormenia.Communication
                     // single failure does not reach the UI.
                     if (deviceDetachedTime > 0)
                     {
-                        SetStatus(EnumEncoderStatus.UnknownError);
+                        SetStatus(EnumEncoderStatus.Error);
                         
                     }
                     if (deviceDetachedTime > 5)
@@ -546,7 +546,7 @@ namespace Dormenia.Communication
                             isTimeSetToUK = false;
                             UKcurrentTranskeyStatus_bk = new TransferKeyStatusStructrue();
                             WriteLine("Failed to handshaking with Key, No key or no valid key inside.");
-                            SetStatus(EnumEncoderStatus.NoKey);
+                            SetStatus(EnumEncoderStatus.Idle);
                             Thread.Sleep(3000);
                             continue;
                         }
@@ -593,7 +593,7 @@ namespace Dormenia.Communication
                         WriteLine(bizex.InnerExcept.StackTrace);
                         WriteLine(string.Format("Exception message:{0} \r\n iAMSConnect will stop and handshaking with encoder again.", bizex.ExceptionMessage));
                         encoderBridge.CurrentKeyInfo.CleanKeySysName();
-                        SetStatus(EnumEncoderStatus.UnknownError);
+                        SetStatus(EnumEncoderStatus.Error);
                         connectFail++;
                     }
                     catch (Exception ex)
@@ -632,7 +632,7 @@ namespace Dormenia.Communication
                             WriteLine("InnerException: stacktrace:" + ex.InnerException.StackTrace);
                         }
                         encoderBridge.CurrentKeyInfo.CleanKeySysName();
-                        SetStatus(EnumEncoderStatus.UnknownError);
+                        SetStatus(EnumEncoderStatus.Error);
                         connectFail++;
                         
                     }
@@ -735,8 +735,8 @@ namespace Dormenia.Communication
                                 CloseStatusWindowEvent();
                             }
 
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, true);
-                            SetStatus(EnumEncoderStatus.Initializing);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                            SetStatus(EnumEncoderStatus.Busy);
 
                             workflowResult = InitializeNewKeyWithAccessRights(key);
                             Logger.Write("Userkey_Init Start");
@@ -771,9 +771,9 @@ namespace Dormenia.Communication
                                 #endregion
                                 Logger.Write("Userkey_Init Done, Battery Done");
                             }
-                            GetKeyCurrentTime(EnumKeyType.UserKey);
+                            GetKeyCurrentTime(EnumKeyType.UKEY);
 
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                         }
                         else
                         {
@@ -793,13 +793,13 @@ namespace Dormenia.Communication
                     if (encoderBridge.isSameLastKey())
                     {
                         WriteLine("Error: Same with the last key. Please unplug the user key from encoder.");
-                        SetStatus(EnumEncoderStatus.NoKey);
+                        SetStatus(EnumEncoderStatus.Idle);
                         return;
                     }
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, true);
-                    SetStatus(EnumEncoderStatus.Initializing);
-                    GetKeyCurrentTime(EnumKeyType.UserKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
+                    GetKeyCurrentTime(EnumKeyType.UKEY);
 
                     TransferKeyStatusStructrue currentTranskeyStatus = new TransferKeyStatusStructrue();
                     if (workflowResult)
@@ -848,8 +848,8 @@ namespace Dormenia.Communication
                         if (isUserkeyDeleting)
                         {
                             DeleteKey();
-                            SetStatus(EnumEncoderStatus.NoKey);
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
+                            SetStatus(EnumEncoderStatus.Idle);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                             if (!isUKDeleteKeyupdated)
                             {
                                 wcfService.updateTransferkeyStatus("FLASHUSERKEY", userkeyDeletingId, "", "Userkey_Delete", "Deleted");
@@ -974,8 +974,8 @@ namespace Dormenia.Communication
                             }
                         }
                     }
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
-                    GetKeyCurrentTime(EnumKeyType.UserKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                    GetKeyCurrentTime(EnumKeyType.UKEY);
 
                 }
            
@@ -987,7 +987,7 @@ namespace Dormenia.Communication
                 {
                     Logger.WriteCommand("UpdateKeyLastSeen(). error=" + e.Message);
                 }
-                SetStatus(EnumEncoderStatus.NoKey);
+                SetStatus(EnumEncoderStatus.Idle);
             }
             catch (Exception ex)
             {
@@ -1025,8 +1025,8 @@ namespace Dormenia.Communication
             // a key change or a failure.
             if (isTKDeleteUpdated)
             {
-                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
-                SetStatus(EnumEncoderStatus.NoKey);
+                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                SetStatus(EnumEncoderStatus.Idle);
                 return;
             }
 
@@ -1076,8 +1076,8 @@ namespace Dormenia.Communication
                         CloseStatusWindowEvent();
                     }
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, true);
-                    SetStatus(EnumEncoderStatus.Initializing);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
 
                     Logger.Write("ExecuteTransferkeyWorkflow() Transferkey Initialization Start");
 
@@ -1120,9 +1120,9 @@ namespace Dormenia.Communication
                         isTKInitStatusUpdated = true;
                         #endregion
                     }
-                    GetKeyCurrentTime(EnumKeyType.TransferKey);
+                    GetKeyCurrentTime(EnumKeyType.PKEY);
 
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                 }
             }
             #endregion
@@ -1135,13 +1135,13 @@ namespace Dormenia.Communication
                 if (isTKBlankKey && encoderBridge.isSameLastKey())
                 {
                     WriteLine("Error: Same with the last key. Please unplug the transfer key from encoder.");
-                    SetStatus(EnumEncoderStatus.NoKey);
+                    SetStatus(EnumEncoderStatus.Idle);
                     return;
                 }
                 if (encoderBridge.isSameLastKey())
                 {
                     WriteLine("Error: Same with the last key. Please unplug the transfer key from encoder.");
-                    SetStatus(EnumEncoderStatus.NoKey);
+                    SetStatus(EnumEncoderStatus.Idle);
                     return;
                 }
 
@@ -1254,9 +1254,9 @@ namespace Dormenia.Communication
                         {
                             List<LockEventStructure> lockEvents = new List<LockEventStructure>();
 
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, true);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
 
-                            SetStatus(EnumEncoderStatus.Initializing);
+                            SetStatus(EnumEncoderStatus.Busy);
 
                             if (output == null) { // can not happen.
                                 return;
@@ -1267,7 +1267,7 @@ namespace Dormenia.Communication
                             workflowResult = false;
 
                             WriteLine("GETKEYCURRENTTIME--START : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
-                            GetKeyCurrentTime(EnumKeyType.TransferKey);
+                            GetKeyCurrentTime(EnumKeyType.PKEY);
 
                             WriteLine("GETKEYCURRENTTIME--END : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
                             WriteLine("GETKEYVERSION--START : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
@@ -1327,7 +1327,7 @@ namespace Dormenia.Communication
 
                             if (workflowResult)
                             {
-                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
+                                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
 
                                 WriteLine("ExecuteTransferkeyWorkflow(): Create_Locks_step1: calling wcf callback..");
                             }
@@ -1336,7 +1336,7 @@ namespace Dormenia.Communication
 
                             if (workflowResult)
                             {
-                                SetStatus(EnumEncoderStatus.NoKey);
+                                SetStatus(EnumEncoderStatus.Idle);
                                 Thread.Sleep(100);
                                 Logger.Write("Pull out transfer key");
                             }
@@ -1371,14 +1371,14 @@ namespace Dormenia.Communication
                     if (encoderBridge.isSameLastKey())
                     {
                         WriteLine("Error: Same with the last key. Please unplug the transfer key from encoder.");
-                        SetStatus(EnumEncoderStatus.NoKey);
+                        SetStatus(EnumEncoderStatus.Idle);
                         return;
                     }
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, true);
-                    SetStatus(EnumEncoderStatus.Initializing);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, true);
+                    SetStatus(EnumEncoderStatus.Busy);
 
                     WriteLine("GETKEYCURRENTTIME--START : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
-                    GetKeyCurrentTime(EnumKeyType.TransferKey);
+                    GetKeyCurrentTime(EnumKeyType.PKEY);
 
                     WriteLine("GETKEYCURRENTTIME--END : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
                     WriteLine("GETKEYVERSION--START : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
@@ -1490,7 +1490,7 @@ namespace Dormenia.Communication
                             WriteLine(string.Concat("GETFLASHTRANSFERKEYDET start : ", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt")));
                             
                             DeleteKey();
-                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
+                            encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
                             if (!isTKDeleteUpdated)
                             {
                                 wcfService.updateTransferkeyStatus("FLASHTRANSFERKEY", deleteId, "", "Transferkey_Delete", "Deleted");
@@ -1620,8 +1620,8 @@ namespace Dormenia.Communication
 
             try
             {
-                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
-                SetStatus(EnumEncoderStatus.NoKey);
+                encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                SetStatus(EnumEncoderStatus.Idle);
             }
             catch
             {
@@ -1641,8 +1641,8 @@ namespace Dormenia.Communication
                 WriteLine("outputparas 7");
                 if (encoderBridge.ConnectToEncoder())
                 {
-                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.bud_IWS, false);
-                    SetStatus(EnumEncoderStatus.NoKey);
+                    encoderBridge.SetEncoderLedStatus(EnumEncoderLedStatus.Busy, false);
+                    SetStatus(EnumEncoderStatus.Idle);
                     
                 }
             }
@@ -1830,7 +1830,7 @@ namespace Dormenia.Communication
                 WriteLine("InitializeNewKeyWithAccessRights():InitializeUserKey succeed.");
                 // CurrentKeyInfo is switched to the new name and code before SetTimeToKey, which
                 // chooses the date layout and sends using them.
-                encoderBridge.CurrentKeyInfo.Reset(Convert.ToByte(EnumKeyType.UserKey), key.SystemName, key.SystemCode);
+                encoderBridge.CurrentKeyInfo.Reset(Convert.ToByte(EnumKeyType.UKEY), key.SystemName, key.SystemCode);
                 Thread.Sleep(50);
                 if (result)
                 {
@@ -1878,7 +1878,7 @@ namespace Dormenia.Communication
                 result = encoderBridge.SetTimeToUserKey(datetimeData);
                 if (result)
                 {
-                    GetKeyTimeDuration(EnumKeyType.UserKey, dt.ToString("yyyyMMddHHmm"));
+                    GetKeyTimeDuration(EnumKeyType.UKEY, dt.ToString("yyyyMMddHHmm"));
                 }
            
                 
@@ -1894,7 +1894,7 @@ namespace Dormenia.Communication
                 WriteLine("SetTimeToTransferKey end : " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
                 if (result)
                 {
-                    GetKeyTimeDuration(EnumKeyType.TransferKey, dt.ToString("yyyyMMddHHmm"));
+                    GetKeyTimeDuration(EnumKeyType.PKEY, dt.ToString("yyyyMMddHHmm"));
                 }
             }
 
@@ -2150,7 +2150,7 @@ namespace Dormenia.Communication
                 if (result)
                 {
                     dbEnginee.UpdateTransferKeyAfterInitSent(transkeyNew.SystemName);
-                    encoderBridge.CurrentKeyInfo.Reset(Convert.ToByte(EnumKeyType.TransferKey), transkeyNew.SystemName, transkeyNew.SystemCode);
+                    encoderBridge.CurrentKeyInfo.Reset(Convert.ToByte(EnumKeyType.PKEY), transkeyNew.SystemName, transkeyNew.SystemCode);
                     serviceInstance.OperationResult = true;
                 }
             }
@@ -2641,7 +2641,7 @@ namespace Dormenia.Communication
 
             foreach (AccessRight right in key.AccessRightList)
             {
-                if (right.EntityStatus == EnumEntityStatus.PendingDelete || right.EntityStatus == EnumEntityStatus.Invalid)
+                if (right.EntityStatus == EnumEntityStatus.Deleted || right.EntityStatus == EnumEntityStatus.Changed)
                 {
                     ar.Add(right);
                 }
@@ -2662,7 +2662,7 @@ namespace Dormenia.Communication
 
             foreach (AccessRight right in key.AccessRightList)
             {
-                if (right.EntityStatus == EnumEntityStatus.PendingUpdate || right.EntityStatus == EnumEntityStatus.Invalid)
+                if (right.EntityStatus == EnumEntityStatus.Added || right.EntityStatus == EnumEntityStatus.Changed)
                 {
                     ar.Add(right);
                 }
@@ -2716,11 +2716,11 @@ namespace Dormenia.Communication
         private void GetKeyTimeDuration(EnumKeyType keyType, string setTime)
         {
             string getTime = string.Empty;
-            if (keyType == EnumKeyType.UserKey)
+            if (keyType == EnumKeyType.UKEY)
             {
                  encoderBridge.GetKeyCurrentTime(keyType, ref getTime);
             }
-            else if (keyType == EnumKeyType.TransferKey)
+            else if (keyType == EnumKeyType.PKEY)
             {
                  encoderBridge.GetKeyCurrentTime(keyType, ref getTime);
             }
