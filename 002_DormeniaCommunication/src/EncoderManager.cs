@@ -114,7 +114,7 @@ namespace Dormenia.Communication
             catch (Exception ex) { Logger.Write(ex.Message); throw ex; }
         }
 
-        public void UpdateLockAfterNewSendToTransKey(byte[] lockSystemName, int stationID, int programmerID)
+        public void UpdateLockStatusAfterInitilized(byte[] lockSystemName, int stationID, int programmerID)
         {
             string connect = ConfigurationManager.AppSettings["ConnectString"];
             // The flag is set before the database call and is not reset if that call throws. It
@@ -130,10 +130,10 @@ namespace Dormenia.Communication
         }
 
         /// <summary>
-        /// This matches UpdateLockAfterNewSendToTransKey but looks the lock up by id, and it does
+        /// This matches UpdateLockStatusAfterInitilized but looks the lock up by id, and it does
         /// not set Login.isLockInit.
         /// </summary>
-        public void UpdateLockAfterNewSendToTransKeyByLockId(int LockId, int stationID, int programmerID)
+        public void UpdateLockStatusAfterInitilizedById(int LockId, int stationID, int programmerID)
         {
             string connect = ConfigurationManager.AppSettings["ConnectString"];
             try
@@ -482,7 +482,7 @@ namespace Dormenia.Communication
             return dict;
         }
 
-        public DateTime GetUTCDateTimeInServer()
+        public DateTime GetUTCDateInServer()
         {
             // The local UTC time serves only as an initial value. On success it is replaced by the
             // server's time, and on failure the exception is rethrown, so the local clock is never
@@ -554,7 +554,7 @@ namespace Dormenia.Communication
             catch (Exception ex) { Logger.Write(ex.Message); throw ex; }
         }
 
-        public void UpdateLoginTran(int UserId,Boolean isLogin,Boolean start)
+        public void UpdateLoginStatus(int UserId,Boolean isLogin,Boolean start)
         {
 
             string connect = ConfigurationManager.AppSettings["ConnectString"];

@@ -278,7 +278,7 @@ namespace Dormenia.Communication
         public static byte[] AESEncrypt(byte[] source, byte[] AESKey16)
         {
             byte[] destination = null;
-            Aes aes = new Aes(Aes.KeySize.AES128, AESKey16);
+            Aes aes = new Aes(Aes.KeySize.Aes128, AESKey16);
             aes.CipherBlock(source, out destination);
             return destination;
         }
@@ -287,7 +287,7 @@ namespace Dormenia.Communication
         public static byte[] AESDecrypt(byte[] source, byte[] AESKey16)
         {
             byte[] destination = null;
-            Aes aes = new Aes(Aes.KeySize.AES128, AESKey16);
+            Aes aes = new Aes(Aes.KeySize.Aes128, AESKey16);
             aes.InvCipherBlock(source, out destination);
             return destination;
         }

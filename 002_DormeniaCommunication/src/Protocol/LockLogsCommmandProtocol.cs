@@ -6,7 +6,7 @@ using Dormenia.Common.Enums;
 namespace Dormenia.Communication.Protocol
 {
     /// <summary>
-    /// One 10-byte lock log entry, laid out the same way as UserKeyLogStructure.
+    /// One 10-byte lock log entry: 4-byte time, 5-byte key name and an access right.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 10)]
     public struct LockLogStructure

@@ -6,16 +6,18 @@ using Dormenia.Common.Enums;
 namespace Dormenia.Communication.Protocol
 {
     /// <summary>
-    /// One 10-byte user key log entry: 4-byte time, 5-byte key name and an access right.
+    /// One 9-byte user key log entry: 4-byte time, 3-byte lock or lock group id, the access result
+    /// and a counter.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 10)]
+    [StructLayout(LayoutKind.Sequential, Pack = 1, Size = 9)]
     public struct UserKeyLogStructure
     {
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
         public byte[] DateTime;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 5)]
-        public byte[] KeySysName;
-        public EnumLockAccessRight AccessRight;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+        public byte[] Lock_LockGroup_ID;
+        public EnumKeyAccessRight AccessResult;
+        public byte Counter;
     }
 
     /// <summary>
