@@ -574,7 +574,7 @@ namespace GarvaRix
                         alParamSet = generateparameterstring(parame, "execreader");
                         if (alParamSet != null)
                         {
-                            if (alParamSet.Count > 0)
+                            if (alParamSet.Count > 0 || parame.Contains("@errorIndex"))
                             {
                                 EvmeRen.Class.ExceptionLogging.SendErrorToText("parameter count - " + alParamSet.Count.ToString());
                                 EvmeRen.Class.ExceptionLogging.SendErrorToText("generate parameter end");
