@@ -65,7 +65,10 @@ namespace usbGenericHidCommunications
         public void detachUsbDevice()
         {
             deviceAttached = false;
-            encoder.Reset();
+            lock (reportLock)
+            {
+                encoder.Reset();
+            }
             if (usbEvent != null)
                 usbEvent(this, EventArgs.Empty);
         }
