@@ -73,7 +73,7 @@ namespace Dormenia.Communication
         private ServiceHost mineRia = null;
         private MineRia.MineRia serviceInstance = null;
         CommandDBEnginee dbEnginee;
-        usbGenericHidCommunications.usbReferenceDevice usbDevice;
+        usbReferenceDevice usbDevice;
         private bool bExiting;
         public bool OnExiting
         {
@@ -85,7 +85,7 @@ namespace Dormenia.Communication
         /// constructor for initializing the member variables of the class.
         /// </summary>
         /// <param name="theUsbDevice">The USB device of the encoder.</param>
-        public EncoderEngine(usbGenericHidCommunications.usbReferenceDevice theUsbDevice)
+        public EncoderEngine(usbReferenceDevice theUsbDevice)
         {
             OnExiting = false;
             this.usbDevice = theUsbDevice;
