@@ -7,6 +7,7 @@
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/run/db"
+PATH="$PATH:/usr/sbin"
 SOCK="$RUN/mariadb.sock"
 PORT=14330
 case "$1" in
