@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
@@ -27,6 +28,28 @@ namespace BackEnd.Tests
             Assert.Equal(EnumScheduleType.Weekly, FunctionFactory.StringToEnum<EnumScheduleType>("weekly"));
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", FunctionFactory.GetMD5_32("abc", "utf-8"));
             Assert.Equal("0A FF ", FunctionFactory.ToHexString(new byte[] { 0x0A, 0xFF }));
+        }
+
+        [Fact]
+        public void LoggerWritesBusinessExceptionWithDatabaseErrorText()
+        {
+            int errorId;
+            string message = "duplicate key " + Guid.NewGuid();
+            using (var conn = new SqlConnection(Hosts.ConnectString))
+            {
+                conn.Open();
+                var cmd = new SqlCommand("INSERT INTO DBErrorLog (ErrorNumber, ErrorProcedure, ErrorMessage) VALUES (@number, @procedure, @message); SELECT LAST_INSERT_ID()", conn);
+                cmd.Parameters.AddWithValue("@number", 2627);
+                cmd.Parameters.AddWithValue("@procedure", "usp_test");
+                cmd.Parameters.AddWithValue("@message", message);
+                errorId = Convert.ToInt32(cmd.ExecuteScalar());
+            }
+
+            var bex = new BusinessException(1046, "get departments failed", new InvalidOperationException("inner"), errorId);
+            Logger.Write(bex);
+
+            string log = File.ReadAllText(Logger.GetLogFileName());
+            Assert.Contains("ErrorProcedure:usp_test" + Environment.NewLine + "ErrorMessage:" + message, log);
         }
 
         [Fact]
