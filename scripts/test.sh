@@ -6,7 +6,8 @@ ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 cd "$ROOT"
 export MONO_IOMAP=all
 dotnet build BackEnd.sln
-trap '"$ROOT/scripts/garvarix.sh" stop; "$ROOT/scripts/db.sh" stop' EXIT
+trap '"$ROOT/scripts/mineria.sh" stop; "$ROOT/scripts/garvarix.sh" stop; "$ROOT/scripts/db.sh" stop' EXIT
 scripts/db.sh start
 scripts/garvarix.sh start
+scripts/mineria.sh start
 dotnet test BackEnd.sln --no-build

@@ -5,6 +5,11 @@ namespace BackEnd.Tests
     {
         public const string GarvaRixBase = "http://127.0.0.1:8085";
         public const int SmtpPort = 2525;
+        public const string MineRia = "net.tcp://127.0.0.1:8701/MineRia";
+        public const string MineRiaControl = "net.tcp://127.0.0.1:8702/AcsysconnectControlService";
+        /// <summary>The stand-in encoder's key slot as scripts/mineria.sh sets it (run/mineria).</summary>
+        public static readonly string EncoderKeyFile = System.IO.Path.GetFullPath(System.IO.Path.Combine(
+            System.AppDomain.CurrentDomain.BaseDirectory, "../../../../run/mineria/encoder-key.xml"));
         public const string ConnectString = "Data Source=127.0.0.1,14330;Initial Catalog=dormenia_db;User ID=sa;Password=dormenia";
     }
 }
