@@ -44,5 +44,31 @@ namespace BackEnd.Tests
             // a call whose only parameter is @errorIndex
             Assert.Equal("English", cm.GetLangOnLogin(""));
         }
+
+        // Departments on the direct path: insert, read, modify, the tree look-ups, delete.
+        [Fact]
+        public void DepartmentsDirect()
+        {
+            var cm = new CommandsManager();
+            string cs = Hosts.ConnectString, tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            cm.InsertNewDepart(cs, new Department { NameLang1 = "HQ" + tag, NameLang2 = "HQ2", DescLang1 = "d1", DirectionName = "North", SMS_IP = "127.0.0.1" });
+            Department root = cm.GetAllDepartments(cs, 1, "s").Single(d => d.NameLang1 == "HQ" + tag);
+            Assert.Equal("North", root.DirectionName);
+            cm.InsertNewDepart(cs, new Department { ParentID = root.ID, NameLang1 = "Sales" + tag, NameLang2 = "S2" });
+            Department child = cm.GetChildByDepartmentID(cs, root.ID).Single();
+            Assert.Equal(2, child.DepartmentLevel);
+            Assert.Equal("HQ" + tag, child.ParentNameLang1);
+
+            child.NameLang1 = "Ops" + tag;
+            cm.ModifyDepartment(cs, child, 1, "s");
+            Assert.Equal("Ops" + tag, cm.GetDepartmentDetail(cs, 1, "s", child.ID).NameLang1);
+            Assert.Equal(1, cm.CheckDepartmentNameIsExist(cs, 1, "s", "Ops" + tag, "", 0, root.ID));
+            Assert.Equal(new[] { child.ID, root.ID }, cm.GetParentDeptsByChildDeptID(cs, child.ID, true).Select(d => d.ID).OrderByDescending(i => i));
+            Assert.Equal(root.ID, cm.GetParentDeptsByChildDeptID(cs, child.ID, false).Single().ID);
+
+            cm.DeleteDepartment(cs, new Department { ID = child.ID });
+            cm.DeleteDepartment(cs, new Department { ID = root.ID });
+            Assert.DoesNotContain(cm.GetAllDepartments(cs, 1, "s"), d => d.ID == root.ID || d.ID == child.ID);
+        }
     }
 }

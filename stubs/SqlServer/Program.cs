@@ -143,6 +143,7 @@ namespace SqlServerStandIn
                     foreach (var p in pars.Skip(2))
                         cmd.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
                     rows = Results(cmd, w, TdsWriter.DoneInProc);
+                    w.ReturnStatus(status);
                 }
                 else
                 {
