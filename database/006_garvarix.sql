@@ -72,7 +72,7 @@ DELIMITER //
 -- Parameter names match the columns they fill, so every column below is named with its table alias.
 CREATE PROCEDURE ACSYSXSERVICE_KEY_INSUPDLOAD(
     IN transferkeyid INT, IN transferkeyname VARCHAR(100), IN systemname VARBINARY(16), IN systemcode VARBINARY(16),
-    IN systempassword VARCHAR(50), IN userid INT, IN systemip VARCHAR(50), IN processtype VARCHAR(50),
+    IN systempassword VARCHAR(50), IN userid INT, IN systemip VARCHAR(4000), IN processtype VARCHAR(50),
     IN hardwaretype VARCHAR(50), IN hardwarestatus VARCHAR(50), IN transferkeyOperationStatus VARCHAR(50),
     IN BulkKeyID VARCHAR(4000), IN Mode VARCHAR(50), IN Username VARCHAR(100), OUT Retval VARCHAR(100))
 BEGIN
@@ -116,9 +116,11 @@ BEGIN
                         WHEN 'GETBULKKEYVALUESBYID' THEN FIND_IN_SET(t.id, BulkKeyID) AND t.userId = systemip
                         ELSE t.userId = systemip END
         ORDER BY t.id;
+    -- 008 puts column 4 into the lock's group system name (3 bytes on the key) and column 5 into its
+    -- group system code.
     ELSEIF Mode IN ('GETCONNECTLOCKVALUES', 'GETFLASHLOCKDET') THEN
-        SELECT l.id, l.systemName, l.systemCode, l.lockGroupId, g.systemCode AS lockGroupSystemCode,
-               g.systemName AS lockGroupSystemName
+        SELECT l.id, l.systemName, l.systemCode, l.lockGroupId, g.systemName AS lockGroupSystemName,
+               g.systemCode AS lockGroupSystemCode
         FROM locks l LEFT JOIN lockgroups g ON g.id = l.lockGroupId
         WHERE l.userId = systemip AND l.processType = processtype AND l.operationStatus IN ('Pending', 'init_start')
         ORDER BY l.id;
@@ -130,15 +132,16 @@ BEGIN
         UPDATE `keys` k SET k.operationStatus = transferkeyOperationStatus
         WHERE k.id = transferkeyid AND k.processType = processtype;
         SELECT ROW_COUNT();
-    -- The lock modes get the user id in @transferkeyid: the user's locks waiting for Lock_Init move on
-    -- to the given process, then take the given status.
+    -- The lock modes get the user id in @transferkeyid and the ids of the locks read (comma-separated)
+    -- in @systemip: those of the user's locks waiting for Lock_Init move on to the given process, then
+    -- take the given status.
     ELSEIF Mode = 'UPDATELOCKPROCESSTYPE' THEN
         UPDATE locks l SET l.processType = processtype
-        WHERE l.userId = transferkeyid AND l.processType = 'Lock_Init' AND l.operationStatus IN ('Pending', 'init_start');
+        WHERE l.userId = transferkeyid AND FIND_IN_SET(l.id, systemip) AND l.processType = 'Lock_Init' AND l.operationStatus IN ('Pending', 'init_start');
         SELECT ROW_COUNT();
     ELSEIF Mode = 'UPDATELOCKSTATUS' THEN
         UPDATE locks l SET l.operationStatus = transferkeyOperationStatus
-        WHERE l.userId = transferkeyid AND l.processType = processtype AND l.operationStatus IN ('Pending', 'init_start');
+        WHERE l.userId = transferkeyid AND FIND_IN_SET(l.id, systemip) AND l.processType = processtype AND l.operationStatus IN ('Pending', 'init_start');
         SELECT ROW_COUNT();
     -- RevertLockInitializeStatus: the lock (id, system name, user) goes back to waiting for Lock_Init.
     ELSEIF Mode = 'REVERTLOCKINITIALIZESTATUS' THEN

@@ -17,6 +17,7 @@ namespace BackEnd.Tests
     /// (stubs/usbGenericHidCommunications); a key is presented by writing the key file (README). The
     /// database side goes through GarvaRix.
     /// </summary>
+    [Collection("simulated encoder")]
     public class EncoderTests : IDisposable
     {
         static readonly int User = new Random().Next(1000, 100000) * 100 + 7;

@@ -115,15 +115,15 @@ namespace BackEnd.Tests
             Insert("insert into locks (id, systemName, systemCode, lockGroupId, userId, processType, operationStatus) " +
                    "values (@p0, @p1, @p2, @p3, @p4, 'Lock_Init', 'Pending')", lockId, name, new byte[] { 6 }, group, user);
 
-            // 0 lock id, 1 system name, 2 system code, 4 group system code, 5 group system name.
+            // 0 lock id, 1 system name, 2 system code, 4 group system name, 5 group system code.
             var row = service.GetTransferkeyValues("GETCONNECTLOCKVALUES", "Lock_Init", user.ToString(), null).Rows[0];
             Assert.Equal(lockId, Convert.ToInt32(row[0]));
-            Assert.Equal(new byte[] { 0x62 }, (byte[])row[4]);
-            Assert.Equal(new byte[] { 0x61 }, (byte[])row[5]);
+            Assert.Equal(new byte[] { 0x61 }, (byte[])row[4]);
+            Assert.Equal(new byte[] { 0x62 }, (byte[])row[5]);
 
             // As 008 sends them: the user id as the key id, the lock list, the new process and status.
-            Assert.Equal("1", service.updateTransferkeyStatus("UPDATELOCKPROCESSTYPE", user, ",", "Lock_InitPending", ""));
-            Assert.Equal("1", service.updateTransferkeyStatus("UPDATELOCKSTATUS", user, ",", "Lock_InitPending", "init_start"));
+            Assert.Equal("1", service.updateTransferkeyStatus("UPDATELOCKPROCESSTYPE", user, lockId.ToString(), "Lock_InitPending", ""));
+            Assert.Equal("1", service.updateTransferkeyStatus("UPDATELOCKSTATUS", user, lockId.ToString(), "Lock_InitPending", "init_start"));
             Assert.Empty(service.GetTransferkeyValues("GETCONNECTLOCKVALUES", "Lock_Init", user.ToString(), null).Rows);
 
             Assert.Equal("1", service.RevertLockInitializeStatus("REVERTLOCKINITIALIZESTATUS", lockId, name, user));

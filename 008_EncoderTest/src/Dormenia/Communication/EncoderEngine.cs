@@ -1192,15 +1192,13 @@ namespace Dormenia.Communication
                         output.LockGroupSystemCode = (byte[])lockGroupsysname;
                         output.LockGroupSystemName = (byte[])lockGroupSyscode;
                         locklists.Add(output);
-                        // set ends up holding only the last lock id plus a comma, for example
-                        // "17,".
-                        set = Convert.ToString(output.Lockid) + ',';
+                        set += Convert.ToString(output.Lockid) + ',';
                         output = new LockNew();
                     }
                     if (!string.IsNullOrEmpty(set) && !isTKUpdateLockInit)
                     {
-                        // For set "17," this keeps only the last character, ",".
-                        set = set.Substring(set.Length - 1);
+                        // The trailing comma is dropped, for example "17,18," gives "17,18".
+                        set = set.Substring(0, set.Length - 1);
 
                         wcfService.updateTransferkeyStatus("UPDATELOCKPROCESSTYPE", userID, set, "Lock_InitPending", "");
                         wcfService.updateTransferkeyStatus("UPDATELOCKSTATUS", userID, set, "Lock_InitPending", "init_start"); 
