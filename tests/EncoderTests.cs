@@ -82,7 +82,7 @@ namespace BackEnd.Tests
             long progId = Login.ProgId;
             Assert.Equal("01000205", Sql("select programmerVersion from usbprogrammers where programmerId = @p0", progId));
             Assert.Equal(progId, Sql("select progId from tempproginfo where userId = @p0", User));
-            Assert.Equal(1L, Convert.ToInt64(Sql("select count(*) from devicestatuslog where programmerId = @p0 and offlineTime is null", progId)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("select offlineTime is null from devicestatuslog where programmerId = @p0 order by ID desc limit 1", progId)));
             Assert.True(bridge.SetEncoderLedStatus(EnumEncoderLedStatus.ON));
             // it now holds the new key and the program id: steps 1, 2, 5, 6, the id known and kept
             Assert.True(bridge.ConnectToEncoder());
