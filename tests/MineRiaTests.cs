@@ -1,8 +1,10 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
 using Dormenia.Common.Entities;
+using Dormenia.Common.Enums;
 using MineRia;
 using Xunit;
 
@@ -14,44 +16,99 @@ namespace BackEnd.Tests
     /// </summary>
     public class MineRiaTests
     {
+        static readonly Random Random = new Random();
+        static readonly byte[] Code = { 0xC0, 0xDE, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0x07 };
+
         class Callback : IOperationCallback, IAcsysconnectAgentCallback
         {
             public void OnCallbackReturn(CreateLocksResult createLocksResult) { }
             public void OnCallbackReturn(string message) { }
         }
 
-        static T Client<T>(string address)
+        /// <summary>
+        /// Calls the service through a channel of its own and closes it again, so no session is left
+        /// open on the service.
+        /// </summary>
+        static R Call<T, R>(string address, Func<T, R> call)
         {
-            var binding = new NetTcpBinding(SecurityMode.None);
-            return new DuplexChannelFactory<T>(new InstanceContext(new Callback()), binding, new EndpointAddress(address)).CreateChannel();
+            var factory = new DuplexChannelFactory<T>(new InstanceContext(new Callback()), new NetTcpBinding(SecurityMode.None), new EndpointAddress(address));
+            try
+            {
+                return call(factory.CreateChannel());
+            }
+            finally
+            {
+                factory.Abort();
+            }
         }
 
         /// <summary>Asks until the engine has handshaken with the key in the slot, or 30 s pass.</summary>
-        static KeyInformation KeyInfoWhen(IMineRia mineRia, Func<KeyInformation, bool> seen)
+        static KeyInformation KeyInfoWhen(Func<KeyInformation, bool> seen)
         {
-            KeyInformation info = mineRia.QueryKeyInfo();
+            KeyInformation info = Call<IMineRia, KeyInformation>(Hosts.MineRia, m => m.QueryKeyInfo());
             for (int i = 0; i < 60 && !seen(info); i++)
             {
                 Thread.Sleep(500);
-                info = mineRia.QueryKeyInfo();
+                info = Call<IMineRia, KeyInformation>(Hosts.MineRia, m => m.QueryKeyInfo());
             }
             return info;
+        }
+
+        /// <summary>
+        /// Rows through the SQL Server stand-in, values as parameters @p0, @p1, ...; Enlist=false, as
+        /// Mono leaves an ambient transaction on a thread that opened a duplex channel.
+        /// </summary>
+        static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(Hosts.ConnectString + ";Enlist=false"))
+            {
+                var command = new SqlCommand(sql, connection);
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>A system name of 5 bytes no other test run uses.</summary>
+        static byte[] NewName(byte kind)
+        {
+            var name = new byte[5];
+            Random.NextBytes(name);
+            name[0] = kind;
+            return name;
+        }
+
+        /// <summary>Asks the database until it gives the value wanted, or 30 s pass.</summary>
+        static object SqlWhen(object wanted, string sql, params object[] values)
+        {
+            object value = Sql(sql, values);
+            for (int i = 0; i < 60 && !Equals(value, wanted); i++)
+            {
+                Thread.Sleep(500);
+                value = Sql(sql, values);
+            }
+            return value;
+        }
+
+        static string SlotText()
+        {
+            return File.ReadAllText(Hosts.EncoderKeyFile);
         }
 
         [Fact]
         public void QueryStatusAnswersReady()
         {
-            Assert.True(Client<IMineRia>(Hosts.MineRia).QueryStatus());
+            Assert.True(Call<IMineRia, bool>(Hosts.MineRia, m => m.QueryStatus()));
         }
 
         [Fact]
         public void QueryKeyInfoShowsThePresentedKey()
         {
-            var mineRia = Client<IMineRia>(Hosts.MineRia);
             File.WriteAllText(Hosts.EncoderKeyFile, "blank");
             try
             {
-                Assert.True(KeyInfoWhen(mineRia, k => k.IsBlankKey).IsBlankKey);
+                Assert.True(KeyInfoWhen(k => k.IsBlankKey).IsBlankKey);
             }
             finally
             {
@@ -62,10 +119,62 @@ namespace BackEnd.Tests
         [Fact]
         public void ControlServiceOperationsAnswerTrue()
         {
-            var control = Client<IAcsysconnectControlService>(Hosts.MineRiaControl);
-            Assert.True(control.Start() && control.Stop() && control.Pause() && control.Resume());
-            Assert.True(control.ReattachEncoder() && control.DetachEncoder() && control.FindAndAttachEncoder());
-            control.GetDisplayMessage();
+            Assert.True(Call<IAcsysconnectControlService, bool>(Hosts.MineRiaControl, control =>
+            {
+                control.GetDisplayMessage();
+                return control.Start() && control.Stop() && control.Pause() && control.Resume()
+                    && control.ReattachEncoder() && control.DetachEncoder() && control.FindAndAttachEncoder();
+            }));
+        }
+
+        [Fact]
+        public void CreateUserKeyWritesTheKeyWithItsRights()
+        {
+            byte[] name = NewName(0x0A);
+            int keyId = Convert.ToInt32(Sql("insert into `keys` (name, systemName, systemCode, operationStatus) values ('k', @p0, @p1, 'Pending'); select last_insert_id()", name, Code));
+            var key = new UserKey { SystemName = name, SystemCode = Code };
+            foreach (var type in new[] { EnumScheduleType.Temporary, EnumScheduleType.Permanent, EnumScheduleType.Weekly })
+            {
+                var right = new AccessRight { LockID = 1, LockSystemName = new byte[] { 0x0C, 0x00, (byte)type }, LockSystemCode = Code, ScheduleType = type, EntityStatus = EnumEntityStatus.Added, StartDate = "2024-03-01 08:00", EndDate = "0" };
+                right.ID = Convert.ToInt32(Sql("insert into accessrights (keyId, lockId, scheduleType, startDateTime) values (@p0, 1, @p1, '2024-03-01 08:00'); select last_insert_id()", keyId, type.ToString()));
+                right.DailySlots.Everyday.Add(new Slot { StartTime = "08:00", EndTime = "17:00" });
+                key.AccessRightList.Add(right);
+            }
+            File.WriteAllText(Hosts.EncoderKeyFile, "blank");
+            try
+            {
+                Assert.Equal(EnumCreateUserKeyResult.Succeed, Call<IMineRia, EnumCreateUserKeyResult>(Hosts.MineRia, m => m.CreateUserKey(key)));
+                string slot = SlotText();
+                Assert.Contains("Kind=\"UserKey\"", slot);
+                Assert.Contains("Type=\"Temporary\"", slot);
+                Assert.Contains("Type=\"Permanent\"", slot);
+                Assert.Contains("Type=\"Weekly\"", slot);
+                Assert.Equal("init_Completed", Sql("select operationStatus from `keys` where id = @p0", keyId));
+                Assert.Equal(3L, Convert.ToInt64(Sql("select count(*) from accessrights where keyId = @p0 and onKey = 1", keyId)));
+                Assert.Equal("UK 1.02", SqlWhen("UK 1.02", "select firmwareVersion from `keys` where id = @p0", keyId));
+            }
+            finally
+            {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
+        }
+
+        [Fact]
+        public void CreateTranskeyInitializesTheTransferKey()
+        {
+            byte[] name = NewName(0x0B);
+            int keyId = Convert.ToInt32(Sql("insert into transkeys (name, systemName, systemCode, operationStatus) values ('t', @p0, @p1, 'Pending'); select last_insert_id()", name, Code));
+            File.WriteAllText(Hosts.EncoderKeyFile, "blank transfer");
+            try
+            {
+                Assert.True(Call<IMineRia, bool>(Hosts.MineRia, m => m.CreateTranskey(new TransKey { SystemName = name, SystemCode = Code })));
+                Assert.Contains("Kind=\"TransferKey\"", SlotText());
+                Assert.Equal("TK 1.04", SqlWhen("TK 1.04", "select firmwareVersion from transkeys where id = @p0", keyId));
+            }
+            finally
+            {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
         }
     }
 }
