@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using Dormenia.Common.Entities;
@@ -91,6 +92,23 @@ namespace BackEnd.Tests
             return value;
         }
 
+        static string Hex(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace("-", "");
+        }
+
+        /// <summary>An initialized key of this system in the slot (client 0's system password).</summary>
+        static void Present(string kind, byte[] name, string content)
+        {
+            File.WriteAllText(Hosts.EncoderKeyFile, string.Format("<Key Kind=\"{0}\" Hardware=\"{0}\" SysName=\"{1}\" SysCode=\"{2}\" SysPassword=\"4D696E65526961205379734B65793037\">{3}</Key>",
+                kind, Hex(name), Hex(Code), content));
+        }
+
+        static int Insert(string sql, params object[] values)
+        {
+            return Convert.ToInt32(Sql(sql + "; select last_insert_id()", values));
+        }
+
         static string SlotText()
         {
             return File.ReadAllText(Hosts.EncoderKeyFile);
@@ -170,6 +188,68 @@ namespace BackEnd.Tests
                 Assert.True(Call<IMineRia, bool>(Hosts.MineRia, m => m.CreateTranskey(new TransKey { SystemName = name, SystemCode = Code })));
                 Assert.Contains("Kind=\"TransferKey\"", SlotText());
                 Assert.Equal("TK 1.04", SqlWhen("TK 1.04", "select firmwareVersion from transkeys where id = @p0", keyId));
+            }
+            finally
+            {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
+        }
+
+        [Fact]
+        public void PresentedUserKeyGetsItsRightsChangedAndGivesItsLogs()
+        {
+            byte[] name = NewName(0x0A), added = NewName(0x0C), deleted = NewName(0x0C), renewed = NewName(0x0C);
+            int keyId = Insert("insert into `keys` (name, systemName, systemCode) values ('k', @p0, @p1)", name, Code);
+            int[] rights = new int[3];
+            int i = 0;
+            foreach (byte[] lockName in new[] { added, deleted, renewed })
+            {
+                int lockId = Insert("insert into locks (name, systemName, systemCode) values ('l', @p0, @p1)", lockName.Take(3).ToArray(), Code);
+                rights[i++] = Insert("insert into accessrights (keyId, lockId, scheduleType, startDateTime, statusId, onKey) values (@p0, @p1, 'permenent', '2024-03-01', @p2, @p3)",
+                    keyId, lockId, i == 2 ? 2 : 1, i == 3 ? 1 : 0);
+            }
+            Sql("update accessrights set scheduleType = 'temporary', renewableType = 'Daily', numberInterval = 1, renewTime = '00:00' where id = @p0", rights[2]);
+            Present("UserKey", name, string.Format("<Right Type=\"Permanent\" Lock=\"{0}\" Code=\"{1}\" Dst=\"0\" /><Log Time=\"2024-03-15 09:30\" Lock=\"0C0001\" Result=\"0\" Counter=\"5\" />",
+                Hex(deleted.Take(3).ToArray()), Hex(Code)));
+            try
+            {
+                Assert.Equal(1L, SqlWhen(1L, "select count(*) from accessrights where id = @p0 and renewedUntil is not null", rights[2]));
+                Assert.Equal(2L, Convert.ToInt64(Sql("select count(*) from accessrights where id in (@p0, @p1) and onKey = 1", rights[0], rights[1])));
+                Assert.Equal("0C0001", Sql("select lockSystemName from userkeylogs where keySystemName = @p0", name));
+                string slot = SlotText();
+                Assert.Contains("Lock=\"" + Hex(added.Take(3).ToArray()) + "\"", slot);
+                Assert.DoesNotContain("Lock=\"" + Hex(deleted.Take(3).ToArray()) + "\"", slot);
+                Assert.Contains("Type=\"Temporary\" Lock=\"" + Hex(renewed.Take(3).ToArray()) + "\"", slot);
+                Assert.DoesNotContain("<Log ", slot);
+            }
+            finally
+            {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
+        }
+
+        [Fact]
+        public void PresentedTransferKeyTakesDeletedLocksAndBlacklistAndGivesItsLogs()
+        {
+            byte[] name = NewName(0x0B), deleted = NewName(0x0C), barred = NewName(0x0C), user = NewName(0x0A);
+            Insert("insert into transkeys (name, systemName, systemCode) values ('t', @p0, @p1)", name, Code);
+            int groupId = Insert("insert into lockgroups (name, systemName, systemCode) values ('g', @p0, @p1)", NewName(0x0D).Take(3).ToArray(), Code);
+            int deletedId = Insert("insert into locks (name, systemName, systemCode, lockGroupId, processType, operationStatus) values ('d', @p0, @p1, @p2, 'Lock_Delete', 'Pending')",
+                deleted.Take(3).ToArray(), Code, groupId);
+            int barredId = Insert("insert into locks (name, systemName, systemCode, lockGroupId) values ('b', @p0, @p1, @p2)", barred.Take(3).ToArray(), Code, groupId);
+            int userId = Insert("insert into `keys` (name, systemName, systemCode) values ('u', @p0, @p1)", user, Code);
+            Sql("insert into blacklists (keyId, lockId) values (@p0, @p1)", userId, barredId);
+            Present("TransferKey", name, "<LockLogs Lock=\"0C0001\"><Log Time=\"2024-03-15 09:30\" Key=\"" + Hex(user) + "\" Result=\"0\" /></LockLogs>"
+                + "<Event Type=\"2\" Time=\"2024-03-15 09:31\" Lock=\"0C0001\" />");
+            try
+            {
+                Assert.Equal(1L, SqlWhen(1L, "select count(*) from blacklists where keyId = @p0 and sent = 1 and transKeySystemName = @p1", userId, name));
+                Assert.Equal("Deleted", Sql("select operationStatus from locks where id = @p0", deletedId));
+                Assert.Equal(Hex(user), Sql("select userKeySystemName from transkeylogs where transKeySystemName = @p0", name));
+                Assert.Equal("0C0001", Sql("select lockSystemName from transkeyevents where transKeySystemName = @p0", name));
+                string slot = SlotText();
+                Assert.Contains("<DeleteLock Name=\"" + Hex(deleted.Take(3).ToArray()) + "\"", slot);
+                Assert.Contains("<BlackList Lock=\"" + Hex(barred.Take(3).ToArray()) + "\"", slot);
             }
             finally
             {

@@ -594,22 +594,22 @@ namespace Dormenia.DataAccess
             try
             {
                 List<SqlParameter> paramList = new List<SqlParameter>();
-                SqlParameter spReturn = new SqlParameter();
+                // Named @errorIndex, the return value GarvaRix sends back (as IsPendingRenewableKey).
+                SqlParameter spReturn = CreateErrorParameter();
                 spReturn.Value = -1;
                 spReturn.Direction = ParameterDirection.ReturnValue;
                 paramList.Add(new SqlParameter("@keyType", keyType));
                 paramList.Add(new SqlParameter("@keySysName", keySysName));
                 paramList.Add(spReturn);
-                // updateExecuteCommand returns a value that replaces spReturn.Value, and the test
-                // below compares that value, not the procedure's return parameter. If the value is
-                // not an int, the cast throws and the exception becomes error 1085.
+                // updateExecuteCommand returns the procedure's return value as text, which replaces
+                // spReturn.Value.
                 spReturn.Value = DBHelper.updateExecuteCommand(connectString, "DormeniaX_IsPendingDeleteKey",
                     CommandType.StoredProcedure, paramList);
                 // This is a reference comparison between object and string, not a string
                 // comparison. It matches only when updateExecuteCommand returns that same interned
                 // "err" instance.
                 if (spReturn.Value != "err")
-                    boolRes = (int)spReturn.Value == 1;
+                    boolRes = spReturn.Value.ToString() == "1";
             }
             catch (BusinessException ex)
             {
