@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Dormenia.Common.Entities;
 using Dormenia.Common.Enums;
 using MineRia;
@@ -250,6 +251,32 @@ namespace BackEnd.Tests
                 string slot = SlotText();
                 Assert.Contains("<DeleteLock Name=\"" + Hex(deleted.Take(3).ToArray()) + "\"", slot);
                 Assert.Contains("<BlackList Lock=\"" + Hex(barred.Take(3).ToArray()) + "\"", slot);
+            }
+            finally
+            {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
+        }
+
+        /// <summary>
+        /// UpdateUserKey waits for the key; the encoder answers it when the key is presented and its
+        /// rights changed in the database have been written.
+        /// </summary>
+        [Fact]
+        public void UpdateUserKeyAnswersWhenThePresentedKeyHasItsNewRights()
+        {
+            byte[] name = NewName(0x0A), added = NewName(0x0C);
+            int keyId = Insert("insert into `keys` (name, systemName, systemCode) values ('k', @p0, @p1)", name, Code);
+            int lockId = Insert("insert into locks (name, systemName, systemCode) values ('l', @p0, @p1)", added.Take(3).ToArray(), Code);
+            int rightId = Insert("insert into accessrights (keyId, lockId, scheduleType, startDateTime) values (@p0, @p1, 'permenent', '2024-03-01')", keyId, lockId);
+            var update = Task.Run(() => Call<IMineRia, bool>(Hosts.MineRia, m => m.UpdateUserKey(new UserKey { SystemName = name, SystemCode = Code })));
+            Thread.Sleep(2000);
+            Present("UserKey", name, "");
+            try
+            {
+                Assert.True(update.Result);
+                Assert.Equal(1, Convert.ToInt32(Sql("select onKey from accessrights where id = @p0", rightId)));
+                Assert.Contains("Lock=\"" + Hex(added.Take(3).ToArray()) + "\"", SlotText());
             }
             finally
             {

@@ -616,6 +616,14 @@ namespace Dormenia.Communication
                             tGetRenewable = DateTime.Now;
                         }
                     }
+                    // An UpdateUserKey call waiting for this key is answered once the key's updated
+                    // rights have been handled.
+                    if (serviceInstance.Operation == MineRia.MineRia.OperationType.UpdateKey && serviceInstance.Key != null &&
+                        ProtocolHelper.IsByteArrayEqual(serviceInstance.Key.SystemName, encoderBridge.CurrentKeyInfo.KeySysName))
+                    {
+                        serviceInstance.OperationResult = bFlag;
+                        serviceInstance.EventProcessUpdateUserkey.Set();
+                    }
                 }
 
                 if (bFlag)
