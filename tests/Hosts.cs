@@ -10,6 +10,10 @@ namespace BackEnd.Tests
         /// <summary>The stand-in encoder's key slot as scripts/mineria.sh sets it (run/mineria).</summary>
         public static readonly string EncoderKeyFile = System.IO.Path.GetFullPath(System.IO.Path.Combine(
             System.AppDomain.CurrentDomain.BaseDirectory, "../../../../run/mineria/encoder-key.xml"));
-        public const string ConnectString = "Data Source=127.0.0.1,14330;Initial Catalog=dormenia_db;User ID=sa;Password=dormenia";
+        /// <summary>
+        /// Enlist=false: Mono leaves an ambient transaction on a thread that opened a service host or
+        /// a duplex channel, and a test's rows written inside it would stay uncommitted and locked.
+        /// </summary>
+        public const string ConnectString = "Data Source=127.0.0.1,14330;Initial Catalog=dormenia_db;User ID=sa;Password=dormenia;Enlist=false";
     }
 }

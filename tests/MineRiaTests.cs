@@ -56,13 +56,10 @@ namespace BackEnd.Tests
             return info;
         }
 
-        /// <summary>
-        /// Rows through the SQL Server stand-in, values as parameters @p0, @p1, ...; Enlist=false, as
-        /// Mono leaves an ambient transaction on a thread that opened a duplex channel.
-        /// </summary>
+        /// <summary>Rows through the SQL Server stand-in, values as parameters @p0, @p1, ...</summary>
         static object Sql(string sql, params object[] values)
         {
-            using (var connection = new SqlConnection(Hosts.ConnectString + ";Enlist=false"))
+            using (var connection = new SqlConnection(Hosts.ConnectString))
             {
                 var command = new SqlCommand(sql, connection);
                 for (int i = 0; i < values.Length; i++)
