@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -277,6 +278,73 @@ namespace BackEnd.Tests
             }
             finally
             {
+                File.Delete(Hosts.EncoderKeyFile);
+            }
+        }
+
+        class LocksCallback : IOperationCallback
+        {
+            public readonly List<EnumCreateLockStatus> Statuses = new List<EnumCreateLockStatus>();
+            public List<byte[]> CreatedLocks;
+            public void OnCallbackReturn(CreateLocksResult result)
+            {
+                lock (Statuses)
+                {
+                    Statuses.Add(result.Status);
+                    CreatedLocks = result.CreatedLocks;
+                }
+            }
+            public bool Has(EnumCreateLockStatus status)
+            {
+                for (int i = 0; i < 120; i++, Thread.Sleep(500))
+                    lock (Statuses)
+                        if (Statuses.Contains(status))
+                            return true;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// New locks go onto the presented transfer key; the key is taken out and presented again, and
+        /// the callback brings the locks the key's events show were created.
+        /// </summary>
+        [Fact]
+        public void CreateLocksPutsNewLocksOnTheTransferKeyInTwoSteps()
+        {
+            byte[] name = NewName(0x0B);
+            Insert("insert into transkeys (name, systemName, systemCode) values ('t', @p0, @p1)", name, Code);
+            byte[] group = NewName(0x0D).Take(3).ToArray();
+            int groupId = Insert("insert into lockgroups (name, systemName, systemCode) values ('g', @p0, @p1)", group, Code);
+            var locks = new List<Lock>();
+            var ids = new List<int>();
+            for (int i = 0; i < 2; i++)
+            {
+                byte[] lockName = NewName(0x0C).Take(3).ToArray();
+                ids.Add(Insert("insert into locks (name, systemName, systemCode, lockGroupId, processType, operationStatus) values ('n', @p0, @p1, @p2, 'Lock_Init', 'Pending')", lockName, Code, groupId));
+                locks.Add(new Lock { SystemName = lockName, SystemCode = Code, LockGroupSystemName = group, LockGroupSystemCode = Code });
+            }
+            Present("TransferKey", name, "");
+            var callback = new LocksCallback();
+            var factory = new DuplexChannelFactory<IMineRia>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None), new EndpointAddress(Hosts.MineRia));
+            string away = Hosts.EncoderKeyFile + ".out";
+            try
+            {
+                IMineRia mineRia = factory.CreateChannel();
+                Assert.True(KeyInfoWhen(k => k.IsTransferKey).IsTransferKey);
+                Assert.Equal(name, mineRia.QueryKeyInfoForNewLocks().KeySysName);
+                mineRia.CreateLocksStep1(locks);
+                Assert.True(callback.Has(EnumCreateLockStatus.CommandsTransferedToTkey));
+                File.Move(Hosts.EncoderKeyFile, away);
+                Assert.True(callback.Has(EnumCreateLockStatus.TKeyPullOut));
+                File.Move(away, Hosts.EncoderKeyFile);
+                Assert.True(callback.Has(EnumCreateLockStatus.InitializeSuccessfully));
+                Assert.Equal(2, callback.CreatedLocks.Count);
+                Assert.Equal(2L, Convert.ToInt64(Sql("select count(*) from locks where id in (@p0, @p1) and operationStatus = 'init_Completed'", ids[0], ids[1])));
+            }
+            finally
+            {
+                factory.Abort();
+                File.Delete(away);
                 File.Delete(Hosts.EncoderKeyFile);
             }
         }

@@ -97,15 +97,22 @@ namespace Dormenia.Common.Enums
         HandShakeWithEncoder4 = 0x07,
         HandShakeWithEncoder5 = 0x09,
         HandShakeWithEncoder6 = 0x0B,
+        /// <summary>
+        /// Replies to codes up to and including this one are not checked (ProtocolHelper); the
+        /// encoder handshake answers in forms of its own. A key handshake's reply is checked, so
+        /// an encoder with no key in it answers with a code that fails the check.
+        /// </summary>
+        EnumCommands_Protocole_Ping = 0x0D,
         HandShakeWithKey1 = 0x11,
         HandShakeWithKey2 = 0x13,
         HandShakeWithKey3 = 0x15,
-        SetEncoderLedStatus = 0x24,
         /// <summary>
-        /// Replies to codes up to and including this one are not checked (ProtocolHelper); the
-        /// encoder handshake and the LED command answer in forms of their own.
+        /// The LED command answers 16 bytes starting "ACK", like the lock management commands
+        /// GetSerialNumber to GetTime, whose codes enclose it.
         /// </summary>
-        EnumCommands_Protocole_Ping = 0x26,
+        EnumCommands_Management_GetSerialNumber = 0x21,
+        SetEncoderLedStatus = 0x24,
+        EnumCommands_Management_GetTime = 0x27,
         SetTemporaryAccessRight1 = 0x31,
         SetTemporaryAccessRight2 = 0x33,
         SetPermanentAccessRight1 = 0x35,
@@ -150,14 +157,12 @@ namespace Dormenia.Common.Enums
         GetLockEvents2 = 0x97,
         EraseTransferKey = 0x99,
         /// <summary>
-        /// Lock management commands. GetSerialNumber to GetTime answer 16 bytes starting "ACK" or
-        /// "NAC"; GetInfo, SetInfo, SetTime, ClearBlacklist, UploadBlacklist and the Key/UserKey
+        /// Lock management commands. GetSerialNumber to GetTime (above) answer 16 bytes starting
+        /// "ACK" or "NAC"; GetInfo, SetInfo, SetTime, ClearBlacklist, UploadBlacklist and the Key/UserKey
         /// commands answer 32 bytes starting "ACK" or "NAC"; from GetLogCount on, a 32-byte answer
         /// echoes the sent content (checked when PwdKey is given) unless it is a list download.
         /// </summary>
         EnumCommands_Lock_GetBatteryVol = 0xA1,
-        EnumCommands_Management_GetSerialNumber = 0xA3,
-        EnumCommands_Management_GetTime = 0xA5,
         EnumCommands_Management_GetInfo = 0xA7,
         EnumCommands_Management_SetInfo = 0xA9,
         EnumCommands_Management_SetTime = 0xAB,
