@@ -199,5 +199,21 @@ namespace BackEnd.Tests
             Assert.True(bridge.HandShakeWithKey());
             Assert.True(bridge.CurrentKeyInfo.IsBlankKey && bridge.CurrentKeyInfo.IsTransferKey);
         }
+
+        [Fact]
+        public void EncoderWorkflowMarksTheLockByIdRecordsTheLoginAndTheKeysLastSeen()
+        {
+            // 008's workflow: a new lock put on a transfer key (by its id), the login, a key in the encoder
+            var db = new CommandDBEnginee();
+            byte[] name = BitConverter.GetBytes(User);
+            int lockId = Convert.ToInt32(Sql("insert into locks (name, processType, operationStatus) values ('l', 'Lock_Init', 'Pending'); select last_insert_id()"));
+            Sql("insert into transkeys (name, systemName) values ('t', @p0)", name);
+            db.UpdateLockStatusAfterInitilizedById(lockId, 1, 1);
+            db.UpdateLoginStatus(User, true, false);
+            db.UpdateKeyLastSeen(EnumKeyType.PKEY, name);
+            Assert.Equal("init_Completed", Sql("select operationStatus from locks where id = @p0", lockId));
+            Assert.Equal(1L, Convert.ToInt64(Sql("select count(*) from logintransactions where userId = @p0 and isLogIn = 1 and isOnlineTime = 0", User)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("select count(lastSeen) from transkeys where systemName = @p0", name)));
+        }
     }
 }
