@@ -10,6 +10,7 @@ using Dormenia.Communication;
 using usbGenericHidCommunications;
 using Xunit;
 using PullEngine = EncoderTestExe::Dormenia.Communication.EncoderEngine;
+using static BackEnd.Tests.Db;
 
 namespace BackEnd.Tests
 {
@@ -38,23 +39,6 @@ namespace BackEnd.Tests
         public void Dispose()
         {
             File.Delete(KeyFile);
-        }
-
-        static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(Hosts.ConnectString))
-            {
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
-        static string Hex(byte[] bytes)
-        {
-            return BitConverter.ToString(bytes).Replace("-", "");
         }
 
         [Fact]

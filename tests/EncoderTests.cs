@@ -9,6 +9,7 @@ using Dormenia.Communication;
 using Dormenia.Communication.Protocol;
 using usbGenericHidCommunications;
 using Xunit;
+using static BackEnd.Tests.Db;
 
 namespace BackEnd.Tests
 {
@@ -37,18 +38,6 @@ namespace BackEnd.Tests
         public void Dispose()
         {
             File.Delete(KeyFile);
-        }
-
-        static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(Hosts.ConnectString))
-            {
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
         }
 
         static ACEncoderBridge Connect()

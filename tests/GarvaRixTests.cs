@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.ServiceModel;
 using GarvaRix;
 using Xunit;
+using static BackEnd.Tests.Db;
 
 namespace BackEnd.Tests
 {
@@ -23,24 +24,6 @@ namespace BackEnd.Tests
             return Client<ITransferkey>("/Transferkey.svc");
         }
 
-        /// <summary>Puts rows in through the SQL Server stand-in, values as parameters @p0, @p1, ...</summary>
-        static void Insert(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(Hosts.ConnectString))
-            {
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
-        }
-
-        static string Hex(byte[] bytes)
-        {
-            return BitConverter.ToString(bytes).Replace("-", "");
-        }
-
         [Fact]
         public void SampleServiceAnswers()
         {
@@ -55,7 +38,7 @@ namespace BackEnd.Tests
         {
             int user = User + 1;
             Assert.Equal("Please update station details", Service().CheckSystemIP(user));
-            Insert("insert into stations (hostName, IPv4, macAddress, userId) values (@p0, @p1, @p2, @p3)", "desk-1", "10.0.0.7", "00-11-22-33-44-55", user);
+            Sql("insert into stations (hostName, IPv4, macAddress, userId) values (@p0, @p1, @p2, @p3)", "desk-1", "10.0.0.7", "00-11-22-33-44-55", user);
             Assert.Equal("true", Service().CheckSystemIP(user));
         }
 
@@ -88,10 +71,10 @@ namespace BackEnd.Tests
             var service = Service();
             int user = User + 3, type = User + 3, key = User + 3, gone = User + 4;
             byte[] name = { 3, 3, 3, 3, 3 }, goneName = { 4, 4, 4, 4, 4 };
-            Insert("insert into keytypes (id, name, firmwareVersions) values (@p0, @p1, @p2)", type, "Card", "A1|B2");
-            Insert("insert into `keys` (id, systemName, systemCode, systemPassword, userId, systemIp, processType, operationStatus, keyTypeId) " +
+            Sql("insert into keytypes (id, name, firmwareVersions) values (@p0, @p1, @p2)", type, "Card", "A1|B2");
+            Sql("insert into `keys` (id, systemName, systemCode, systemPassword, userId, systemIp, processType, operationStatus, keyTypeId) " +
                    "values (@p0, @p1, @p2, @p3, @p4, @p5, 'Userkey_Init', 'Pending', @p6)", key, name, new byte[] { 7 }, "pw", user, "00-AA", type);
-            Insert("insert into `keys` (id, systemName, processType, operationStatus) values (@p0, @p1, 'Userkey_Delete', 'Pending')", gone, goneName);
+            Sql("insert into `keys` (id, systemName, processType, operationStatus) values (@p0, @p1, 'Userkey_Delete', 'Pending')", gone, goneName);
 
             // What 008's user-key workflow reads: 0 id, 2 name, 3 code, 4 password, 6 address, 11 type id, 12 key type, 13 firmware list.
             var row = service.GetTransferkeyValues("GETCONNECTUSERKEYVALUES", "Userkey_Init", user.ToString(), null).Rows[0];
@@ -111,8 +94,8 @@ namespace BackEnd.Tests
             var service = Service();
             int user = User + 5, group = User + 5, lockId = User + 5;
             byte[] name = { 5, 5, 5, 5, 5 };
-            Insert("insert into lockgroups (id, systemName, systemCode) values (@p0, @p1, @p2)", group, new byte[] { 0x61 }, new byte[] { 0x62 });
-            Insert("insert into locks (id, systemName, systemCode, lockGroupId, userId, processType, operationStatus) " +
+            Sql("insert into lockgroups (id, systemName, systemCode) values (@p0, @p1, @p2)", group, new byte[] { 0x61 }, new byte[] { 0x62 });
+            Sql("insert into locks (id, systemName, systemCode, lockGroupId, userId, processType, operationStatus) " +
                    "values (@p0, @p1, @p2, @p3, @p4, 'Lock_Init', 'Pending')", lockId, name, new byte[] { 6 }, group, user);
 
             // 0 lock id, 1 system name, 2 system code, 4 group system name, 5 group system code.
@@ -171,7 +154,7 @@ namespace BackEnd.Tests
         {
             var service = Service();
             int user = User + 9, id = User + 9;
-            byte[] name = { 9, 9, 9, 9, 9 };
+            byte[] name = { 9, (byte)(id >> 24), (byte)(id >> 16), (byte)(id >> 8), (byte)id };
             service.AssignTransferkeyValues(id, "TK", name, new byte[] { 1 }, "", user, "10.0.0.11", "Transferkey_Init");
             string byId = "@id*|*" + id + "*|*Input*|*";
 

@@ -1,3 +1,7 @@
+// One test at a time: the servers are shared, and Mono's net.tcp listener stops accepting while a
+// connection it accepted waits for its preamble, which a starved test thread pool can leave unsent.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BackEnd.Tests
 {
     /// <summary>The addresses of the servers the test command starts (README, Ports).</summary>

@@ -10,6 +10,7 @@ using Dormenia.Common.Entities;
 using Dormenia.Common.Enums;
 using MineRia;
 using Xunit;
+using static BackEnd.Tests.Db;
 
 namespace BackEnd.Tests
 {
@@ -57,19 +58,6 @@ namespace BackEnd.Tests
             return info;
         }
 
-        /// <summary>Rows through the SQL Server stand-in, values as parameters @p0, @p1, ...</summary>
-        static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(Hosts.ConnectString))
-            {
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
         /// <summary>A system name of 5 bytes no other test run uses.</summary>
         static byte[] NewName(byte kind)
         {
@@ -89,11 +77,6 @@ namespace BackEnd.Tests
                 value = Sql(sql, values);
             }
             return value;
-        }
-
-        static string Hex(byte[] bytes)
-        {
-            return BitConverter.ToString(bytes).Replace("-", "");
         }
 
         /// <summary>An initialized key of this system in the slot (client 0's system password).</summary>
@@ -330,7 +313,7 @@ namespace BackEnd.Tests
             try
             {
                 IMineRia mineRia = factory.CreateChannel();
-                Assert.True(KeyInfoWhen(k => k.IsTransferKey).IsTransferKey);
+                Assert.True(KeyInfoWhen(k => k.IsTransferKey && Hex(k.KeySysName ?? new byte[0]) == Hex(name)).IsTransferKey);
                 Assert.Equal(name, mineRia.QueryKeyInfoForNewLocks().KeySysName);
                 mineRia.CreateLocksStep1(locks);
                 Assert.True(callback.Has(EnumCreateLockStatus.CommandsTransferedToTkey));
