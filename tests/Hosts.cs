@@ -1,5 +1,4 @@
-// One test at a time: the servers are shared, and Mono's net.tcp listener stops accepting while a
-// connection it accepted waits for its preamble, which a starved test thread pool can leave unsent.
+// One test at a time: the servers are shared, and so is the stand-in encoder's one key slot.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BackEnd.Tests

@@ -312,8 +312,10 @@ namespace BackEnd.Tests
             string away = Hosts.EncoderKeyFile + ".out";
             try
             {
-                IMineRia mineRia = factory.CreateChannel();
                 Assert.True(KeyInfoWhen(k => k.IsTransferKey && Hex(k.KeySysName ?? new byte[0]) == Hex(name)).IsTransferKey);
+                // Mono connects a net.tcp channel when it is created and sends its preamble when it is
+                // opened; the service reads one preamble at a time, so the channel is made when used.
+                IMineRia mineRia = factory.CreateChannel();
                 Assert.Equal(name, mineRia.QueryKeyInfoForNewLocks().KeySysName);
                 mineRia.CreateLocksStep1(locks);
                 Assert.True(callback.Has(EnumCreateLockStatus.CommandsTransferedToTkey));
