@@ -128,6 +128,16 @@ namespace BackEnd.Tests
             Assert.Equal(2, both.Rows.Count);
         }
 
+        // A mode the procedure does not know fails in the service, which returns its empty table.
+        [Fact]
+        public void UnknownModeGivesAnEmptyTable()
+        {
+            var service = Service();
+            Assert.Equal(0, service.GetTransferkeyValues("GETALLOFIT", "Transferkey_Init", "1", null).Rows.Count);
+            Assert.Equal(0, service.GetKeyValuesByID("GETALLOFIT", 1, "Transferkey_Delete", "1").Rows.Count);
+            Assert.Equal(0, service.GetBulkKeyValuesByID("GETALLOFIT", "1,2", "Transferkey_Delete", "1").Rows.Count);
+        }
+
         [Fact]
         public void RelayRunsAProcedureWithItsErrorIndex()
         {

@@ -154,7 +154,7 @@ namespace GarvaRix
         {
             EvmeRen.Data.DormeniaXparam objloadkeyparam = new EvmeRen.Data.DormeniaXparam();
             EvmeRen.Data.DormeniaXserviceDAL objloadkeyDAL = new EvmeRen.Data.DormeniaXserviceDAL();
-            DataTable dt = new DataTable();
+            DataTable dt = new DataTable("Table");
             List<DormeniaXparam> lstloadkey = new List<DormeniaXparam>();
 
             try
@@ -194,7 +194,7 @@ namespace GarvaRix
         {
             EvmeRen.Data.DormeniaXparam objloadkeyparam = new EvmeRen.Data.DormeniaXparam();
             EvmeRen.Data.DormeniaXserviceDAL objloadkeyDAL = new EvmeRen.Data.DormeniaXserviceDAL();
-            DataTable dt = new DataTable();
+            DataTable dt = new DataTable("Table");
             List<DormeniaXparam> lstloadkey = new List<DormeniaXparam>();
 
             try
@@ -230,7 +230,7 @@ namespace GarvaRix
         {
             EvmeRen.Data.DormeniaXparam objloadkeyparam = new EvmeRen.Data.DormeniaXparam();
             EvmeRen.Data.DormeniaXserviceDAL objloadkeyDAL = new EvmeRen.Data.DormeniaXserviceDAL();
-            DataTable dt = new DataTable();
+            DataTable dt = new DataTable("Table");
             List<DormeniaXparam> lstloadkey = new List<DormeniaXparam>();
 
             try
