@@ -27,7 +27,10 @@ start)
 stop)
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
     if [ -f "$RUN/fastcgi.pid" ]; then
-        kill -- -"$(cat "$RUN/fastcgi.pid")" 2>/dev/null || kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
+        PID="$(cat "$RUN/fastcgi.pid")"
+        kill -- -"$PID" 2>/dev/null || kill "$PID" 2>/dev/null || true
+        # a restart binds the same port: wait until the old server is gone
+        for i in $(seq 1 40); do kill -0 "$PID" 2>/dev/null || break; sleep 0.25; done
         rm -f "$RUN/fastcgi.pid"
     fi
     ;;
