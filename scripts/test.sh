@@ -10,4 +10,5 @@ trap '"$ROOT/scripts/mineria.sh" stop; "$ROOT/scripts/garvarix.sh" stop; "$ROOT/
 scripts/db.sh start
 scripts/garvarix.sh start
 scripts/mineria.sh start
-dotnet test BackEnd.sln --no-build
+# under Xvfb: Dormenia.Common's tray notice is WinForms
+xvfb-run -a dotnet test BackEnd.sln --no-build

@@ -30,6 +30,23 @@ namespace BackEnd.Tests
             Assert.Equal("0A FF ", FunctionFactory.ToHexString(new byte[] { 0x0A, 0xFF }));
         }
 
+        // The tray notice (WinForms, under Xvfb) loads its icon from resources\images\ under the current
+        // directory: the build copies the placeholder there beside the tests, and MONO_IOMAP maps the path.
+        [Fact]
+        public void TrayNoticeLoadsItsIcon()
+        {
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            try
+            {
+                Logger.showBalloon("Encoder", "Key written");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
         [Fact]
         public void LoggerWritesBusinessExceptionWithDatabaseErrorText()
         {
