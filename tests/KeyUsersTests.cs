@@ -115,7 +115,7 @@ namespace BackEnd.Tests
             Assert.Equal("H" + tag, cm.GetKeyGroupDetail(cs, 1, "s", group.ID).NameLang1);
             Sql("DELETE FROM `keys` WHERE id = @p0", keyId);
             cm.DeleteKeyGroup(cs, 1, "s", group.ID);
-            Assert.DoesNotContain(cm.GetKeyGroupsWithoutDepts(cs, 1, "s"), g => g.ID == group.ID);
+            Assert.Equal(0, cm.GetKeyGroupDetail(cs, 1, "s", group.ID).ID);
         }
 
         // asset types added, changed, checked against locks and keys, deleted; the seeded lists
