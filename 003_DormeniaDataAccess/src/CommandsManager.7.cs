@@ -141,7 +141,7 @@ namespace Dormenia.DataAccess
             try
             {
                 DataTableReader reader = DBHelper.updateExecuteDataReader(connectString, 
-                    "usp_getLatestInitializedLock", CommandType.StoredProcedure, null);
+                    "usp_getLatestInitializedLock", CommandType.StoredProcedure, new List<SqlParameter>());
                 if (reader != null)
                 {
                     if (reader.Read())
@@ -298,13 +298,15 @@ namespace Dormenia.DataAccess
                     if (reader.Read())
                     {
                         password = (byte[])reader["systemPassword"];
+                        // GarvaRix brings the return value back as the row's errorindex column.
+                        spError.Value = reader["errorindex"];
                     }
                     reader.Close();
                 }
                 // The error is checked only after the reader is closed, so a password read before
-                // an error code of 1 is still thrown away. When no row is returned, the 16 zero
-                // bytes set up above are returned, unless the error flag is 1.
-                if (uint.Parse(spError.Value.ToString()) == 1)
+                // an error code of 1 is still thrown away. When no row is returned, no error index
+                // comes back either, and the station counts as refused (error flag 1).
+                if (uint.Parse((spError.Value ?? 1).ToString()) == 1)
                 {
                     throw new Exception("Failed to get system password from database. This station could be invalid for the database, or this station was not registered or pc configuration was changed.");
                 }
@@ -407,10 +409,9 @@ namespace Dormenia.DataAccess
                     }
                     reader.Close();
                 }
-                // This runs even when no rows came back. In that case the value is whatever the
-                // output parameter holds after the call, and uint.Parse throws if it is empty or
-                // not a number.
-                if (uint.Parse(spError.Value.ToString()) == 1)
+                // This runs even when no rows came back. In that case no error index came back
+                // either, and the station counts as refused (error flag 1).
+                if (uint.Parse((spError.Value ?? 1).ToString()) == 1)
                 {
                     throw new Exception("Failed to get system password from database. This station could be invalid for the database, or this station was not registered or pc configuration was changed.");
                 }

@@ -283,7 +283,16 @@ namespace Dormenia.DataAccess
                SqlParameter isUpdateKeyParameter = new SqlParameter("@isUpdateKey", isUpdateKey);
                isUpdateKeyParameter.Direction=System.Data.ParameterDirection.Output;
                 parameters.Add(isUpdateKeyParameter);
-                DBHelper.updateExecuteCommand(connectString, "usp_GetUserKeyStatusInfo", System.Data.CommandType.StoredProcedure, parameters);
+                // GarvaRix brings back rows, not Output parameters: the procedure also returns the
+                // four values as a row, which gives the parameters their values.
+                DataTableReader reader = DBHelper.updateExecuteDataReader(connectString, "usp_GetUserKeyStatusInfo", System.Data.CommandType.StoredProcedure, parameters);
+                if (reader != null && reader.Read())
+                {
+                    serverTimeParameter.Value = reader["serverTime"];
+                    isDeleteKeyParameter.Value = reader["isDeleteKey"];
+                    isRenewKeyParameter.Value = reader["isRenewKey"];
+                    isUpdateKeyParameter.Value = reader["isUpdateKey"];
+                }
                 // DateTime.Parse uses the current culture. A DBNull output turns into an empty
                 // string, which makes the parse throw and ends in the exception below.
                 serverTime = DateTime.Parse(serverTimeParameter.Value.ToString());
