@@ -262,6 +262,7 @@ namespace SqlServerStandIn
                         Kind = KindOf(r.GetFieldType(i)),
                         Scale = (byte)Math.Min(38, schema[i].NumericScale ?? 0)
                     }).ToArray();
+                    foreach (var c in cols.Where(c => c.Name == "int:")) { c.Name = ""; c.Kind = Kind.Int4; }
                     w.ColMetadata(cols);
                     long n = 0;
                     var values = new object[cols.Length];
