@@ -1,6 +1,6 @@
 // SQL Server stand-in: rewrites the T-SQL that the project's inline SQL uses into MariaDB's dialect
 // (names in brackets or with dbo., WITH (NOLOCK), TOP n, GETDATE/SYSDATETIME, ISNULL, CONVERT(type, x),
-// `alias = expr` in a select list, `select count(x) from` (an int), IF ... ELSE, OBJECT_ID, the
+// `alias = expr` in a select list, `select count(1) from` (an int), IF ... ELSE, OBJECT_ID, the
 // sys.parameters lookup, the table named keys, a reserved word in MariaDB, and a table-valued
 // function: `FROM f(args)` becomes `CALL f(args); ... FROM f`, f being a procedure that fills the
 // temporary table of its own name).
@@ -31,8 +31,9 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "NOW(3)", I);
             sql = Regex.Replace(sql, @"\bsysdatetime\s*\(\s*\)", "NOW(6)", I);
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "IFNULL(", I);
-            // COUNT is int in SQL Server, BIGINT in MariaDB: the column named int: is sent as int (Program.Results)
-            sql = Regex.Replace(sql, @"^\s*select\s+count\s*\(([^()]*)\)\s+from\b", "SELECT count($1) AS `int:` FROM", I);
+            // COUNT is int in SQL Server, BIGINT in MariaDB: the inline SQL's count(1) goes in the
+            // column named int:, which Program.Results sends as int
+            sql = Regex.Replace(sql, @"^\s*select\s+count\s*\(\s*1\s*\)\s+from\b", "SELECT count(1) AS `int:` FROM", I);
             sql = Regex.Replace(sql, @"\b(from|update|join|into)\s+keys\b", "$1 `keys`", I);
             var tvf = Regex.Match(sql, @"\bfrom\s+(\w+)\s*\(([^()]*)\)", I);
             if (tvf.Success)
