@@ -26,6 +26,7 @@ start)
     ;;
 stop)
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
+    for i in $(seq 1 40); do [ -f "$RUN/nginx.pid" ] || break; sleep 0.25; done
     if [ -f "$RUN/fastcgi.pid" ]; then
         PID="$(cat "$RUN/fastcgi.pid")"
         kill -- -"$PID" 2>/dev/null || kill "$PID" 2>/dev/null || true
