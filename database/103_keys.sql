@@ -40,8 +40,8 @@ CREATE TABLE IF NOT EXISTS accessrightprofiles (
 -- it had (the key user holds it no longer, Keyuser_Keys).
 -- A key's holder, group, vendor and asset types are in 103_keyusers.sql's tables (KeyUsers,
 -- Keyuser_Keys, keygroups, keys.keyGroupId and VendorName, assettypes, keyassettypes), repeated here
--- with the same shape; its department is its holder's when made, then as edited; oprArea is a
--- directions ID (operational area).
+-- with the same shape, as is its ufn_getParentDepartsByID (a department's path); a key's department
+-- is its holder's when made, then as edited; oprArea is a directions ID (operational area).
 ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS nameLang2 NVARCHAR(100) NULL,
     ADD COLUMN IF NOT EXISTS descLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS descLang2 NVARCHAR(200) NULL,
     ADD COLUMN IF NOT EXISTS locLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS locLang2 NVARCHAR(200) NULL,
@@ -381,6 +381,20 @@ BEGIN
     SET return_value = 0;
 END //
 
+-- 103_keyusers.sql's organization path of a department, repeated: the names from the top of its
+-- tree down to it, each followed by '/' ("HQ/Sales/"; the key lists trim the last '/')
+CREATE OR REPLACE FUNCTION ufn_getParentDepartsByID(deptId INT) RETURNS NVARCHAR(2000) READS SQL DATA
+BEGIN
+    DECLARE path NVARCHAR(2000) DEFAULT '';
+    DECLARE lvl INT DEFAULT 0;
+    WHILE deptId IS NOT NULL AND lvl < 100 DO
+        SET path = CONCAT((SELECT d.nameLang1 FROM departments d WHERE d.ID = deptId), '/', path);
+        SET deptId = (SELECT d.parentId FROM departments d WHERE d.ID = deptId);
+        SET lvl = lvl + 1;
+    END WHILE;
+    RETURN path;
+END //
+
 -- user keys
 
 CREATE OR REPLACE PROCEDURE usp_createkey(IN accountid INT, IN session NVARCHAR(100), IN namelang1 NVARCHAR(100),
@@ -531,10 +545,9 @@ BEGIN
     SELECT k.id AS ID, k.name AS nameLang1, k.nameLang2, k.serialNumber AS serialnumber, k.descLang1, k.descLang2,
            k.keyGroupId AS keygroupid, u.fnameLang1, u.lnameLang1, u.fnameLang2, u.lnameLang2, k.systemCode, k.systemName,
            k.firmwareVersion AS FirmVersion, g.nameLang1 AS kgNameLang1, g.nameLang2 AS kgNameLang2, k.oprArea AS OprArea,
-           k.deptId AS DeptId, d.nameLang1 AS DeptName, r.Name AS OperationAreaName, k.VendorName, t.name AS KeyType
+           k.deptId AS DeptId, ufn_getParentDepartsByID(k.deptId) AS DeptName, r.Name AS OperationAreaName, k.VendorName, t.name AS KeyType
     FROM `keys` k LEFT JOIN Keyuser_Keys uk ON uk.KeyId = k.id LEFT JOIN KeyUsers u ON u.ID = uk.KeyUserId
-         LEFT JOIN keygroups g ON g.id = k.keyGroupId LEFT JOIN departments d ON d.ID = k.deptId
-         LEFT JOIN directions r ON r.ID = k.oprArea LEFT JOIN keytypes t ON t.id = k.keyTypeId
+         LEFT JOIN keygroups g ON g.id = k.keyGroupId LEFT JOIN directions r ON r.ID = k.oprArea LEFT JOIN keytypes t ON t.id = k.keyTypeId
     WHERE k.StatusID <> 3 AND (IFNULL(keyword, '') = '' OR CONCAT_WS(' ', k.name, k.nameLang2, k.serialNumber, k.descLang1,
           k.descLang2, u.fnameLang1, u.lnameLang1, u.fnameLang2, u.lnameLang2, g.nameLang1, g.nameLang2) LIKE CONCAT('%', keyword, '%'))
     ORDER BY k.id;
@@ -558,11 +571,12 @@ END //
 -- the keys in force of a key user that hold no access right in force yet (ActivateAccessRights gives them)
 CREATE OR REPLACE PROCEDURE usp_GetToBeActivatedUserKeys(IN accountid INT, IN session NVARCHAR(100), OUT return_value BIGINT)
 BEGIN
-    SELECT k.id AS KeyId, k.serialNumber AS SerialNumber, t.name AS KeyType, k.VendorName, d.nameLang1 AS OrganizationName,
+    SELECT k.id AS KeyId, k.serialNumber AS SerialNumber, t.name AS KeyType, k.VendorName,
+           ufn_getParentDepartsByID(k.deptId) AS OrganizationName,
            k.oprArea AS OprArea, k.systemCode AS SystemCode, k.systemName AS SystemName, k.firmwareVersion AS FirmVersion,
            u.ID AS KeyUserId, u.fnameLang1 AS KuFirstName, u.lnameLang1 AS KuLastName
     FROM `keys` k JOIN Keyuser_Keys uk ON uk.KeyId = k.id JOIN KeyUsers u ON u.ID = uk.KeyUserId
-         LEFT JOIN departments d ON d.ID = k.deptId LEFT JOIN keytypes t ON t.id = k.keyTypeId
+         LEFT JOIN keytypes t ON t.id = k.keyTypeId
     WHERE k.StatusID <> 3 AND NOT EXISTS (SELECT 1 FROM accessrights a WHERE a.keyId = k.id AND a.profileId = 0 AND a.statusId = 1)
     ORDER BY k.id;
     SET return_value = 0;

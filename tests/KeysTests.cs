@@ -41,7 +41,8 @@ namespace BackEnd.Tests
         [Fact]
         public void UserKeyInsertReadModifyDelete()
         {
-            int user = Insert("insert into KeyUsers (fnameLang1, lnameLang1, deptId) values ('Ann', @p0, 3)", tag);
+            int dept = Insert("insert into departments (nameLang1) values (@p0)", "D" + tag);
+            int user = Insert("insert into KeyUsers (fnameLang1, lnameLang1, deptId) values ('Ann', @p0, @p1)", tag, dept);
             int group = Insert("insert into keygroups (nameLang1) values (@p0)", "G" + tag);
             int asset = Insert("insert into assettypes (TypeName) values (@p0)", "A" + tag);
             Sql("insert into keytypes (name) values (@p0)", "T" + tag);
@@ -55,14 +56,14 @@ namespace BackEnd.Tests
             Assert.Equal("7 Userkey_Init Pending", Sql("select concat_ws(' ', userId, processType, operationStatus) from `keys` where id = @p0", id));
 
             UserKey detail = cm.GetUserKeyDetail(Cs, 7, "s", id);
-            Assert.Equal(new object[] { "K" + tag, "SN" + tag, group, asset.ToString(), 0, 3 },
+            Assert.Equal(new object[] { "K" + tag, "SN" + tag, group, asset.ToString(), 0, dept },
                 new object[] { detail.NameLang1, detail.UserKeySerialNumber, detail.UserKeyGroupID, detail.AssetTypeId, detail.OprArea, detail.DepartmentID });
             Assert.Equal("K2", cm.GetAllKeys(Cs, 7, "s").Single(k => k.UserKeyID == id).NameLang2);
             Assert.Equal(id, cm.GetKeysInKeyGroup(Cs, group).Single().UserKeyID);
             Assert.DoesNotContain(cm.GetFreeUserKeys(Cs, 7, "s"), k => k.UserKeyID == id);
             UserKey found = cm.GetUserKeysByKeyword(Cs, 7, "s", tag).Single();
-            Assert.Equal(new object[] { id, "Ann", "G" + tag, "T" + tag, Hex(name), "A" + tag },
-                new object[] { found.ID, found.KeyUser.FnameLang1, found.KeyGroupName, found.UserKeyType, Hex(found.SystemName), found.UserKeyAssetTypes.Single().AssetTypeName });
+            Assert.Equal(new object[] { id, "Ann", "G" + tag, "T" + tag, Hex(name), "A" + tag, "D" + tag },
+                new object[] { found.ID, found.KeyUser.FnameLang1, found.KeyGroupName, found.UserKeyType, Hex(found.SystemName), found.UserKeyAssetTypes.Single().AssetTypeName, found.DepartmentName });
             Assert.Equal("SN" + tag, cm.GetSerialNumberByKeySystemName(Cs, name));
             Assert.Equal(1, cm.CheckKeyNameIsExist(Cs, 7, "s", "K" + tag, "", 0));
             Assert.Equal(0, cm.CheckKeyNameIsExist(Cs, 7, "s", "K" + tag, "", id));
