@@ -169,7 +169,7 @@ namespace BackEnd.Tests
 
             List<byte[]> names = cm.GetLocksInLockGroup(cs, site.ID).Select(l => l.SystemName).ToList();
             Assert.False(cm.GetBlacklistStatusAfterCreateLocks(cs, LocksXml(names)));
-            int keyId = Convert.ToInt32(Sql("INSERT INTO `keys` (name) VALUES (@p0); SELECT LAST_INSERT_ID()", "K" + tag));
+            int keyId = Convert.ToInt32(Sql("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16)); SELECT LAST_INSERT_ID()", "K" + tag));
             Sql("INSERT INTO blacklists (keyId, lockId) VALUES (@p0, @p1)", keyId, ids[1]);
             Assert.True(cm.GetBlacklistStatusAfterCreateLocks(cs, LocksXml(names)));
 
