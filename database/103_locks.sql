@@ -34,21 +34,8 @@
 --   @transKeys                        <TransKeys><TransKey namelang1="TK" namelang2="" desclang1="" desclang2=""
 --                                       deptid="2" programmerid="0" /></TransKeys>
 
--- timezones (103_accounts.sql) and asset types (103_keyusers.sql), which lock groups and locks name
-CREATE TABLE IF NOT EXISTS timezones (
-    id INT AUTO_INCREMENT PRIMARY KEY,
-    name VARCHAR(20) NOT NULL UNIQUE,
-    `offset` DECIMAL(4,2) NOT NULL
-);
-CREATE TABLE IF NOT EXISTS assettypes (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    TypeName NVARCHAR(100) NOT NULL,
-    ShortName NVARCHAR(20) NULL,
-    TypeDescr NVARCHAR(200) NULL,
-    ParentId INT NOT NULL DEFAULT 0,
-    StatusId INT NOT NULL DEFAULT 1
-);
-
+-- lock groups name a timezone (103_accounts.sql) and locks an asset type (103_keyusers.sql): both
+-- files load before this one
 ALTER TABLE locks ADD COLUMN IF NOT EXISTS nameLang2 NVARCHAR(100) NULL,
     ADD COLUMN IF NOT EXISTS locLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS locLang2 NVARCHAR(200) NULL,
     ADD COLUMN IF NOT EXISTS descLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS descLang2 NVARCHAR(200) NULL,

@@ -39,9 +39,10 @@ CREATE TABLE IF NOT EXISTS accessrightprofiles (
 -- deleteType its key action (Deleted, Blacklisted), deletedBy the account, deletedKeyUserId the holder
 -- it had (the key user holds it no longer, Keyuser_Keys).
 -- A key's holder, group, vendor and asset types are in 103_keyusers.sql's tables (KeyUsers,
--- Keyuser_Keys, keygroups, keys.keyGroupId and VendorName, assettypes, keyassettypes), repeated here
--- with the same shape, as is its ufn_getParentDepartsByID (a department's path); a key's department
--- is its holder's when made, then as edited; oprArea is a directions ID (operational area).
+-- Keyuser_Keys, keygroups, keys.keyGroupId and VendorName, assettypes, keyassettypes), which loads
+-- first, as is its ufn_getParentDepartsByID (a department's path); a key's department is its
+-- holder's when made, then as edited; oprArea is a directions ID (operational area); a key made at
+-- the encoder is marked by 103_encoder.sql's usp_ACUpdateKeyAfterInit.
 ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS nameLang2 NVARCHAR(100) NULL,
     ADD COLUMN IF NOT EXISTS descLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS descLang2 NVARCHAR(200) NULL,
     ADD COLUMN IF NOT EXISTS locLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS locLang2 NVARCHAR(200) NULL,
@@ -72,60 +73,6 @@ CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
     Description NVARCHAR(50) NULL,
     ErrorIndex INT NOT NULL DEFAULT 0,
     EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-
--- 103_keyusers.sql's tables, the same shape
-CREATE TABLE IF NOT EXISTS KeyUsers (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    fnameLang1 NVARCHAR(50) NOT NULL DEFAULT '',
-    fnameLang2 NVARCHAR(50) NULL,
-    lnameLang1 NVARCHAR(50) NOT NULL DEFAULT '',
-    lnameLang2 NVARCHAR(50) NULL,
-    positionLang1 NVARCHAR(100) NULL,
-    positionLang2 NVARCHAR(100) NULL,
-    AreaCode NVARCHAR(10) NULL,
-    Telephone NVARCHAR(50) NULL,
-    email NVARCHAR(100) NULL,
-    photo LONGBLOB NULL,
-    deptId INT NULL,
-    EmpID NVARCHAR(50) NULL,
-    Employer NVARCHAR(100) NULL,
-    MgrName NVARCHAR(100) NULL,
-    MgrPhone NVARCHAR(50) NULL,
-    MgrEmail NVARCHAR(100) NULL,
-    IMEI NVARCHAR(50) NULL,
-    UserType NVARCHAR(20) NULL,
-    pwd VARCHAR(32) NULL,
-    StatusID INT NOT NULL DEFAULT 2
-);
-CREATE TABLE IF NOT EXISTS Keyuser_Keys (
-    KeyId INT NOT NULL PRIMARY KEY,
-    KeyUserId INT NOT NULL,
-    KEY (KeyUserId)
-);
-CREATE TABLE IF NOT EXISTS keygroups (
-    id INT AUTO_INCREMENT PRIMARY KEY,
-    deptId INT NULL,
-    nameLang1 NVARCHAR(100) NOT NULL DEFAULT '',
-    nameLang2 NVARCHAR(100) NULL,
-    descLang1 NVARCHAR(200) NULL,
-    descLang2 NVARCHAR(200) NULL,
-    cUserId INT NULL,
-    cDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS keyGroupId INT NULL, ADD COLUMN IF NOT EXISTS VendorName NVARCHAR(100) NULL;
-CREATE TABLE IF NOT EXISTS assettypes (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    TypeName NVARCHAR(100) NOT NULL,
-    ShortName NVARCHAR(20) NULL,
-    TypeDescr NVARCHAR(200) NULL,
-    ParentId INT NOT NULL DEFAULT 0,
-    StatusId INT NOT NULL DEFAULT 1
-);
-CREATE TABLE IF NOT EXISTS keyassettypes (
-    KeyId INT NOT NULL,
-    AssetTypeId INT NOT NULL,
-    PRIMARY KEY (KeyId, AssetTypeId)
 );
 
 DELIMITER //
@@ -381,20 +328,6 @@ BEGIN
     SET return_value = 0;
 END //
 
--- 103_keyusers.sql's organization path of a department, repeated: the names from the top of its
--- tree down to it, each followed by '/' ("HQ/Sales/"; the key lists trim the last '/')
-CREATE OR REPLACE FUNCTION ufn_getParentDepartsByID(deptId INT) RETURNS NVARCHAR(2000) READS SQL DATA
-BEGIN
-    DECLARE path NVARCHAR(2000) DEFAULT '';
-    DECLARE lvl INT DEFAULT 0;
-    WHILE deptId IS NOT NULL AND lvl < 100 DO
-        SET path = CONCAT((SELECT d.nameLang1 FROM departments d WHERE d.ID = deptId), '/', path);
-        SET deptId = (SELECT d.parentId FROM departments d WHERE d.ID = deptId);
-        SET lvl = lvl + 1;
-    END WHILE;
-    RETURN path;
-END //
-
 -- user keys
 
 CREATE OR REPLACE PROCEDURE usp_createkey(IN accountid INT, IN session NVARCHAR(100), IN namelang1 NVARCHAR(100),
@@ -507,13 +440,6 @@ END //
 CREATE OR REPLACE PROCEDURE usp_GetUserKeyStatus(IN accountid INT, IN session NVARCHAR(100), IN keyid INT, OUT return_value BIGINT)
 BEGIN
     SELECT k.StatusID FROM `keys` k WHERE k.id = keyid;
-    SET return_value = 0;
-END //
-
-CREATE OR REPLACE PROCEDURE usp_ACUpdateKeyAfterInit(IN keySystemName VARBINARY(16), IN stationid INT, IN programmerid BIGINT,
-    OUT return_value BIGINT)
-BEGIN
-    UPDATE `keys` k SET k.operationStatus = 'init_Completed' WHERE k.systemName = keySystemName;
     SET return_value = 0;
 END //
 
