@@ -906,7 +906,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             CgsUserKeyHelper objKeyHelper = new CgsUserKeyHelper();
             SqlConnection conn = new SqlConnection(ConnectString);
-            List<string> data = objKeyHelper.RegisterUserKey(conn, IMEI, SerialNumber, PIN);
+            List<string> data = objKeyHelper.RegisterUserKey(conn, IMEI, SerialNumber, AesHelper.AesEncrypt(PIN));
             return data;
         }
 
@@ -916,7 +916,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             CgsUserKeyHelper objKeyHelper = new CgsUserKeyHelper();
             SqlConnection conn = new SqlConnection(ConnectString);
-            List<string> data = objKeyHelper.FWBlockUserKey(conn, IMEI, SerialNumber, PIN);
+            List<string> data = objKeyHelper.FWBlockUserKey(conn, IMEI, SerialNumber, AesHelper.AesEncrypt(PIN));
             return data;
         }
 
@@ -937,7 +937,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             CgsUserKeyHelper objKeyHelper = new CgsUserKeyHelper();
             SqlConnection conn = new SqlConnection(ConnectString);
-            string data = objKeyHelper.EnableOrDisableUser(conn, IMEI,userId, EnableOrDisable, pin);
+            string data = objKeyHelper.EnableOrDisableUser(conn, IMEI,userId, EnableOrDisable, AesHelper.AesEncrypt(pin));
             return data;
         }
 
@@ -948,7 +948,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             SqlConnection conn = new SqlConnection(ConnectString);
             BleLockHelper objLockHelper = new BleLockHelper();
-            List<string> data = objLockHelper.SwapLock(conn, imei, sourceSiteId, sourceAssetName, sourceLockId, destSiteId, destAssetName, destLockId, pin, ReferenceId);
+            List<string> data = objLockHelper.SwapLock(conn, imei, sourceSiteId, sourceAssetName, sourceLockId, destSiteId, destAssetName, destLockId, AesHelper.AesEncrypt(pin), ReferenceId);
             return data;
         }
 
@@ -958,7 +958,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             SqlConnection conn = new SqlConnection(ConnectString);
             BleLockHelper objLockHelper = new BleLockHelper();
-            return objLockHelper.DeleteLockSync(conn, imei, lockid, pin, status);
+            return objLockHelper.DeleteLockSync(conn, imei, lockid, AesHelper.AesEncrypt(pin), status);
         }
 
         public DataSet isUserEnabled(string imei, string LockId = "", int UserId = 0, string SiteID = "")
@@ -997,7 +997,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             SqlConnection conn = new SqlConnection(ConnectString);
             SMEiAMSHelper objiAMSHelper = new SMEiAMSHelper();
-            List<string> dt = objiAMSHelper.BlockBlacklistKey(conn, imei, keyserialnumber, pin);
+            List<string> dt = objiAMSHelper.BlockBlacklistKey(conn, imei, keyserialnumber, AesHelper.AesEncrypt(pin));
             return dt;
         }
 
@@ -1007,7 +1007,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             SqlConnection conn = new SqlConnection(ConnectString);
             SMEiAMSHelper objiAMSHelper = new SMEiAMSHelper();
-            List<string> dt = objiAMSHelper.ReturnKeyApp(conn, imei, keyserialnumber, pin);
+            List<string> dt = objiAMSHelper.ReturnKeyApp(conn, imei, keyserialnumber, AesHelper.AesEncrypt(pin));
             return dt;
         }
 
@@ -1017,7 +1017,7 @@ namespace CyvaNex.BusinessHandlers.Managers
 
             SqlConnection conn = new SqlConnection(ConnectString);
             SMEiAMSHelper objiAMSHelper = new SMEiAMSHelper();
-            DataTable dt = objiAMSHelper.ResgisterUserKey(conn, imei, keyserialnumber, pin);
+            DataTable dt = objiAMSHelper.ResgisterUserKey(conn, imei, keyserialnumber, AesHelper.AesEncrypt(pin));
             return dt;
         }
 
@@ -1062,7 +1062,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             string ConnectString = ConfigurationManager.AppSettings["ConnectString"];
             SqlConnection conn = new SqlConnection(ConnectString);
             EnterpriseHelper objHelper = new EnterpriseHelper();
-            return objHelper.GetUnblockCode(conn, imei, keySno, pin, refId);
+            return objHelper.GetUnblockCode(conn, imei, keySno, AesHelper.AesEncrypt(pin), refId);
         }
 
         public DataTable GetTicketType()
@@ -1232,7 +1232,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             SqlConnection conn = new SqlConnection(ConnectString);
             EnterpriseHelper objHelper = new EnterpriseHelper();
             return objHelper.SwapLockAuthtoMgr(conn, IMEI, sourceSiteId, sourceAssetName, sourceLockId, destSiteId,
-                                        destAssetName, destLockId, pin);
+                                        destAssetName, destLockId, AesHelper.AesEncrypt(pin));
         }
 
         public DataSet SwapLockAuthoriseResponse(string IMEI,string ReferenceId, string Status)
@@ -1256,7 +1256,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             string ConnectString = ConfigurationManager.AppSettings["ConnectString"];
             SqlConnection conn = new SqlConnection(ConnectString);
             EnterpriseHelper objHelper = new EnterpriseHelper();
-            return objHelper.ChangeUserKeyPin(conn, IMEI, KeySerialNumber, CPIN, NPIN);
+            return objHelper.ChangeUserKeyPin(conn, IMEI, KeySerialNumber, AesHelper.AesEncrypt(CPIN), AesHelper.AesEncrypt(NPIN));
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace CyvaNex.BusinessHandlers.Managers
                     List<SqlParameter> parameterList = new List<SqlParameter>();
                     parameterList.Add(new SqlParameter("@KeySerialNumber", KeySerialNumber));
                     parameterList.Add(new SqlParameter("@IMEI", IMEI));
-                    parameterList.Add(new SqlParameter("@UserPassword", UserPassword));
+                    parameterList.Add(new SqlParameter("@UserPassword", AesHelper.AesEncrypt(UserPassword)));
                     TelecomHelper dataAccess = new TelecomHelper();
 
                     using (SqlDataReader reader = dataAccess.RegisterUserMobileAndKey(connection, parameterList))
@@ -80,8 +80,8 @@ namespace CyvaNex.BusinessHandlers.Managers
         #region Load System Info
 
         /// <summary>
-        /// Unlike registration, this sends the password through AesHelper.AesEncrypt before passing
-        /// it to the procedure.
+        /// As registration does, this sends the password through AesHelper.AesEncrypt before
+        /// passing it to the procedure.
         /// </summary>
         public TelecomAppLoadSystemInfo LoadSystemInfo(string IMEI, string UserPassword, string language)
         {
