@@ -7,7 +7,7 @@ set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/run/cyvanex"
 # NAME:PORT of each stand-in
-STANDINS=""
+STANDINS="SmsGateway:8711"
 case "$1" in
 start)
     "$0" stop

@@ -153,13 +153,16 @@ namespace CyvaNex.BusinessHandlers.Common
             if (codeType == EnumCodeType._Unblocked)
             {
                 // The unblock request is marked successful before the lookup runs. It is logged
-                // with "0" as the lock id list and a null operation.
+                // with "0" as the lock id list and an empty operation.
                 requestResult = EnumRequestResult.RequestSuccess;
                 string timeLeft = string.Empty;
                 string cGSCode = string.Empty;
                 res = CgsCodeMgr.GetCGSPlusUnblockCodeAndLeftTime(keyId,ref timeLeft,ref cGSCode,"English");
+                codeInfo.CGSCode = cGSCode;
+                codeInfo.RemainingTime = timeLeft;
+                codeInfo.Description = res;
 
-                cgsUserKeyHelper.WriteCGSPlusRequestLog(1, keyId.ToString(), "0", (sbyte)codeType, (sbyte)serviceType,(sbyte)requestResult,res, 0, null, IMEI, "", "", "A");
+                cgsUserKeyHelper.WriteCGSPlusRequestLog(1, keyId.ToString(), "0", (sbyte)codeType, (sbyte)serviceType,(sbyte)requestResult,res, 0, "", IMEI, "", "", "A");
             }
             else
             {

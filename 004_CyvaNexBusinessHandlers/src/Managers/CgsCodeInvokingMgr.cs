@@ -408,7 +408,7 @@ namespace CyvaNex.BusinessHandlers.Managers
                 // unknown-phone case above.
                 if (!string.IsNullOrEmpty(mobile) && !string.IsNullOrEmpty(sms))
                 {
-                    string sendUrl = "https://api.infobip.com/api/v3/sendsms/xml";
+                    string sendUrl = ConfigurationManager.AppSettings["InfobipServerURL"];
                     WebRequest request = WebRequest.Create(sendUrl);
                     request.Method = "Post";
                     request.ContentType = "application/xml";
