@@ -348,14 +348,15 @@ END //
 -- the code engine (CgsCodeMgr) ---------------------------------------------------------------------
 
 -- the key's rights in force at the lock group (on the group or on one of its locks), one row per
--- daily slot (none: NULL slot columns), ordered by right
+-- daily slot (none: NULL slot columns), ordered by right, those whose dates hold now first (the
+-- caller checks the first)
 CREATE OR REPLACE PROCEDURE usp_getAccessRightsByKeySiteID(IN keyId INT, IN lockGroupId INT)
 BEGIN
     SELECT a.id, lockGroupId AS lockGroupId, a.startDateTime, a.endDateTime, s.id AS dsid, s.startTime, s.endTime, s.dailyType
     FROM accessrights a LEFT JOIN accessrightslots s ON s.accessRightId = a.id
     WHERE a.keyId = keyId AND a.profileId = 0 AND a.statusId = 1
       AND (a.lockGroupId = lockGroupId OR a.lockId IN (SELECT l.id FROM locks l WHERE l.lockGroupId = lockGroupId))
-    ORDER BY a.id, s.id;
+    ORDER BY NOW() BETWEEN a.startDateTime AND IFNULL(a.endDateTime, NOW()) DESC, a.id, s.id;
 END //
 
 -- the site's locks the key has a right on, front gates (no asset type, or one with no parent)

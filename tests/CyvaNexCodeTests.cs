@@ -133,7 +133,30 @@ namespace BackEnd.Tests
             Sql("UPDATE `keys` SET keyStatus = 'Deleted' WHERE id = @p0; INSERT INTO blacklistedKeys (keyid) VALUES (@p0)", key);
             Assert.Equal("Your key is blacklisted.", sms("O", other, Pin));
 
+            var manager = new CyvaNexManager();
+            Assert.Null(manager.GetCgsPlusCodeByPhone(NewPhone(), EnumCodeType._10M, "O", other, Pin));
+            Assert.Equal(EnumRequestResult.WrongRequestFormat, manager.GetCgsPlusCodeByPhone(phone, EnumCodeType._10M, "X", other, Pin).Result);
+            Assert.Equal(EnumRequestResult.BlacklistedKey, manager.GetCgsPlusCodeByPhone(phone, EnumCodeType._10M, "O", other, Pin).Result);
+
             Assert.Equal("95,100,116,119,118,1,113,1,120,116,103", Sql("SELECT GROUP_CONCAT(ErrorIndex ORDER BY LogId) FROM cgscoderequestlogs WHERE KeyId = @p0", key));
+        }
+
+        [Fact]
+        public void TheRightsDatesAndDailySlotsDecideAnOpening()
+        {
+            string phone = NewPhone(), site = "S" + tag;
+            int group = NewSite(site), key = NewHolder(phone, "CGP1.0");
+            Func<string> open = () => CgsCodeInvokingMgr.GetCgsPlusCodeByPhone(phone, "O", site, Pin).Value;
+            Sql("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime, endDateTime) " +
+                "VALUES (@p0, @p1, 'temporary', NOW() - INTERVAL 2 DAY, NOW() - INTERVAL 1 DAY)", key, group);
+            Assert.Equal("You have no access right to this site at this time.", open());
+
+            int weekly = NewRow("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime) VALUES (@p0, @p1, 'weekly', NOW() - INTERVAL 1 DAY)", key, group);
+            string elsewhen = DateTime.Now.Hour < 12 ? "13:00" : "01:00";
+            Sql("INSERT INTO accessrightslots (accessRightId, dailyType, startTime, endTime) VALUES (@p0, 1, @p1, @p1)", weekly, elsewhen);
+            Assert.Equal("You have no access right to this site at this time.", open());
+            Sql("INSERT INTO accessrightslots (accessRightId, dailyType, startTime, endTime) VALUES (@p0, 1, '00:00', '24:00')", weekly);
+            Assert.StartsWith("10-minute code to open site " + site, open());
         }
 
         [Fact]
