@@ -508,13 +508,14 @@ BEGIN
     SET return_value = 0;
 END //
 
--- 1 when the site the key last asked for (a request that passed) is closed again, or it asked for none
+-- 1 when the site the key last asked for (a request that passed: ErrorIndex 1, EnumRequestResult.RequestSuccess as
+-- 004 logs it) is closed again, or it asked for none
 CREATE OR REPLACE FUNCTION ufn_IsRequestedSiteClosed(keyId INT) RETURNS BOOLEAN READS SQL DATA
 BEGIN
     DECLARE opType VARCHAR(10);
     DECLARE descr NVARCHAR(50);
     SELECT c.OperationType, c.Description INTO opType, descr FROM cgscoderequestlogs c
-    WHERE c.KeyId = keyId AND c.ErrorIndex = 0 AND c.LockGroupId > 0 ORDER BY c.EventTime DESC, c.LogId DESC LIMIT 1;
+    WHERE c.KeyId = keyId AND c.ErrorIndex = 1 AND c.LockGroupId > 0 ORDER BY c.EventTime DESC, c.LogId DESC LIMIT 1;
     RETURN opType IS NULL OR opType = 'CO' OR (opType = 'C' AND IFNULL(descr, '') <> 'CLOSE');
 END //
 

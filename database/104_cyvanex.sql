@@ -14,10 +14,10 @@
 -- number on their last eight characters, as the given script does.
 -- User keys are 006's `keys`: a key's PIN (keys.PIN) is stored AES-encrypted as 004's AesHelper
 -- writes it (the host's AesKey); its firmware version is keys.firmwareVersion (a CGS key's starts
--- with CG: CG4, CGN4, CG6, CGL4, CGL6, CGP is CGS+); its status keys.StatusID (103_keys.sql: 2
+-- with CG: CG4, CGN4, CG6, CGL4, CGL6, CGP is CGS+); its status keys.StatusID (103_userkeys.sql: 2
 -- initialized, 3 deleted); a blacklisted key is in blacklistedKeys.
 --
--- Every code request, given or refused, is a row of cgscoderequestlogs (103_keys.sql made it; the
+-- Every code request, given or refused, is a row of cgscoderequestlogs (103_userkeys.sql made it; the
 -- columns below are added): ErrorIndex is the EnumRequestResult the C# logs (1 RequestSuccess, else
 -- the refusal), CgsCode the reply text, ServiceType EnumServiceType (1 software management / key
 -- serial number, 2 SMS, 3 app, 4 Invendis, 5 MoPro, 7 Calnorio), CodeType EnumCodeType,
@@ -27,35 +27,8 @@
 -- OPENED or CLOSED: 004's CheckSiteStatus). A site request is one with no asset type or a front gate:
 -- a site is open for a key from its site request O that passed until its site request C.
 
--- tables of the other groups this file reads, as they make them (103_keys.sql, 103_locks.sql)
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
-        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
-        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
+-- the tables of the other groups this file reads are made by 103_*.sql, which load first
 ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
-CREATE TABLE IF NOT EXISTS blacklistedKeys (
-    keyid INT PRIMARY KEY,
-    syncStatusId INT NOT NULL DEFAULT 1
-);
-ALTER TABLE accessrights ADD COLUMN IF NOT EXISTS profileId INT NOT NULL DEFAULT 0;
-ALTER TABLE accessrightslots ADD COLUMN IF NOT EXISTS id INT AUTO_INCREMENT PRIMARY KEY FIRST;
-ALTER TABLE locks ADD COLUMN IF NOT EXISTS nameLang2 NVARCHAR(100) NULL,
-    ADD COLUMN IF NOT EXISTS descLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS descLang2 NVARCHAR(200) NULL,
-    ADD COLUMN IF NOT EXISTS lockNumber NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS assetTypeId INT NULL,
-    ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS statusId INT NULL;
-ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS nameLang2 NVARCHAR(100) NULL,
-    ADD COLUMN IF NOT EXISTS siteId NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS latitude VARCHAR(30) NULL,
-    ADD COLUMN IF NOT EXISTS longitude VARCHAR(30) NULL, ADD COLUMN IF NOT EXISTS statusId INT NULL;
-
-CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
-    LogId INT AUTO_INCREMENT PRIMARY KEY,
-    KeyId INT NOT NULL,
-    LockGroupId INT NULL,
-    OperationType VARCHAR(10) NULL,
-    Description NVARCHAR(50) NULL,
-    ErrorIndex INT NOT NULL DEFAULT 0,
-    EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
 ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
     ADD COLUMN IF NOT EXISTS LockId INT NULL, ADD COLUMN IF NOT EXISTS LockIds VARCHAR(1000) NULL,
     ADD COLUMN IF NOT EXISTS CodeType INT NULL, ADD COLUMN IF NOT EXISTS CgsCode NVARCHAR(2000) NULL,

@@ -6,7 +6,7 @@
 --
 -- A phone is its key user's: KeyUsers.IMEI (103_keyusers.sql), set by the desktop or by the first
 -- registration. A key user's key is Keyuser_Keys; the key's serial number, PIN and state are on
--- `keys`: serialNumber and StatusID as 103_keys.sql has them (repeated below so this file loads
+-- `keys`: serialNumber and StatusID as 103_userkeys.sql has them (repeated below so this file loads
 -- alone), PIN the AES text 004's AesHelper makes of the PIN with the AesKey app setting (Base64),
 -- so a PIN is compared as the C# sends it. A key is blacklisted (blocked) while blacklistedKeys
 -- holds it. A key user's manager is the key user one of whose phones (AreaCode + Telephone, several

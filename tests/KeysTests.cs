@@ -237,9 +237,9 @@ namespace BackEnd.Tests
             cm.UpdateKeyStatus(Cs, name, 1, 1);
 
             Assert.True(cm.CheckRequestedSiteClosedByKey(Cs, keyId));
-            Sql("insert into cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description) values (@p0, 1, 'O', 'OPENED')", keyId);
+            Sql("insert into cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex) values (@p0, 1, 'O', 'OPENED', 1)", keyId);
             Assert.False(cm.CheckRequestedSiteClosedByKey(Cs, keyId));
-            Sql("insert into cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, EventTime) values (@p0, 1, 'C', 'CLOSED', now() + interval 1 second)", keyId);
+            Sql("insert into cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, EventTime) values (@p0, 1, 'C', 'CLOSED', 1, now() + interval 1 second)", keyId);
             Assert.True(cm.CheckRequestedSiteClosedByKey(Cs, keyId));
 
             cm.BlacklistKeyBySmsGateway(Cs, 7, "s", keyId);
