@@ -262,9 +262,11 @@ BEGIN
     SET return_value = 0;
 END //
 
+-- (nameLang1 and syncStatus for 003's GetSystemPendingData: still to be written to a transfer key)
 CREATE OR REPLACE PROCEDURE usp_ACGetPendingDeleteLocks(IN deptid INT, OUT return_value BIGINT)
 BEGIN
-    SELECT l.id, l.systemName, l.systemCode, g.systemName AS lockGroupSysName, g.systemCode AS lockGroupSysCode
+    SELECT l.id, l.systemName, l.systemCode, g.systemName AS lockGroupSysName, g.systemCode AS lockGroupSysCode,
+           l.name AS nameLang1, 'needUpdate' AS syncStatus
     FROM locks l JOIN lockgroups g ON g.id = l.lockGroupId
     WHERE l.processType = 'Lock_Delete' AND l.operationStatus = 'Pending'
     ORDER BY l.id;
