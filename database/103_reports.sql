@@ -122,8 +122,12 @@ BEGIN
     END IF;
 END //
 
--- the access logs of keys and locks, each with its key, the key's holder, its lock and site
-CREATE OR REPLACE VIEW reportaccesslogs AS
+-- the temporary table reportaccesslogs: the access logs of keys and locks, each with its key, the
+-- key's holder, its lock and site
+CREATE OR REPLACE PROCEDURE usp_ReportAccessLogs()
+BEGIN
+    DROP TEMPORARY TABLE IF EXISTS reportaccesslogs;
+    CREATE TEMPORARY TABLE reportaccesslogs AS
     SELECT v.logType, v.logId, v.logTime, v.result, v.lockHex, k.id AS keyId, k.name AS keyName1, k.serialNumber,
            k.VendorName, k.deptId AS keyDeptId, u.ID AS keyUserId, u.fnameLang1, u.lnameLang1, u.fnameLang2, u.lnameLang2,
            u.Telephone, u.email, u.MgrName, u.MgrPhone, u.MgrEmail, u.Employer, u.deptId AS userDeptId, l.id AS lockId,
@@ -139,7 +143,8 @@ CREATE OR REPLACE VIEW reportaccesslogs AS
          LEFT JOIN KeyUsers u ON u.ID = IFNULL(kk.KeyUserId, k.deletedKeyUserId)
          LEFT JOIN locks l ON l.systemName = UNHEX(v.lockHex)
          LEFT JOIN assettypes y ON y.ID = l.assetTypeId
-         LEFT JOIN lockgroups g ON g.id = l.lockGroupId OR (l.id IS NULL AND g.systemName = UNHEX(v.lockHex)) //
+         LEFT JOIN lockgroups g ON g.id = l.lockGroupId OR (l.id IS NULL AND g.systemName = UNHEX(v.lockHex));
+END //
 
 -- users, locks, deleted and blacklisted keys and locks -----------------------------------------------
 
@@ -220,6 +225,7 @@ CREATE OR REPLACE PROCEDURE usp_getListOfAccessLogsOfLocks(IN accountid INT, IN 
     IN startTime VARCHAR(50), IN endTime VARCHAR(50), IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT x.logTime AS logDateTime, ufn_AccessResultName(x.result, TRUE) AS operation,
            ufn_ReportName(x.fnameLang1, x.lnameLang1) AS username1, ufn_ReportName(x.fnameLang2, x.lnameLang2) AS username2,
            IFNULL(x.lockName1, IF(x.lockHex = '000000', 'Blank Lock', 'Unknown Lock')) AS lockName1, x.lockName1 AS lockFullName,
@@ -237,6 +243,7 @@ CREATE OR REPLACE PROCEDURE usp_getListOfAccessLogsOfUsers(IN accountid INT, IN 
     IN startTime VARCHAR(50), IN endTime VARCHAR(50), IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT x.logTime AS logDateTime, ufn_AccessResultName(x.result, FALSE) AS operation,
            ufn_ReportName(x.fnameLang1, x.lnameLang1) AS username1, ufn_ReportName(x.fnameLang2, x.lnameLang2) AS username2,
            IFNULL(x.lockName1, IF(x.lockHex = '000000', 'Blank Lock', 'Unknown Lock')) AS lockName1,
@@ -288,6 +295,7 @@ CREATE OR REPLACE PROCEDURE usp_GetListOfUnauthorizedAccessLogs(IN accountid INT
     IN startTime VARCHAR(50), IN endTime VARCHAR(50), IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT x.logId, x.serialNumber AS serialnumber, x.Telephone AS telephone, x.email, d.nameLang1 AS department,
            x.result AS Result, x.fnameLang1, x.lnameLang1, x.logType, x.logTime AS logDate, x.MgrName, x.MgrPhone, x.MgrEmail,
            x.siteId AS SiteId, x.siteName1 AS SiteName, x.lockName1 AS LockName, x.assetTypeName AS AssetTypeName, x.VendorName
@@ -305,6 +313,7 @@ CREATE OR REPLACE PROCEDURE usp_GetUnlockedPadlocks(IN accountid INT, IN session
 BEGIN
     DECLARE hours INT DEFAULT IFNULL(ufn_GetSysSetting('UnlockHours'), 0);
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT x.logId, x.serialNumber AS serialnumber, x.Telephone AS telephone, x.email, d.nameLang1 AS department,
            x.fnameLang1 AS FirstName, x.lnameLang1 AS LastName, x.logTime AS LogDate, x.MgrName, x.MgrPhone, x.MgrEmail,
            x.siteId AS SiteId, x.siteName1 AS SiteName, x.lockName1 AS LockName
@@ -325,6 +334,7 @@ CREATE OR REPLACE PROCEDURE usp_GetListOfSiteAccessLogs(IN accountid INT, IN ses
     IN startTime VARCHAR(50), IN endTime VARCHAR(50), IN accessTimes INT, IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT x.siteId AS SiteId, x.siteName1 AS SiteName, d.nameLang1 AS Organization,
            COUNT(DISTINCT IFNULL(x.keyId, 0), x.lockHex, x.logTime) AS AccessTimes
     FROM reportaccesslogs x LEFT JOIN departments d ON d.ID = x.siteDeptId
@@ -345,6 +355,7 @@ CREATE OR REPLACE PROCEDURE usp_GetListOfDetailedUserAccessLogs(IN accountid INT
     IN vendors NVARCHAR(4000), IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     DROP TEMPORARY TABLE IF EXISTS detailedLogs;
     CREATE TEMPORARY TABLE detailedLogs AS
         SELECT x.*, ud.nameLang1 AS organization FROM reportaccesslogs x LEFT JOIN departments ud ON ud.ID = x.userDeptId
@@ -446,6 +457,7 @@ CREATE OR REPLACE PROCEDURE usp_getListOfUserActions(IN accountid INT, IN sessio
     IN startTime VARCHAR(50), IN endTime VARCHAR(50), IN timezone VARCHAR(20), OUT return_value BIGINT)
 BEGIN
     CALL usp_ReportDepts(accountid, departmentId);
+    CALL usp_ReportAccessLogs();
     SELECT ufn_ReportName(x.fnameLang1, x.lnameLang1) AS username1, ufn_ReportName(x.fnameLang2, x.lnameLang2) AS username2,
            x.serialNumber AS serialnumber, d.nameLang1 AS deptname1, d.nameLang2 AS deptname2, g.nameLang1 AS groupname1,
            g.nameLang2 AS groupname2, k.descLang1, k.descLang2, x.email, x.Telephone AS telephone, x.logTime AS userActionTime,
