@@ -42,7 +42,8 @@ namespace CyvaNex.BusinessHandlers.Common
             try
             {
                 string serverKey = ConfigurationManager.AppSettings["AndroidServerKey"];
-                WebRequest request = WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                string serverURL = ConfigurationManager.AppSettings["AndroidServerURL"];
+                WebRequest request = WebRequest.Create(serverURL);
                 request.Method = @"post";
                 request.ContentType = "application/json";
 
@@ -656,8 +657,9 @@ namespace CyvaNex.BusinessHandlers.Common
             try
             {
                 string serverKey = ConfigurationManager.AppSettings["AndroidServerKey"];
+                string serverURL = ConfigurationManager.AppSettings["AndroidServerURL"];
                 string deviceId = deviceId1;
-                WebRequest request = WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest request = WebRequest.Create(serverURL);
                 request.Method = @"post";
                 request.ContentType = "application/json";
 
@@ -710,10 +712,10 @@ namespace CyvaNex.BusinessHandlers.Common
         /// </summary>
         public void IosCheckingPushNotification()
         {
-            Int32 port = 2195;
+            Int32 port = Convert.ToInt16(ConfigurationManager.AppSettings["IOSPort"]);
             string deviceToken = "9cabce98dc5fc956b03c6f7ac7c12d68179f7fd95efa1eec11a608aff6bbbf75";
-            string hostName = "gateway.push.apple.com";
-            string fileName = "productionCertificates_ex280219.p12";
+            string hostName = ConfigurationManager.AppSettings["IOShostName"];
+            string fileName = ConfigurationManager.AppSettings["IOSfileName"];
 
             FileInfo f = new FileInfo(fileName);
             // FullName resolves against the current working directory, unlike the send methods,
