@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -79,7 +80,7 @@ namespace BackEnd.Tests
         /// entry assembly, which the test runner has none of: each send runs in an app domain whose
         /// entry assembly is a host program in run/cyvanex/ios, where the run made the certificate.
         /// </summary>
-        static string InIosHost(CrossAppDomainDelegate send, string token)
+        static void InIosHost(CrossAppDomainDelegate send, string token, int code = 0, int id = 0, params string[] pairs)
         {
             string dir = Path.Combine(Run, "ios");
             var host = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PushHost"), AssemblyBuilderAccess.Save, dir);
@@ -93,10 +94,9 @@ namespace BackEnd.Tests
             try
             {
                 domain.ExecuteAssembly(Path.Combine(dir, "PushHost.exe"));
-                domain.SetData("token", token);
-                domain.SetData("dir", dir);
+                domain.SetData("send", new object[] { token, code, id, pairs, dir });
                 domain.DoCallBack(send);
-                return (string)domain.GetData("result");
+                Assert.Equal("{\"success\":1}", domain.GetData("result"));
             }
             finally
             {
@@ -104,26 +104,32 @@ namespace BackEnd.Tests
             }
         }
 
-        static void SendPanic()
+        static object[] SendData()
         {
-            AppDomain d = AppDomain.CurrentDomain;
-            d.SetData("result", PushNotificationHelper.IosPushNotification((string)d.GetData("token"), Pairs("User", "Ann \"A\" Lee", "SiteId", "S-77"), 250, 32));
+            return (object[])AppDomain.CurrentDomain.GetData("send");
         }
 
-        static void SendMessage()
+        static void SendIos()
         {
-            AppDomain d = AppDomain.CurrentDomain;
-            d.SetData("result", PushNotificationHelper.IosPushNotificationNew((string)d.GetData("token"), Pairs("Message", "Site S-77 left open"), 200, 33));
+            object[] d = SendData();
+            AppDomain.CurrentDomain.SetData("result", PushNotificationHelper.IosPushNotification((string)d[0], Pairs((string[])d[3]), (int)d[1], (int)d[2]));
         }
 
-        static void SendCheck()
+        static void SendIosNew()
+        {
+            object[] d = SendData();
+            AppDomain.CurrentDomain.SetData("result", PushNotificationHelper.IosPushNotificationNew((string)d[0], Pairs((string[])d[3]), (int)d[1], (int)d[2]));
+        }
+
+        static void SendIosCheck()
         {
             // The test sender reads its certificate from the current directory.
             string before = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory((string)AppDomain.CurrentDomain.GetData("dir"));
+            Directory.SetCurrentDirectory((string)SendData()[4]);
             try
             {
                 new PushNotificationHelper().IosCheckingPushNotification();
+                AppDomain.CurrentDomain.SetData("result", "{\"success\":1}");
             }
             finally
             {
@@ -135,21 +141,203 @@ namespace BackEnd.Tests
         public void IosSendsReachThePushGatewayOverTlsWithTheClientCertificate()
         {
             string token = NewToken();
-            Assert.Equal("{\"success\":1}", InIosHost(SendPanic, token));
+            InIosHost(SendIos, token, 250, 32, "User", "Ann \"A\" Lee", "SiteId", "S-77");
             string line = Recorded("ApplePush", "token=" + token);
             Assert.Contains("command 2 ", line);
             Assert.Contains("payload={\"aps\":{\"alert\":{\"loc-key\":\"PanicAccess_body\",\"loc-args\":[\"Ann \\\"A\\\" Lee\",\"S-77\"]},\"sound\":\"panic_alarm.caf\"}}", line);
             Assert.Contains("client=\"CN=CyvaNex push client\"", line);
 
             token = NewToken();
-            InIosHost(SendMessage, token);
+            InIosHost(SendIosNew, token, 200, 33, "Message", "Site S-77 left open");
             Assert.Contains("\"alert\":{\"title\":\"Dormenia Mobile\",\"body\":\"Site S-77 left open\"}}", Recorded("ApplePush", "token=" + token));
 
             // the test sender's fixed token, in the simple frame (command 0)
-            InIosHost(SendCheck, null);
+            InIosHost(SendIosCheck, null);
             string check = Recorded("ApplePush", "token=9cabce98dc5fc956b03c6f7ac7c12d68179f7fd95efa1eec11a608aff6bbbf75");
             Assert.Contains("command 0 ", check);
             Assert.Contains("Sample Push Notification", check);
+        }
+
+        /// <summary>Sends a job's notification to one receiver's device, as the job's caller does; gives the stand-in's record of it.</summary>
+        static string Deliver(DataRow receiver, params string[] pairs)
+        {
+            string device = (string)receiver["DeviceId"];
+            int code = Convert.ToInt32(receiver["NotificationCode"]), id = Convert.ToInt32(receiver["NotificationId"]);
+            Assert.True(id > 0);
+            if ((string)receiver["DeviceType"] == "iOS")
+            {
+                InIosHost(SendIos, device, code, id, pairs);
+                return Recorded("ApplePush", "token=" + device);
+            }
+            Assert.Contains("\"success\":1", PushNotificationHelper.AndroidPushNotification(device, Pairs(pairs), code, id));
+            return Recorded("AndroidPush", "to=" + device);
+        }
+
+        // enterprise jobs ----------------------------------------------------------------------------------
+
+        static readonly CyvaNexManager Manager = new CyvaNexManager();
+
+        static int Id(string sql, params object[] values)
+        {
+            return Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", values));
+        }
+
+        /// <summary>
+        /// A manager (an iOS app) with two users (Ann, an Android app; Bob, an Android app) in a
+        /// department of their own, each with a key (PIN 1234); its two sites 2 km apart, the first
+        /// with a front gate and a guard lock.
+        /// </summary>
+        sealed class Team
+        {
+            public string Tag, MgrImei, UserImei, OtherImei, SiteId, Site2Id, MgrToken, UserToken, OtherToken;
+            public int Dept, Mgr, User, Other, Site, Site2, FrontGate, Guard, Key, OtherKey, MgrKey;
+        }
+
+        static Team NewTeam()
+        {
+            var t = new Team { Tag = Unique(), Dept = new Random().Next(10000000, 90000000) };
+            t.MgrImei = "M" + t.Tag; t.UserImei = "U" + t.Tag; t.OtherImei = "O" + t.Tag;
+            t.SiteId = "S" + t.Tag; t.Site2Id = "T" + t.Tag;
+            t.MgrToken = NewToken(); t.UserToken = "android-u-" + t.Tag; t.OtherToken = "android-o-" + t.Tag;
+            string person = "INSERT INTO KeyUsers (fnameLang1, lnameLang1, Telephone, MgrPhone, IMEI, deptId) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)";
+            t.Mgr = Id(person, "Mia", "Boss", "T" + t.Tag, null, t.MgrImei, t.Dept);
+            t.User = Id(person, "Ann", "Field", null, "T" + t.Tag, t.UserImei, t.Dept);
+            t.Other = Id(person, "Bob", "Field", null, "T" + t.Tag, t.OtherImei, t.Dept);
+            string site = "INSERT INTO lockgroups (name, siteId, latitude, longitude, deptId, statusId) VALUES (@p0, @p1, @p2, '114.1700', @p3, 2)";
+            t.Site = Id(site, "Tower " + t.Tag, t.SiteId, "22.3000", t.Dept);
+            t.Site2 = Id(site, "Depot " + t.Tag, t.Site2Id, "22.3180", t.Dept);
+            t.FrontGate = Id("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES (@p0, @p1, 1)", "FG" + t.Tag, t.Site);
+            t.Guard = Id("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES (@p0, @p1, 2)", "GD" + t.Tag, t.Site);
+            string key = "INSERT INTO `keys` (name, serialNumber, PIN, operationStatus) VALUES (@p0, @p0, @p1, 'init_Completed')";
+            t.Key = Id(key, "K" + t.Tag, AesHelper.AesEncrypt("1234"));
+            t.OtherKey = Id(key, "L" + t.Tag, AesHelper.AesEncrypt("1234"));
+            t.MgrKey = Id(key, "N" + t.Tag, AesHelper.AesEncrypt("1234"));
+            Sql("INSERT INTO Keyuser_Keys (KeyId, KeyUserId) VALUES (@p0, @p1), (@p2, @p3), (@p4, @p5)", t.Key, t.User, t.OtherKey, t.Other, t.MgrKey, t.Mgr);
+            Sql("INSERT INTO DormeniaX_AppUsers (KeyUserId, KeyId, RegisterId) VALUES (@p0, @p1, @p2), (@p3, @p4, @p5), (@p6, @p7, @p8)",
+                t.Mgr, t.MgrKey, t.MgrToken, t.User, t.Key, t.UserToken, t.Other, t.OtherKey, t.OtherToken);
+            return t;
+        }
+
+        /// <summary>A code request that passed (a site request: front gate), as the code requests log it.</summary>
+        static void Request(int key, int site, string operation, string asset = "Front Gate", int minutesAgo = 0)
+        {
+            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, EventTime, AssetTypeName, ServiceType) " +
+                "VALUES (@p0, @p1, @p2, @p3, 1, NOW() - INTERVAL @p4 MINUTE, @p5, 3)", key, site, operation, operation == "O" ? "OPEN" : "CLOSE", minutesAgo, asset);
+        }
+
+        static DataRow Only(DataTable table)
+        {
+            return Assert.Single(table.Rows.Cast<DataRow>());
+        }
+
+        static void AssertResult(int result, DataTable table)
+        {
+            Assert.Equal(result, Convert.ToInt32(table.Rows[0]["Result"]));
+        }
+
+        [Fact]
+        public void WatchListWatchesAManagedUserAtASite()
+        {
+            Team t = NewTeam();
+            AssertResult(1, Manager.UpdateWatchList(t.MgrImei, t.SiteId, t.User, 1));
+            DataRow row = Only(Manager.GetWatchList(t.MgrImei).Tables[1]);
+            Assert.Equal(new object[] { t.User, "Ann Field", t.SiteId, "Closed" }, new[] { row["UserId"], row["FullName"], row["SiteId"], row["SiteStatus"] });
+            Assert.Equal(1, Sql("SELECT IsWatchable FROM DormeniaX_AppUsers WHERE KeyUserId = @p0", t.User));
+
+            Request(t.Key, t.Site, "O");
+            row = Only(Manager.GetWatchList(t.MgrImei).Tables[1]);
+            Assert.Equal("Open", row["SiteStatus"]);
+            Assert.Equal("O", row["LastOperation"]);
+
+            AssertResult(1, Manager.UpdateWatchList(t.MgrImei, t.SiteId, t.User, 0));
+            Assert.Empty(Manager.GetWatchList(t.MgrImei).Tables[1].Rows);
+            Assert.Equal(0, Sql("SELECT IsWatchable FROM DormeniaX_AppUsers WHERE KeyUserId = @p0", t.User));
+        }
+
+        [Fact]
+        public void WatchListTakesOnlyTheManagersUsersAndSites()
+        {
+            Team t = NewTeam();
+            AssertResult(101, Manager.UpdateWatchList("no-" + t.Tag, t.SiteId, t.User, 1));
+            AssertResult(113, Manager.UpdateWatchList(t.MgrImei, t.SiteId, t.Mgr, 1));
+            AssertResult(113, Manager.UpdateWatchList(t.UserImei, t.SiteId, t.Other, 1));
+            DataTable unknownSite = Manager.UpdateWatchList(t.MgrImei, "no-" + t.Tag, t.User, 1);
+            AssertResult(116, unknownSite);
+            Assert.Equal("The site does not exist.", unknownSite.Rows[0]["Description"]);
+            Assert.Equal(101, Convert.ToInt32(Manager.GetWatchList("no-" + t.Tag).Tables[0].Rows[0]["Result"]));
+        }
+
+        [Fact]
+        public void WatchingManagersAreToldOfTheUsersAccess()
+        {
+            Team t = NewTeam();
+            Manager.UpdateWatchList(t.MgrImei, t.SiteId, t.User, 1);
+            Request(t.Key, t.Site, "O");
+
+            DataRow listed = Only(Manager.GetWacthListMgrNotify(t.UserImei, t.SiteId, 0, "FG" + t.Tag));
+            Assert.Equal(0, Convert.ToInt32(listed["NotificationId"]));
+            DataRow manager = Only(Manager.GetWacthListMgrNotify(t.UserImei, t.SiteId, 1, "FG" + t.Tag));
+            Assert.Equal(new object[] { t.Mgr, t.MgrToken, "iOS", "Ann Field", "Front Gate", "0" },
+                new[] { manager["ManagerId"], manager["DeviceId"], manager["DeviceType"], manager["User"], manager["AssetName"], manager["Operation"] });
+            string line = Deliver(manager, "User", (string)manager["User"], "LockId", (string)manager["LockId"], "SiteId", t.SiteId,
+                "AssetName", (string)manager["AssetName"], "DateTime", (string)manager["DateTime"], "Operation", (string)manager["Operation"]);
+            Assert.Contains("AccessNotificationOpened_body", line);
+            Assert.Contains("\"Ann Field\",\"FG" + t.Tag + "\",\"" + t.SiteId + "\",\"Front Gate\"", line);
+
+            // a user no one watches there tells no one
+            Assert.Empty(Manager.GetWacthListMgrNotify(t.OtherImei, t.SiteId, 1, "FG" + t.Tag).Rows);
+        }
+
+        [Fact]
+        public void SitesAndWhoHasThemOpenAreListed()
+        {
+            Team t = NewTeam();
+            Request(t.Key, t.Site, "O", minutesAgo: 20);
+            DataTable sites = Manager.GetAllSiteList(t.MgrImei);
+            Assert.Equal(new[] { t.SiteId, t.Site2Id }, sites.Rows.Cast<DataRow>().Select(r => (string)r["SiteId"]));
+            Assert.Equal(new[] { 1, 0 }, sites.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["IsOpen"])));
+            Assert.Empty(Manager.GetAllSiteList("no-" + t.Tag).Rows);
+
+            DataRow field = Only(Manager.GetFieldActivity(t.MgrImei).Tables[1]);
+            Assert.Equal(new object[] { t.SiteId, t.User, "Ann Field" }, new[] { field["SiteId"], field["UserId"], field["FullName"] });
+            Assert.InRange(Convert.ToInt32(field["MinutesOpen"]), 19, 21);
+
+            Request(t.Key, t.Site, "C");
+            Assert.Empty(Manager.GetFieldActivity(t.MgrImei).Tables[1].Rows);
+        }
+
+        [Fact]
+        public void AccessActivityAndTheUserListShowTodaysAccesses()
+        {
+            Team t = NewTeam();
+            Request(t.Key, t.Site, "O", minutesAgo: 5);
+            Request(t.OtherKey, t.Site2, "C", "Guard");
+            DataTable accesses = Manager.GetAccessActivity(t.MgrImei).Tables[1];
+            Assert.Equal(new[] { "Bob Field/" + t.Site2Id + "/Guard", "Ann Field/" + t.SiteId + "/Front Gate" },
+                accesses.Rows.Cast<DataRow>().Select(r => r["FullName"] + "/" + r["SiteId"] + "/" + r["AssetName"]));
+
+            DataTable users = Manager.GetUserListDash(t.MgrImei).Tables[1];
+            Assert.Equal(new object[] { t.User, t.Other }, users.Rows.Cast<DataRow>().Select(r => r["UserId"]));
+            Assert.Equal(new object[] { t.SiteId, t.Site2Id }, users.Rows.Cast<DataRow>().Select(r => r["LastSiteId"]));
+            // Ann has her site open, Bob closed his
+            Assert.Equal(new[] { 1, 0 }, users.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["SitesOpen"])));
+            Assert.Equal(101, Convert.ToInt32(Manager.GetUserListDash("no-" + t.Tag).Tables[0].Rows[0]["Result"]));
+        }
+
+        [Fact]
+        public void DashboardCountsTheManagersTeam()
+        {
+            Team t = NewTeam();
+            Manager.UpdateWatchList(t.MgrImei, t.SiteId, t.User, 1);
+            Request(t.Key, t.Site, "O");
+            Request(t.OtherKey, t.Site2, "O");
+            Request(t.OtherKey, t.Site2, "C");
+            Sql("INSERT INTO DormeniaX_Tickets (TicketNumber, TicketTypeId, KeyUserId, LockGroupId, StatusId) VALUES (@p0, 1, @p1, @p2, 6), (@p3, 1, @p1, @p2, 11)",
+                "A" + t.Tag, t.User, t.Site, "B" + t.Tag);
+            DataRow row = Only(Manager.GetDashboard(t.MgrImei).Tables[1]);
+            Assert.Equal(new long[] { 2, 2, 1, 2, 1, 1, 1, 3 }, new[] { "Users", "AppUsers", "WatchedUsers", "Sites", "SitesOpen", "TicketsOpen", "TicketsCompleted", "AccessesToday" }
+                .Select(c => Convert.ToInt64(row[c])));
+            Assert.Single(Manager.GetDashboard("no-" + t.Tag).Tables);
         }
 
         // the code-generation web service ---------------------------------------------------------------

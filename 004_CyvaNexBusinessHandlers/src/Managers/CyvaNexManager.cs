@@ -1110,7 +1110,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             string ConnectString = ConfigurationManager.AppSettings["ConnectString"];
             SqlConnection conn = new SqlConnection(ConnectString);
             EnterpriseHelper objHelper = new EnterpriseHelper();
-            return objHelper.GetPanicAccessNotifyUsers(conn, IMEI, SiteId, PIN,Latitude,Longitude);
+            return objHelper.GetPanicAccessNotifyUsers(conn, IMEI, SiteId, AesHelper.AesEncrypt(PIN),Latitude,Longitude);
         }
 
         public DataSet GetTicketStatus(string IMEI)
@@ -1268,7 +1268,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             string ConnectString = ConfigurationManager.AppSettings["ConnectString"];
             SqlConnection conn = new SqlConnection(ConnectString);
             EnterpriseHelper objHelper = new EnterpriseHelper();
-            return objHelper.ChangeUserKeyPin(conn, IMEI, KeySerialNumber, CPIN, NPIN);
+            return objHelper.ChangeUserKeyPin(conn, IMEI, KeySerialNumber, AesHelper.AesEncrypt(CPIN), AesHelper.AesEncrypt(NPIN));
         }
 
         #endregion
