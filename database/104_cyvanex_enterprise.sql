@@ -492,8 +492,9 @@ END //
 -- panic and sites left open ---------------------------------------------------------------------------
 
 -- NotifyPanicAccess: the phone's user (with the PIN of the user's key) raises a panic alert at the
--- site siteId (or, with none, the nearest), at the position given: the sites within 5 km, then the
--- users told (250): the user's managers and the users who have one of those sites open.
+-- user's site siteId (or, with none, the nearest), at the position given: the user's sites within
+-- 5 km, then the users told (250): the user's managers and the users who have one of those sites
+-- open.
 CREATE OR REPLACE PROCEDURE iams_getSitesNearby(IN IMEI NVARCHAR(50), IN PIN NVARCHAR(100), IN latitude NVARCHAR(30),
     IN longi NVARCHAR(30), IN siteId NVARCHAR(50))
 BEGIN
@@ -501,9 +502,9 @@ BEGIN
     DECLARE lng DOUBLE DEFAULT CAST(NULLIF(longi, '') AS DOUBLE);
     DECLARE userId INT DEFAULT ufn_iamsUserByImei(IMEI);
     DECLARE grp INT DEFAULT IF(IFNULL(siteId, '') = '',
-        (SELECT g.id FROM lockgroups g WHERE IFNULL(g.siteId, '') <> '' AND IFNULL(g.statusId, 2) = 2
+        (SELECT g.id FROM lockgroups g WHERE ufn_iamsIsUserSite(userId, g.id)
          ORDER BY ufn_iamsSiteDistance(g.id, lat, lng) IS NULL, ufn_iamsSiteDistance(g.id, lat, lng) LIMIT 1),
-        (SELECT MAX(g.id) FROM lockgroups g WHERE g.siteId = siteId AND IFNULL(g.statusId, 2) = 2));
+        ufn_iamsUserSite(userId, siteId));
     DECLARE rc INT DEFAULT CASE WHEN userId IS NULL THEN 101
         WHEN NOT EXISTS (SELECT 1 FROM Keyuser_Keys kk JOIN `keys` k ON k.id = kk.KeyId WHERE kk.KeyUserId = userId AND k.PIN = PIN) THEN 100
         WHEN grp IS NULL THEN 116 ELSE 1 END;
@@ -514,8 +515,7 @@ BEGIN
         DROP TEMPORARY TABLE IF EXISTS tmp_iamsNearby;
         CREATE TEMPORARY TABLE tmp_iamsNearby (LockGroupId INT PRIMARY KEY, Distance DOUBLE)
             SELECT g.id AS LockGroupId, ufn_iamsSiteDistance(g.id, lat, lng) AS Distance
-            FROM lockgroups g WHERE IFNULL(g.siteId, '') <> '' AND IFNULL(g.statusId, 2) = 2
-              AND (g.id = grp OR ufn_iamsSiteDistance(g.id, lat, lng) <= 5000);
+            FROM lockgroups g WHERE ufn_iamsIsUserSite(userId, g.id) AND (g.id = grp OR ufn_iamsSiteDistance(g.id, lat, lng) <= 5000);
         SELECT g.siteId AS SiteId, g.name AS SiteName, ROUND(n.Distance) AS Distance
         FROM tmp_iamsNearby n JOIN lockgroups g ON g.id = n.LockGroupId ORDER BY n.Distance;
         CALL usp_iamsNewReceivers();

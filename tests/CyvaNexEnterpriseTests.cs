@@ -340,6 +340,203 @@ namespace BackEnd.Tests
             Assert.Single(Manager.GetDashboard("no-" + t.Tag).Tables);
         }
 
+        [Fact]
+        public void PanicAlertsTellTheManagerAndWhoeverIsOnASiteNearby()
+        {
+            Team t = NewTeam();
+            Request(t.OtherKey, t.Site2, "O");
+            DataSet panic = Manager.NotifyPanicAccess(t.UserImei, t.SiteId, "1234", "22.3005", "114.1700");
+            DataRow alert = Only(panic.Tables[0]);
+            Assert.Equal(new object[] { 1, 250, "Ann Field", t.SiteId }, new[] { alert["Result"], alert["NotificationCode"], alert["User"], alert["SiteId"] });
+            Assert.Equal(new[] { t.SiteId, t.Site2Id }, panic.Tables[1].Rows.Cast<DataRow>().Select(r => (string)r["SiteId"]));
+            Assert.Equal(new object[] { t.Mgr, t.Other }, panic.Tables[2].Rows.Cast<DataRow>().Select(r => r["UserId"]));
+            foreach (DataRow receiver in panic.Tables[2].Rows)
+            {
+                string line = Deliver(receiver, "User", "Ann Field", "SiteId", t.SiteId);
+                Assert.Contains((string)receiver["DeviceType"] == "iOS" ? "\"loc-args\":[\"Ann Field\",\"" + t.SiteId + "\"]" : "\"NotificationCode\":250", line);
+            }
+            Assert.Equal(2L, Sql("SELECT COUNT(*) FROM DormeniaX_PushNotifications WHERE NotificationCode = 250 AND KeyUserId IN (@p0, @p1)", t.Mgr, t.Other));
+
+            DataSet wrongPin = Manager.NotifyPanicAccess(t.UserImei, t.SiteId, "9999", "22.3005", "114.1700");
+            Assert.Equal("The PIN is not correct.", Only(wrongPin.Tables[0])["Description"]);
+            Assert.Single(wrongPin.Tables);
+            AssertResult(101, Manager.NotifyPanicAccess("no-" + t.Tag, t.SiteId, "1234", "22.3", "114.17").Tables[0]);
+        }
+
+        [Fact]
+        public void ASiteLeftOpenTellsTheManager()
+        {
+            Team t = NewTeam();
+            Request(t.Key, t.Site, "O");
+            DataSet near = Manager.SiteLeftOpen(t.UserImei, t.SiteId, "22.3005", "114.1700");
+            Assert.Equal(0, Convert.ToInt32(near.Tables[0].Rows[0]["IsLeftOpen"]));
+            Assert.Empty(near.Tables[1].Rows);
+
+            DataSet away = Manager.SiteLeftOpen(t.UserImei, t.SiteId, "22.3100", "114.1700");
+            Assert.Equal(new object[] { 1, 1, "Ann Field" }, new[] { away.Tables[0].Rows[0]["Result"], away.Tables[0].Rows[0]["IsLeftOpen"], away.Tables[0].Rows[0]["User"] });
+            DataRow manager = Only(away.Tables[1]);
+            Assert.Equal(t.Mgr, manager["UserId"]);
+            Assert.Contains("PanicAccess_body", Deliver(manager, "User", "Ann Field", "SiteId", t.SiteId));
+
+            // Bob has no site open
+            Assert.Equal(0, Convert.ToInt32(Manager.SiteLeftOpen(t.OtherImei, t.SiteId, "22.3100", "114.1700").Tables[0].Rows[0]["IsLeftOpen"]));
+            AssertResult(116, Manager.SiteLeftOpen(t.UserImei, "no-" + t.Tag, "22.31", "114.17").Tables[0]);
+        }
+
+        [Fact]
+        public void NotifySiteLeftOpenChangesTheKeysPinAsChangeUserKeyPinDoes()
+        {
+            Team t = NewTeam();
+            Assert.Equal(1, Manager.notifysiteleftopen(t.UserImei, "K" + t.Tag, "1234", "5678"));
+            Assert.Equal(AesHelper.AesEncrypt("5678"), Sql("SELECT PIN FROM `keys` WHERE id = @p0", t.Key));
+            Assert.Equal(100, Manager.notifysiteleftopen(t.UserImei, "K" + t.Tag, "1234", "4321"));
+        }
+
+        static int NewTicket(Team t, int type, string number, int site)
+        {
+            return Id("INSERT INTO DormeniaX_Tickets (TicketNumber, TicketTypeId, Title, LockGroupId) VALUES (@p0, @p1, 'Check the doors', @p2)", number, type, site);
+        }
+
+        [Fact]
+        public void MaintenanceTicketsAreAssignedToAManagedUser()
+        {
+            Team t = NewTeam();
+            Assert.Contains("Maintenance", Manager.GetTicketType().Rows.Cast<DataRow>().Select(r => (string)r["TicketTypeName"]));
+            int first = NewTicket(t, 1, "A" + t.Tag, t.Site), second = NewTicket(t, 1, "B" + t.Tag, t.Site2);
+            NewTicket(t, 2, "R" + t.Tag, t.Site);
+            Assert.Equal(new object[] { first, second }, Manager.GetMaintenanceList(t.MgrImei, "1").Tables[1].Rows.Cast<DataRow>().Select(r => r["MaintenanceId"]));
+
+            DateTime start = DateTime.Today.AddHours(9);
+            DataTable assigned = Manager.AssignTicket(t.MgrImei, "Maintenance", first + "," + second, t.User, start, start.AddHours(8));
+            Assert.Equal(new object[] { first, second }, assigned.Rows.Cast<DataRow>().Select(r => r["TicketId"]));
+            DataRow row = assigned.Rows[0];
+            Assert.Equal(new object[] { 1, t.User, "Created", t.UserToken, "Android", 212 }, new[] { row["Result"], row["UserId"], row["Status"], row["DeviceId"], row["DeviceType"], row["NotificationCode"] });
+            Assert.Contains("\"NotificationCode\":212", Deliver(row, "TicketId", "A" + t.Tag, "DateTime", (string)row["DateTime"]));
+            Assert.Equal("R" + t.Tag, Only(Manager.GetMaintenanceList(t.MgrImei, "Repair").Tables[1])["TicketNumber"]);
+            Assert.Empty(Manager.GetMaintenanceList(t.MgrImei, "1").Tables[1].Rows);
+
+            var mine = Manager.getticketList(t.UserImei).Tables[1].Rows.Cast<DataRow>();
+            Assert.Equal(new[] { "A" + t.Tag, "B" + t.Tag }, mine.Select(r => (string)r["TicketNumber"]));
+            Assert.Equal(start, mine.First()["StartTime"]);
+            Assert.Equal(2, Manager.getticketList(t.MgrImei).Tables[1].Rows.Count);
+            Assert.Empty(Manager.getticketList(t.OtherImei).Tables[1].Rows);
+        }
+
+        [Fact]
+        public void TicketsAreAssignedOnlyToTheManagersUsersAndFromTheList()
+        {
+            Team t = NewTeam();
+            int ticket = NewTicket(t, 1, "A" + t.Tag, t.Site);
+            DateTime start = DateTime.Today;
+            AssertResult(113, Manager.AssignTicket(t.MgrImei, "1", ticket.ToString(), t.Mgr, start, start.AddHours(1)));
+            AssertResult(113, Manager.AssignTicket(t.MgrImei, "1", ticket.ToString(), t.User, start, start.AddHours(-1)));
+            AssertResult(132, Manager.AssignTicket(t.MgrImei, "2", ticket.ToString(), t.User, start, start.AddHours(1)));
+            AssertResult(101, Manager.AssignTicket("no-" + t.Tag, "1", ticket.ToString(), t.User, start, start.AddHours(1)));
+            Assert.Equal(DBNull.Value, Sql("SELECT KeyUserId FROM DormeniaX_Tickets WHERE ID = @p0", ticket));
+        }
+
+        [Fact]
+        public void TicketsAreClosedAndReopened()
+        {
+            Team t = NewTeam();
+            int ticket = NewTicket(t, 1, "A" + t.Tag, t.Site);
+            Manager.AssignTicket(t.MgrImei, "1", ticket.ToString(), t.User, DateTime.Today, DateTime.Today.AddDays(1));
+
+            DataRow closed = Only(Manager.CloseReopenTicket(t.MgrImei, "A" + t.Tag));
+            Assert.Equal(new object[] { 1, ticket, "Completed", t.User, 214 }, new[] { closed["Result"], closed["TicketId"], closed["Status"], closed["NotifyUserId"], closed["NotificationCode"] });
+            Assert.Contains("\"NotificationCode\":214", Deliver(closed, "TicketId", "A" + t.Tag, "DateTime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+
+            // reopened for Bob, who is told, as is Ann's manager when Ann reopens her own
+            DataRow reopened = Only(Manager.CloseReopenTicket(t.MgrImei, ticket.ToString(), t.Other, "reopen"));
+            Assert.Equal(new object[] { "Created", t.Other, t.Other, 213 }, new[] { reopened["Status"], reopened["UserId"], reopened["NotifyUserId"], reopened["NotificationCode"] });
+            Assert.Equal(t.Mgr, Only(Manager.CloseReopenTicket(t.OtherImei, ticket.ToString(), 0, "close"))["NotifyUserId"]);
+
+            AssertResult(134, Manager.CloseReopenTicket(t.MgrImei, "no-" + t.Tag));
+            AssertResult(113, Manager.CloseReopenTicket(t.UserImei, ticket.ToString()));
+            AssertResult(113, Manager.CloseReopenTicket(t.MgrImei, ticket.ToString(), t.Mgr, "reopen"));
+        }
+
+        [Fact]
+        public void TicketStatusAndEffortComeFromTheAccessesWhileItRan()
+        {
+            Team t = NewTeam();
+            int ticket = NewTicket(t, 1, "A" + t.Tag, t.Site);
+            Manager.AssignTicket(t.MgrImei, "1", ticket.ToString(), t.User, DateTime.Now.AddHours(-2), DateTime.Now.AddHours(2));
+            Request(t.Key, t.Site, "O", minutesAgo: 50);
+            Request(t.Key, t.Site, "O", "Guard", 40);
+            Request(t.Key, t.Site, "C", minutesAgo: 20);
+            Request(t.Key, t.Site2, "O", minutesAgo: 10);
+
+            DataRow status = Only(Manager.GetTicketStatus(t.MgrImei).Tables[1]);
+            Assert.Equal(new object[] { ticket, "A" + t.Tag, "Created", 3L }, new[] { status["TicketId"], status["TicketNumber"], status["Status"], status["Accesses"] });
+            DataRow effort = Only(Manager.GetTicketEffort(t.UserImei).Tables[1]);
+            Assert.Equal(30L, effort["EffortMinutes"]);
+            Assert.Equal(101, Convert.ToInt32(Manager.GetTicketEffort("no-" + t.Tag).Tables[0].Rows[0]["Result"]));
+        }
+
+        [Fact]
+        public void AccessRightsAreAssignedByAsset()
+        {
+            Team t = NewTeam();
+            int result;
+            DataSet assets = Manager.GetSiteAssetForUserId(t.MgrImei, t.User, out result);
+            Assert.Equal(1, result);
+            Assert.Equal(new[] { t.SiteId, t.Site2Id }, assets.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["SiteId"]));
+            Assert.Equal(new[] { "Front Gate:0", "Guard:0" }, assets.Tables[1].Rows.Cast<DataRow>().Select(r => r["AssetName"] + ":" + r["Assigned"]));
+
+            Assert.Equal(1, Manager.AssignAccessRightsForUserId(t.MgrImei, t.User, t.SiteId, "1"));
+            Assert.Equal(new[] { "Front Gate:1", "Guard:0" }, Manager.GetSiteAssetForUserId(t.MgrImei, t.User, out result).Tables[1].Rows.Cast<DataRow>().Select(r => r["AssetName"] + ":" + r["Assigned"]));
+            DataRow right = Only(Manager.GetAccessPolicyInfoForUserId(t.MgrImei, t.User));
+            Assert.Equal(new object[] { t.SiteId, "FG" + t.Tag, "Front Gate", "permenent" }, new[] { right["SiteId"], right["LockName"], right["AssetName"], right["ScheduleType"] });
+
+            // the guard instead: the front gate's right is deleted, to come off the key
+            Assert.Equal(1, Manager.AssignAccessRightsForUserId(t.MgrImei, t.User, t.SiteId, "2"));
+            Assert.Equal("GD" + t.Tag, Only(Manager.GetAccessPolicyInfoForUserId(t.UserImei, t.User))["LockName"]);
+            Assert.Equal(2, Sql("SELECT statusId FROM accessrights WHERE keyId = @p0 AND lockId = @p1", t.Key, t.FrontGate));
+            Assert.Empty(Manager.GetAccessPolicyInfoForUserId(t.OtherImei, t.User).Rows);
+
+            DataRow device = Only(Manager.GetDeviceIdForUser(t.User, "2", t.SiteId));
+            Assert.Equal(new object[] { t.UserToken, "Android", "Guard", "Tower " + t.Tag }, new[] { device["DeviceId"], device["DeviceType"], device["AssetName"], device["SiteName"] });
+        }
+
+        [Fact]
+        public void AccessRightsAreAssignedOnlyOnTheManagersSitesAssetsAndUsers()
+        {
+            Team t = NewTeam();
+            int result;
+            Assert.Equal(125, Manager.AssignAccessRightsForUserId(t.MgrImei, t.User, t.Site2Id, "1"));
+            Assert.Equal(116, Manager.AssignAccessRightsForUserId(t.MgrImei, t.User, "no-" + t.Tag, "1"));
+            Assert.Equal(113, Manager.AssignAccessRightsForUserId(t.MgrImei, t.Mgr, t.SiteId, "1"));
+            Assert.Equal(101, Manager.AssignAccessRightsForUserId("no-" + t.Tag, t.User, t.SiteId, "1"));
+            Sql("DELETE FROM Keyuser_Keys WHERE KeyUserId = @p0", t.User);
+            Assert.Equal(150, Manager.AssignAccessRightsForUserId(t.MgrImei, t.User, t.SiteId, "1"));
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM accessrights WHERE keyId = @p0", t.Key));
+            Manager.GetSiteAssetForUserId(t.UserImei, t.Other, out result);
+            Assert.Equal(113, result);
+        }
+
+        [Fact]
+        public void TheAppsIdsKeysAndFormatsAreLookedUp()
+        {
+            Team t = NewTeam();
+            int ticket = NewTicket(t, 1, "A" + t.Tag, t.Site);
+            Sql("INSERT INTO iAMS_Waypoints (ClientId, WaypointName, latitude, longitude) VALUES (0, @p0, '22.31', '114.18')", "W" + t.Tag);
+            DataRow ids = Only(Manager.GetUserIdsDetails(t.UserImei, t.SiteId, t.User, "A" + t.Tag, "GD" + t.Tag, "W" + t.Tag).Tables[1]);
+            Assert.Equal(new object[] { "Ann Field", "Tower " + t.Tag, ticket, t.Guard, "Guard", "22.31" },
+                new[] { ids["FullName"], ids["SiteName"], ids["TicketId"], ids["LockId"], ids["AssetName"], ids["WaypointLatitude"] });
+            Assert.Single(Manager.GetUserIdsDetails("no-" + t.Tag, t.SiteId, t.User, "", "", "").Tables);
+
+            DataSet key = Manager.PushNotifyDetailByKeyId(t.Key);
+            Assert.Equal(new object[] { "K" + t.Tag, "Ann Field", t.UserToken, "Android" }, new[] { key.Tables[0].Rows[0]["KeyNo"], key.Tables[0].Rows[0]["User"], key.Tables[0].Rows[0]["DeviceId"], key.Tables[0].Rows[0]["DeviceType"] });
+            Assert.Equal(t.MgrToken, Only(key.Tables[1])["DeviceId"]);
+
+            int client = t.Dept;
+            DataRow format = Only(Manager.GetDateTimeformat(client));
+            Assert.Equal("dd/MM/yyyy HH:mm", format["DateTimeFormat"]);
+            Sql("INSERT INTO settings (clientId, name, value) VALUES (@p0, 'DateFormat', 'yyyy-MM-dd'), (@p0, 'TimeFormat', 'hh:mm tt')", client);
+            Assert.Equal("yyyy-MM-dd hh:mm tt", Only(Manager.GetDateTimeformat(client))["DateTimeFormat"]);
+        }
+
         // the code-generation web service ---------------------------------------------------------------
 
         static string Regex(string text, string pattern)
