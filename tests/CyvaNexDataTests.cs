@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using CyvaNex.DataAccess;
+using Xunit;
+using static BackEnd.Tests.Db;
+
+namespace BackEnd.Tests
+{
+    // CyvaNex.DataAccess's helpers that CyvaNex.BusinessHandlers does not call, each from its own
+    // public call, through the SQL Server stand-in (tests/App.config's ConnectString).
+    public class CyvaNexDataTests
+    {
+        const string cs = Hosts.ConnectString;
+        readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        readonly CgsUserKeyHelper keys = new CgsUserKeyHelper();
+        readonly CgsMobileHelper mobile = new CgsMobileHelper();
+
+        static int NewRow(string sql, params object[] values)
+        {
+            return Convert.ToInt32(Sql(sql + "; SELECT LAST_INSERT_ID()", values));
+        }
+
+        // A site (lock group) of its own client, at Paris.
+        int NewSite(int clientId)
+        {
+            return NewRow("INSERT INTO lockgroups (name, siteId, latitude, longitude, clientId, statusId) VALUES (@p0, @p0, '48.8566', '2.3522', @p1, 2)",
+                "S" + tag, clientId);
+        }
+
+        // Scripts split at GO through the SMO stand-in; the object look-up and the connection check.
+        [Fact]
+        public void BulkScriptsAndObjectLookup()
+        {
+            string table = "bulk" + tag;
+            Assert.True(SqlDataHelper.ConfirmSqlConnection());
+            Assert.False(SqlDataHelper.IsExistSqlObject(table));
+            // two statements without a separator run only as two batches
+            Assert.True(SqlDataHelper.ExecuteBulkSqlScripts("USE dormenia_db\r\nGO\r\nCREATE TABLE " + table + " (id INT)\r\ngo\r\n" +
+                "INSERT INTO " + table + " VALUES (1)\r\nGO\r\nINSERT INTO " + table + " VALUES (2)\r\n"));
+            Assert.Equal(3L, Convert.ToInt64(Sql("SELECT SUM(id) FROM " + table)));
+            Assert.True(SqlDataHelper.IsExistSqlObject(table));
+            Assert.True(SqlDataHelper.IsExistSqlObject("dbo.usp_ACUpdateSetAccessRights"));
+            Assert.False(SqlDataHelper.IsExistSqlObject(""));
+            // a failing batch gives false; the batches before it stay done
+            Assert.False(SqlDataHelper.ExecuteBulkSqlScripts("DROP TABLE " + table + "\nGO\nDROP TABLE " + table));
+            Assert.False(SqlDataHelper.IsExistSqlObject(table));
+        }
+
+        // The parameter names of a procedure as SQL Server's catalog gives them (with @).
+        [Fact]
+        public void ProcedureParameters()
+        {
+            Assert.Equal(new[] { "@rightIds" }, CommonHelper.GetProcedureParameters(cs, "usp_ACUpdateSetAccessRights"));
+            Assert.Empty(CommonHelper.GetProcedureParameters(cs, "usp_NoSuch" + tag));
+            Assert.Empty(CommonHelper.GetProcedureParameters(cs, null));
+        }
+
+        // A guard's key opens the asset type Guard.
+        [Fact]
+        public void GuardKeys()
+        {
+            int guard = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "G" + tag), other = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName IN ('Front Gate', 'Guard')", guard);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName = 'Front Gate'", other);
+            Assert.True(keys.IsGuardKey(guard));
+            Assert.False(keys.IsGuardKey(other));
+            Assert.False(keys.IsGuardKey(0));
+        }
+
+        // The GPS check at a site or at a way point of its client: 50 m, then the phone's accuracy
+        // (at least 100 m), more; none when the client's CHECKGPS is not true.
+        [Fact]
+        public void RadianceAccuracy()
+        {
+            int client = new Random().Next(100000, 2000000000), site = NewSite(client);
+            Sql("INSERT INTO settings (clientId, name, value) VALUES (@p0, 'CHECKGPS', 'true')", client);
+            Sql("INSERT INTO iAMS_Waypoints (ClientId, WaypointName, latitude, longitude) VALUES (@p0, 'WP1', '48.8666', '2.3522')", client);
+            Assert.Equal(new[] { "48.8566", "2.3522", "", "", "true" }, keys.GetLockGroupRadAcc(site));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8570, 5));
+            // 1.1 km north: outside 150 m, inside 50 m + 2 km
+            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 2000));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5, "WP1"));
+            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8566, 5, "WP1"));
+            Sql("UPDATE settings SET value = 'false' WHERE clientId = @p0", client);
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
+        }
+
+        // The encoder's results in bulk: rights now on the key, deleted rights gone from it.
+        [Fact]
+        public void AccessRightsOnKey()
+        {
+            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Func<int, int> right = status => NewRow("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime, statusId) VALUES (@p0, 1, 'permenent', NOW(), @p1)", key, status);
+            int set1 = right(1), set2 = right(1), deleted = right(2), untouched = right(1);
+            mobile.UpdateSetAccessRights(new List<int> { set1, set2, deleted });
+            mobile.UpdateDeleteAccessRights(new List<int> { deleted, untouched });
+            Assert.Equal("1,1,1,0", Sql("SELECT GROUP_CONCAT(onKey ORDER BY id) FROM accessrights WHERE keyId = @p0", key));
+        }
+
+        // Great-circle distance in km on a 40,000 km circumference: a quarter circle, London-Paris,
+        // and a route of three points.
+        [Fact]
+        public void Distances()
+        {
+            Location equator = new Location { Latitude = 0, Longitude = 0 }, east = new Location { Latitude = 0, Longitude = 90 };
+            Location pole = new Location { Latitude = 90, Longitude = 0 };
+            Assert.Equal(10000, TrackingHelper.CalculateDistance(equator, east), 6);
+            Assert.InRange(TrackingHelper.CalculateDistance(new Location { Latitude = 51.5074, Longitude = -0.1278 },
+                new Location { Latitude = 48.8566, Longitude = 2.3522 }), 342, 345);
+            Assert.Equal(0, TrackingHelper.CalculateDistance(east, east));
+            Assert.Equal(20000, TrackingHelper.CalculateDistance(equator, east, pole), 6);
+            Assert.Equal(0, TrackingHelper.CalculateDistance(equator));
+        }
+    }
+}
