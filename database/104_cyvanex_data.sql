@@ -31,6 +31,46 @@ CREATE TABLE IF NOT EXISTS iAMS_Waypoints (
     longitude VARCHAR(30) NULL
 );
 
+-- the photos the SME app takes at a site's asset (lock) for an action (open, close, ...): first
+-- announced (PreImageProcessing), then sent (PostImageProcessing); referenceId/refDateTime name
+-- the code request the action belongs to
+CREATE TABLE IF NOT EXISTS iAMSSME_ImageDetails (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    UserId NVARCHAR(50) NULL,
+    SiteId NVARCHAR(50) NULL,
+    AssetId NVARCHAR(50) NULL,
+    LockId NVARCHAR(50) NULL,
+    Action NVARCHAR(50) NULL,
+    Operation NVARCHAR(50) NULL,
+    CaptureDateTime NVARCHAR(30) NULL,
+    ReferenceId INT NOT NULL DEFAULT 0,
+    RefDateTime NVARCHAR(30) NULL,
+    Photo LONGBLOB NULL,
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UploadedTime DATETIME NULL
+);
+
+-- a client's checklists, their items (a list the app reads) and the answers its users give
+CREATE TABLE IF NOT EXISTS iAMS_Checklists (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    ClientId INT NOT NULL DEFAULT 0,
+    ChecklistName NVARCHAR(100) NOT NULL
+);
+CREATE TABLE IF NOT EXISTS iAMS_ChecklistItems (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    ChecklistId INT NOT NULL,
+    ItemText NVARCHAR(200) NOT NULL,
+    ItemOrder INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS iAMS_ChecklistAnswers (
+    ChecklistItemId INT NOT NULL,
+    UserId INT NOT NULL,
+    IMEI NVARCHAR(50) NULL,
+    Answer NVARCHAR(500) NULL,
+    AnswerTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (ChecklistItemId, UserId)
+);
+
 DELIMITER //
 
 -- CgsUserKeyHelper ---------------------------------------------------------------------------------
@@ -54,6 +94,58 @@ CREATE OR REPLACE PROCEDURE usp_ACUpdateDeleteAccessRights(IN rightIds VARCHAR(4
 BEGIN
     UPDATE accessrights a SET a.onKey = 1
     WHERE FIND_IN_SET(a.id, REPLACE(rightIds, '-', ',')) > 0 AND a.statusId = 2;
+END //
+
+-- the photo of an action is announced before it is taken: its row, whose ID comes back
+CREATE OR REPLACE PROCEDURE iAMSSME_PreImageDetailsForMobile(IN userId NVARCHAR(50), IN siteId NVARCHAR(50),
+    IN assetId NVARCHAR(50), IN lockId NVARCHAR(50), IN action NVARCHAR(50), IN operation NVARCHAR(50),
+    IN captureDateTime NVARCHAR(30), IN referenceId INT, IN refDateTime NVARCHAR(30))
+BEGIN
+    INSERT INTO iAMSSME_ImageDetails (UserId, SiteId, AssetId, LockId, Action, Operation, CaptureDateTime, ReferenceId, RefDateTime)
+    VALUES (userId, siteId, assetId, lockId, action, operation, captureDateTime, IFNULL(referenceId, 0), refDateTime);
+    SELECT LAST_INSERT_ID() AS ID;
+END //
+
+-- the photo itself, stored on the row announced for the same user, action and capture time (a new
+-- row when none was); its ID comes back
+CREATE OR REPLACE PROCEDURE iAMSSME_PostImageDetailsForMobile(IN userId NVARCHAR(50), IN siteId NVARCHAR(50),
+    IN assetId NVARCHAR(50), IN lockId NVARCHAR(50), IN action NVARCHAR(50), IN operation NVARCHAR(50),
+    IN captureDateTime NVARCHAR(30), IN photoString LONGBLOB, IN referenceId INT, IN refDateTime NVARCHAR(30))
+BEGIN
+    DECLARE imageId INT DEFAULT (SELECT MAX(i.ID) FROM iAMSSME_ImageDetails i
+        WHERE i.UserId = userId AND i.Action <=> action AND i.Operation <=> operation
+          AND i.CaptureDateTime <=> captureDateTime AND i.ReferenceId = IFNULL(referenceId, 0) AND i.Photo IS NULL);
+    IF imageId IS NULL THEN
+        INSERT INTO iAMSSME_ImageDetails (UserId, SiteId, AssetId, LockId, Action, Operation, CaptureDateTime, ReferenceId, RefDateTime)
+        VALUES (userId, siteId, assetId, lockId, action, operation, captureDateTime, IFNULL(referenceId, 0), refDateTime);
+        SET imageId = LAST_INSERT_ID();
+    END IF;
+    UPDATE iAMSSME_ImageDetails i SET i.Photo = photoString, i.UploadedTime = NOW() WHERE i.ID = imageId;
+    SELECT imageId AS ID;
+END //
+
+-- Mode 1: the client's checklists, one row per item with the user's answer (NULL: none yet);
+-- Mode 2: the user's answer to an item, stored (a second answer replaces the first), then Result 1,
+-- or Result 0 when the item is not one of the client's checklist
+CREATE OR REPLACE PROCEDURE iAMS_CheckListINSUPDLoad(IN ClientId INT, IN UserId INT, IN IMEI NVARCHAR(50),
+    IN ChecklistId INT, IN ChecklistItemId INT, IN Answer NVARCHAR(500), IN Mode INT)
+BEGIN
+    IF Mode = 2 THEN
+        IF EXISTS (SELECT 1 FROM iAMS_ChecklistItems i JOIN iAMS_Checklists c ON c.ID = i.ChecklistId
+                   WHERE i.ID = ChecklistItemId AND c.ID = ChecklistId AND c.ClientId = ClientId) THEN
+            INSERT INTO iAMS_ChecklistAnswers (ChecklistItemId, UserId, IMEI, Answer) VALUES (ChecklistItemId, UserId, IMEI, Answer)
+            ON DUPLICATE KEY UPDATE IMEI = VALUES(IMEI), Answer = VALUES(Answer), AnswerTime = NOW();
+            SELECT 1 AS Result, 'Saved' AS Description;
+        ELSE
+            SELECT 0 AS Result, 'Unknown checklist item' AS Description;
+        END IF;
+    ELSE
+        SELECT c.ID AS ChecklistId, c.ChecklistName, i.ID AS ChecklistItemId, i.ItemText, i.ItemOrder, a.Answer, a.AnswerTime
+        FROM iAMS_Checklists c JOIN iAMS_ChecklistItems i ON i.ChecklistId = c.ID
+             LEFT JOIN iAMS_ChecklistAnswers a ON a.ChecklistItemId = i.ID AND a.UserId = UserId
+        WHERE c.ClientId = ClientId AND (IFNULL(ChecklistId, 0) = 0 OR c.ID = ChecklistId)
+        ORDER BY c.ID, i.ItemOrder, i.ID;
+    END IF;
 END //
 
 DELIMITER ;

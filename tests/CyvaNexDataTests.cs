@@ -101,6 +101,40 @@ namespace BackEnd.Tests
             Assert.Equal("1,1,1,0", Sql("SELECT GROUP_CONCAT(onKey ORDER BY id) FROM accessrights WHERE keyId = @p0", key));
         }
 
+        // A photo is announced, then sent onto the announced row; one never announced gets its own.
+        [Fact]
+        public void ActionPhotos()
+        {
+            string user = "U" + tag, at = "2024-03-07 10:37:00";
+            string id = mobile.PreImageProcessing(user, "S1", "A1", "open", "O", at, 7, at, "L1");
+            Assert.Equal(id, mobile.PostImageProcessing(user, "S1", "A1", "open", "O", at, new byte[] { 1, 2, 3 }, 7, at, "L1"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, Sql("SELECT Photo FROM iAMSSME_ImageDetails WHERE ID = @p0", id));
+            string other = mobile.PostImageProcessing(user, "S1", "A1", "close", "C", at, new byte[] { 4 }, 7, at, "L1");
+            Assert.NotEqual(id, other);
+            Assert.Equal("L1 close", Sql("SELECT CONCAT(LockId, ' ', Action) FROM iAMSSME_ImageDetails WHERE ID = @p0 AND Photo IS NOT NULL", other));
+        }
+
+        // A client's checklist: its items with the user's answers, an answer stored and replaced, an
+        // item of another client refused.
+        [Fact]
+        public void Checklists()
+        {
+            int client = new Random().Next(100000, 2000000000);
+            int list = NewRow("INSERT INTO iAMS_Checklists (ClientId, ChecklistName) VALUES (@p0, 'Before opening')", client);
+            int item1 = NewRow("INSERT INTO iAMS_ChecklistItems (ChecklistId, ItemText, ItemOrder) VALUES (@p0, 'Door intact?', 1)", list);
+            int item2 = NewRow("INSERT INTO iAMS_ChecklistItems (ChecklistId, ItemText, ItemOrder) VALUES (@p0, 'Alarm off?', 2)", list);
+            var answer = new Dormenia.Common.Entities.ChecklistTemplate.ChecklistTemplateParam { Clientid = client, Userid = 5, IMEI = "I" + tag, Checklistid = list, CheckListItemId = item2, Answer = "no", Mode = 2 };
+            Assert.Equal(1, Convert.ToInt32(mobile.ChecklistINSUPDLoad(answer).Tables[0].Rows[0]["Result"]));
+            answer.Answer = "yes";
+            mobile.ChecklistINSUPDLoad(answer);
+            answer.Mode = 1;
+            DataTable items = mobile.ChecklistINSUPDLoad(answer).Tables[0];
+            Assert.Equal(new object[] { item1, DBNull.Value, item2, "yes" }, items.Rows.Cast<DataRow>().SelectMany(r => new[] { r["ChecklistItemId"], r["Answer"] }));
+            answer.Clientid = client + 1;
+            answer.Mode = 2;
+            Assert.Equal(0, Convert.ToInt32(mobile.ChecklistINSUPDLoad(answer).Tables[0].Rows[0]["Result"]));
+        }
+
         // Great-circle distance in km on a 40,000 km circumference: a quarter circle, London-Paris,
         // and a route of three points.
         [Fact]
