@@ -71,7 +71,146 @@ CREATE TABLE IF NOT EXISTS iAMS_ChecklistAnswers (
     PRIMARY KEY (ChecklistItemId, UserId)
 );
 
+-- THE tickets (104_cyvanex_app.sql, repeated): StatusId is the EnumTicketStatus value + 6 (6
+-- Created: waits to be sent to the phone); FootPrintsTicketId the outside helpdesk's own id
+CREATE TABLE IF NOT EXISTS DormeniaX_Tickets (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketNumber NVARCHAR(50) NULL,
+    TicketTypeId INT NULL,
+    Title NVARCHAR(200) NULL,
+    MissionDescr NVARCHAR(2000) NULL,
+    KeyUserId INT NULL,
+    LockGroupId INT NULL,
+    StatusId INT NOT NULL DEFAULT 6,
+    StartTime DATETIME NULL,
+    EndTime DATETIME NULL,
+    CreatedBy INT NULL,
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ModifiedTime DATETIME NULL,
+    SentTime DATETIME NULL,
+    SendFailCount INT NOT NULL DEFAULT 0,
+    FootPrintsTicketId INT NULL,
+    KEY (TicketNumber),
+    KEY (KeyUserId)
+);
+
+-- the asset types a ticket's job is at (a code asked for with the ticket opens the site's locks of
+-- these types)
+CREATE TABLE IF NOT EXISTS DormeniaX_TicketAssetTypes (
+    TicketId INT NOT NULL,
+    AssetTypeId INT NOT NULL,
+    PRIMARY KEY (TicketId, AssetTypeId)
+);
+
 DELIMITER //
+
+-- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
+-- them); 103_locks.sql's, repeated
+CREATE OR REPLACE FUNCTION ufn_XmlRowValue(x LONGTEXT, n INT, attr VARCHAR(50)) RETURNS NVARCHAR(4000) DETERMINISTIC
+BEGIN
+    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(x, CONCAT('/*/*[', n, ']/@', attr)),
+        '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
+END //
+
+-- the active key user whose phone (area code and number) ends with the same eight digits, as
+-- usp_Cgs2GetUserKeyByMobile (the given script) matches a phone
+CREATE OR REPLACE FUNCTION ufn_KeyUserByMobile(mobileNumber NVARCHAR(50)) RETURNS INT READS SQL DATA
+    RETURN (SELECT MIN(u.ID) FROM KeyUsers u
+            WHERE u.StatusID = 2 AND IFNULL(mobileNumber, '') <> ''
+              AND RIGHT(TRIM(CONCAT(IFNULL(u.AreaCode, ''), IFNULL(u.Telephone, ''))), 8) = RIGHT(TRIM(mobileNumber), 8)) //
+
+-- FootPrintTicketHelper ----------------------------------------------------------------------------
+-- @TickeAccessInfo: the helpdesk's tickets, one element per ticket, its values as attributes:
+--   <Tickets><Ticket TicketNumber="FP-1" MobileNumber="5550001" SiteId="S1" AssetTypes="Cabinet,Generator"
+--     Title="..." Description="..." StartTime="2024-03-07 08:00:00" EndTime="2024-03-07 18:00:00" /></Tickets>
+-- A ticket's error index (EnumRequestResult): 134 WrongTicketNumber (none, or one the tickets
+-- already hold), 135 InvalidMobileNumber (no active key user has the phone), 116 SiteNotExist (no
+-- site in use has the SiteId), 133 CannotFindAssetTypeInSpecificSite (an asset type the site's
+-- locks do not have), 117 DateIsOutofRange (no start or end, or the end not after the start).
+
+CREATE OR REPLACE FUNCTION ufn_FootprintsTicketError(x LONGTEXT, n INT) RETURNS INT READS SQL DATA
+BEGIN
+    DECLARE ticketNumber NVARCHAR(50) DEFAULT TRIM(ufn_XmlRowValue(x, n, 'TicketNumber'));
+    DECLARE siteGroupId INT DEFAULT (SELECT MIN(g.id) FROM lockgroups g WHERE g.siteId = ufn_XmlRowValue(x, n, 'SiteId') AND g.statusId = 2);
+    DECLARE assetTypes NVARCHAR(4000) DEFAULT ufn_XmlRowValue(x, n, 'AssetTypes');
+    DECLARE startTime DATETIME DEFAULT STR_TO_DATE(ufn_XmlRowValue(x, n, 'StartTime'), '%Y-%m-%d %H:%i:%s');
+    DECLARE endTime DATETIME DEFAULT STR_TO_DATE(ufn_XmlRowValue(x, n, 'EndTime'), '%Y-%m-%d %H:%i:%s');
+    IF ticketNumber = '' OR EXISTS (SELECT 1 FROM DormeniaX_Tickets t WHERE t.TicketNumber = ticketNumber) THEN
+        RETURN 134;
+    ELSEIF ufn_KeyUserByMobile(ufn_XmlRowValue(x, n, 'MobileNumber')) IS NULL THEN
+        RETURN 135;
+    ELSEIF siteGroupId IS NULL THEN
+        RETURN 116;
+    ELSEIF (SELECT COUNT(*) FROM assettypes a WHERE FIND_IN_SET(a.TypeName, assetTypes) > 0
+              AND EXISTS (SELECT 1 FROM locks l WHERE l.lockGroupId = siteGroupId AND l.assetTypeId = a.ID))
+           < LENGTH(assetTypes) - LENGTH(REPLACE(assetTypes, ',', '')) + (assetTypes <> '') THEN
+        RETURN 133;
+    ELSEIF startTime IS NULL OR endTime IS NULL OR endTime <= startTime THEN
+        RETURN 117;
+    END IF;
+    RETURN 0;
+END //
+
+-- each ticket's number and error index (0: it can be imported); the error index of the call is
+-- the first ticket's that has one (0: none has)
+CREATE OR REPLACE PROCEDURE usp_CheckTicketAccessInfo(IN AccountId INT, IN TickeAccessInfo LONGTEXT, OUT return_value BIGINT)
+BEGIN
+    DECLARE n INT DEFAULT 1;
+    DECLARE e INT;
+    SET return_value = 0;
+    CREATE OR REPLACE TEMPORARY TABLE ticketErrors (TicketNumber NVARCHAR(50), ErrorIndex INT);
+    WHILE n <= ExtractValue(TickeAccessInfo, 'count(/*/*)') DO
+        SET e = ufn_FootprintsTicketError(TickeAccessInfo, n);
+        INSERT INTO ticketErrors VALUES (ufn_XmlRowValue(TickeAccessInfo, n, 'TicketNumber'), e);
+        IF return_value = 0 THEN SET return_value = e; END IF;
+        SET n = n + 1;
+    END WHILE;
+    SELECT t.TicketNumber, t.ErrorIndex FROM ticketErrors t;
+    DROP TEMPORARY TABLE ticketErrors;
+END //
+
+-- the tickets without an error index become tickets (Created, to be sent to the key user's
+-- phone) with their asset types; return_value: how many were imported
+CREATE OR REPLACE PROCEDURE usp_ImportTicketAccessInfo(IN AccountId INT, IN TickeAccessInfo LONGTEXT, OUT return_value BIGINT)
+BEGIN
+    DECLARE n INT DEFAULT 1;
+    DECLARE ticketId INT;
+    SET return_value = 0;
+    WHILE n <= ExtractValue(TickeAccessInfo, 'count(/*/*)') DO
+        IF ufn_FootprintsTicketError(TickeAccessInfo, n) = 0 THEN
+            INSERT INTO DormeniaX_Tickets (TicketNumber, Title, MissionDescr, KeyUserId, LockGroupId, StatusId, StartTime, EndTime, CreatedBy)
+            SELECT TRIM(ufn_XmlRowValue(TickeAccessInfo, n, 'TicketNumber')), ufn_XmlRowValue(TickeAccessInfo, n, 'Title'),
+                   ufn_XmlRowValue(TickeAccessInfo, n, 'Description'), ufn_KeyUserByMobile(ufn_XmlRowValue(TickeAccessInfo, n, 'MobileNumber')),
+                   (SELECT MIN(g.id) FROM lockgroups g WHERE g.siteId = ufn_XmlRowValue(TickeAccessInfo, n, 'SiteId') AND g.statusId = 2), 6,
+                   STR_TO_DATE(ufn_XmlRowValue(TickeAccessInfo, n, 'StartTime'), '%Y-%m-%d %H:%i:%s'),
+                   STR_TO_DATE(ufn_XmlRowValue(TickeAccessInfo, n, 'EndTime'), '%Y-%m-%d %H:%i:%s'), AccountId;
+            SET ticketId = LAST_INSERT_ID();
+            INSERT INTO DormeniaX_TicketAssetTypes (TicketId, AssetTypeId)
+            SELECT ticketId, a.ID FROM assettypes a WHERE FIND_IN_SET(a.TypeName, ufn_XmlRowValue(TickeAccessInfo, n, 'AssetTypes')) > 0;
+            SET return_value = return_value + 1;
+        END IF;
+        SET n = n + 1;
+    END WHILE;
+END //
+
+-- the helpdesk's own id of the ticket with this number
+CREATE OR REPLACE PROCEDURE usp_UpdateFootprintsTicketSyncInfo(IN ticketNumber NVARCHAR(50), IN footPrintsTicketId INT,
+    OUT return_value BIGINT)
+BEGIN
+    UPDATE DormeniaX_Tickets t SET t.FootPrintsTicketId = footPrintsTicketId, t.ModifiedTime = NOW()
+    WHERE t.TicketNumber = ticketNumber;
+    SET return_value = ROW_COUNT();
+END //
+
+-- a routine ticket made here (dormeniaTicketID) gets the helpdesk's number and id
+CREATE OR REPLACE PROCEDURE usp_UpdateRoutineTicketSyncInfo(IN ticketNumber NVARCHAR(50), IN footPrintsTicketID INT,
+    IN dormeniaTicketID INT, OUT return_value BIGINT)
+BEGIN
+    UPDATE DormeniaX_Tickets t SET t.TicketNumber = ticketNumber, t.FootPrintsTicketId = footPrintsTicketID, t.ModifiedTime = NOW()
+    WHERE t.ID = dormeniaTicketID;
+    SET return_value = ROW_COUNT();
+END //
+
 
 -- CgsUserKeyHelper ---------------------------------------------------------------------------------
 

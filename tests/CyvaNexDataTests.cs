@@ -58,6 +58,55 @@ namespace BackEnd.Tests
             Assert.Empty(CommonHelper.GetProcedureParameters(cs, null));
         }
 
+        // An active key user with this phone.
+        int NewKeyUser(string phone)
+        {
+            return NewRow("INSERT INTO KeyUsers (fnameLang1, lnameLang1, AreaCode, Telephone, IMEI, StatusID) VALUES (@p0, 'Lee', '+33', @p1, @p2, 2)",
+                "Ann" + tag, phone, "I" + tag);
+        }
+
+        // A lock of the site, of a new asset type of its own.
+        int NewAssetLock(int site, string assetType)
+        {
+            int type = NewRow("INSERT INTO assettypes (TypeName, ShortName, ParentId) VALUES (@p0, @p0, 1)", assetType);
+            return NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, @p2, RANDOM_BYTES(3), RANDOM_BYTES(16))",
+                "L" + assetType, site, type);
+        }
+
+        // The helpdesk's tickets: checked one by one, the good ones imported with their asset
+        // types, then linked to the helpdesk's ids.
+        [Fact]
+        public void FootprintsTickets()
+        {
+            string phone = new Random().Next(10000000, 99999999).ToString(), cab = "Cab" + tag;
+            int user = NewKeyUser(phone), site = NewSite(0);
+            NewAssetLock(site, cab);
+            Func<string, string, string, string> ticket = (number, mobile, end) => string.Format("<Ticket TicketNumber=\"{0}\" MobileNumber=\"{1}\" " +
+                "SiteId=\"S{2}\" AssetTypes=\"{3}\" Title=\"Fix &amp; check\" Description=\"d\" StartTime=\"2024-03-07 08:00:00\" EndTime=\"{4}\" />",
+                number, mobile, tag, cab, end);
+            string xml = "<Tickets>" + ticket("FP1" + tag, "0033" + phone, "2024-03-07 18:00:00") + ticket("FP2" + tag, "1", "2024-03-07 18:00:00") +
+                ticket("FP3" + tag, phone, "2024-03-07 07:00:00") + "</Tickets>";
+            var helper = new FootPrintTicketHelper();
+            using (SqlDataReader reader = helper.GetErrorIndexOfTickets(cs, 1, xml))
+            {
+                var errors = new List<string>();
+                while (reader.Read()) errors.Add(reader["TicketNumber"] + ":" + reader["ErrorIndex"]);
+                Assert.Equal(new[] { "FP1" + tag + ":0", "FP2" + tag + ":135", "FP3" + tag + ":117" }, errors);
+            }
+            Assert.True(helper.InsertFootprintsTickets(cs, 1, xml));
+            Assert.Equal(user + " " + site + " Fix & check 6 " + cab, Sql("SELECT CONCAT_WS(' ', t.KeyUserId, t.LockGroupId, t.Title, t.StatusId, a.TypeName) " +
+                "FROM DormeniaX_Tickets t JOIN DormeniaX_TicketAssetTypes ta ON ta.TicketId = t.ID JOIN assettypes a ON a.ID = ta.AssetTypeId WHERE t.TicketNumber = @p0", "FP1" + tag));
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP2" + tag, "FP3" + tag));
+            // the same number again: nothing to import
+            Assert.False(helper.InsertFootprintsTickets(cs, 1, "<Tickets>" + ticket("FP1" + tag, phone, "2024-03-07 18:00:00") + "</Tickets>"));
+
+            helper.UpdateFootprintsTicketSyncInfo(cs, "FP1" + tag, 4711);
+            int routine = NewRow("INSERT INTO DormeniaX_Tickets (Title, KeyUserId, LockGroupId) VALUES ('Routine', @p0, @p1)", user, site);
+            helper.UpdateRoutineTicketSyncInfo(cs, "FP4" + tag, 4712, routine);
+            Assert.Equal("FP1" + tag + ":4711,FP4" + tag + ":4712", Sql("SELECT GROUP_CONCAT(TicketNumber, ':', FootPrintsTicketId ORDER BY ID) " +
+                "FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP1" + tag, "FP4" + tag));
+        }
+
         // A guard's key opens the asset type Guard.
         [Fact]
         public void GuardKeys()
