@@ -12,6 +12,8 @@
 -- statusId 2: a site in use (103_locks.sql)
 ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS clientId INT NOT NULL DEFAULT 0,
     ADD COLUMN IF NOT EXISTS statusId INT NULL;
+-- a lock's number and statusId (3: deleted), as 103_locks.sql has them
+ALTER TABLE locks ADD COLUMN IF NOT EXISTS lockNumber NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS statusId INT NULL;
 
 -- the sites as CgsUserKeyHelper's inline SQL names them (GetLockGroupRadAcc): the lock groups
 -- themselves, SiteRefId being the lock group's id
@@ -211,6 +213,64 @@ BEGIN
     SET return_value = ROW_COUNT();
 END //
 
+
+-- tickets and the locks they open -------------------------------------------------------------------
+
+-- a ticket as GetTicketInfoBySms's callers get it: the ticket, its key user and site, its asset
+-- types (comma-separated)
+CREATE OR REPLACE PROCEDURE usp_GetTicketInfoByNumber(IN ticketNo NVARCHAR(50))
+BEGIN
+    SELECT t.ID, t.TicketNumber, t.Title, t.MissionDescr, t.KeyUserId, u.fnameLang1 AS FirstName, u.lnameLang1 AS LastName,
+           t.LockGroupId, g.siteId AS SiteId, g.name AS SiteName, t.StatusId, t.StartTime, t.EndTime, t.FootPrintsTicketId,
+           (SELECT GROUP_CONCAT(a.TypeName ORDER BY a.ID) FROM DormeniaX_TicketAssetTypes ta JOIN assettypes a ON a.ID = ta.AssetTypeId
+            WHERE ta.TicketId = t.ID) AS AssetTypeNames
+    FROM DormeniaX_Tickets t LEFT JOIN KeyUsers u ON u.ID = t.KeyUserId LEFT JOIN lockgroups g ON g.id = t.LockGroupId
+    WHERE t.TicketNumber = ticketNo;
+END //
+
+-- the ticket in force now (not declined, canceled or completed) for the key user with the phone at
+-- the site, at the asset type named (its name or short name; any when none is named); the columns
+-- of usp_GetTicketInfoByNumber
+CREATE OR REPLACE PROCEDURE usp_GetTicketInfoByTicketSMS(IN mobileNumber NVARCHAR(50), IN siteId NVARCHAR(50), IN assetTypeName NVARCHAR(100))
+BEGIN
+    DECLARE ticketNo NVARCHAR(50) DEFAULT (SELECT t.TicketNumber FROM DormeniaX_Tickets t JOIN lockgroups g ON g.id = t.LockGroupId
+        WHERE t.KeyUserId = ufn_KeyUserByMobile(mobileNumber) AND g.siteId = siteId AND t.StatusId NOT IN (8, 9, 11)
+          AND NOW() BETWEEN t.StartTime AND t.EndTime
+          AND (IFNULL(assetTypeName, '') = '' OR EXISTS (SELECT 1 FROM DormeniaX_TicketAssetTypes ta JOIN assettypes a ON a.ID = ta.AssetTypeId
+                 WHERE ta.TicketId = t.ID AND (a.TypeName = assetTypeName OR a.ShortName = assetTypeName)))
+        ORDER BY t.StartTime DESC, t.ID DESC LIMIT 1);
+    CALL usp_GetTicketInfoByNumber(IFNULL(ticketNo, ''));
+END //
+
+-- the site's CGS+ locks as 004's code engine reads them (CgsCodeMgr.ReadLocks), front gate first
+CREATE OR REPLACE PROCEDURE usp_GetSiteLocks(IN lockGroupId INT, IN keyId INT, IN ticketId INT)
+BEGIN
+    SELECT l.id AS lockId, l.lockGroupId, l.lockNumber, a.TypeName AS assetTypeName, a.ShortName AS assetTypeShortName,
+           l.systemName, l.systemCode
+    FROM locks l JOIN assettypes a ON a.ID = l.assetTypeId
+    WHERE l.lockGroupId = lockGroupId AND IFNULL(l.statusId, 2) <> 3
+      AND (keyId IS NULL OR EXISTS (SELECT 1 FROM keyassettypes ka WHERE ka.KeyId = keyId AND ka.AssetTypeId = a.ID))
+      AND (ticketId IS NULL OR a.ParentId = 0
+           OR EXISTS (SELECT 1 FROM DormeniaX_TicketAssetTypes ta WHERE ta.TicketId = ticketId AND ta.AssetTypeId = a.ID))
+    ORDER BY a.ParentId <> 0, l.id;
+END //
+
+-- GetSitePlusLocksByAssets: at the next site, the locks of the asset types the key opens
+CREATE OR REPLACE PROCEDURE usp_GetSiteLocksByAssets(IN keyId INT, IN lockGroupId INT)
+BEGIN
+    CALL usp_GetSiteLocks(lockGroupId, IFNULL(keyId, 0), NULL);
+END //
+
+-- GetSitePlusLocksByTicketAssets: the locks of the ticket's site at its asset types, and the front
+-- gate
+CREATE OR REPLACE PROCEDURE usp_GetSiteLocksByTicketAssets(IN ticketNumber NVARCHAR(50))
+BEGIN
+    DECLARE ticketId INT;
+    DECLARE siteGroupId INT;
+    SELECT t.ID, t.LockGroupId INTO ticketId, siteGroupId FROM DormeniaX_Tickets t WHERE t.TicketNumber = ticketNumber
+    ORDER BY t.ID DESC LIMIT 1;
+    CALL usp_GetSiteLocks(IFNULL(siteGroupId, 0), NULL, IFNULL(ticketId, 0));
+END //
 
 -- CgsUserKeyHelper ---------------------------------------------------------------------------------
 

@@ -107,6 +107,37 @@ namespace BackEnd.Tests
                 "FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP1" + tag, "FP4" + tag));
         }
 
+        // A ticket found by its number or by the phone, site and asset type of an SMS; the locks its
+        // code opens (front gate and the ticket's asset types), and those a key's asset types open.
+        [Fact]
+        public void TicketsAndTheirLocks()
+        {
+            string phone = new Random().Next(10000000, 99999999).ToString();
+            int user = NewKeyUser(phone), site = NewSite(0);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site);
+            int cab = NewAssetLock(site, "Cab" + tag), gen = NewAssetLock(site, "Gen" + tag);
+            int ticket = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, KeyUserId, LockGroupId, StartTime, EndTime) " +
+                "VALUES (@p0, 'Fix', @p1, @p2, NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR)", "T" + tag, user, site);
+            Sql("INSERT INTO DormeniaX_TicketAssetTypes (TicketId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id = @p1", ticket, cab);
+            Func<SqlDataReader, string> read = reader =>
+            {
+                var rows = new List<string>();
+                while (reader.Read()) rows.Add(reader.FieldCount > 7 ? reader["ID"] + " " + reader["AssetTypeNames"] : reader["lockId"].ToString());
+                reader.Close();
+                return string.Join(",", rows);
+            };
+            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "T" + tag, null, null, true)));
+            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "+33" + phone, "S" + tag)));
+            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "", phone, "S" + tag)));
+            Assert.Equal("", read(keys.GetTicketInfoBySms(new SqlConnection(cs), "Gen" + tag, phone, "S" + tag)));
+            Assert.Null(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "", "S" + tag));
+
+            Assert.Equal(gate + "," + cab, read(mobile.GetSitePlusLocksByTicketAssets(new SqlConnection(cs), "T" + tag)));
+            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id IN (@p1, @p2)", key, gate, gen);
+            Assert.Equal(gate + "," + gen, read(mobile.GetSitePlusLocksByAssets(new SqlConnection(cs), key, site)));
+        }
+
         // A guard's key opens the asset type Guard.
         [Fact]
         public void GuardKeys()
