@@ -104,6 +104,35 @@ CREATE TABLE IF NOT EXISTS DormeniaX_TicketAssetTypes (
     PRIMARY KEY (TicketId, AssetTypeId)
 );
 
+-- the code requests (103_keys.sql, 104_cyvanex.sql, repeated): Description OPEN or CLOSE for a
+-- request that passed, OPENED or CLOSED once the lock has done it (usp_updateRefStatus)
+CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
+    LogId INT AUTO_INCREMENT PRIMARY KEY,
+    KeyId INT NOT NULL,
+    LockGroupId INT NULL,
+    OperationType VARCHAR(10) NULL,
+    Description NVARCHAR(50) NULL,
+    ErrorIndex INT NOT NULL DEFAULT 0,
+    EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
+    ADD COLUMN IF NOT EXISTS LockId INT NULL, ADD COLUMN IF NOT EXISTS LockIds VARCHAR(1000) NULL,
+    ADD COLUMN IF NOT EXISTS CodeType INT NULL, ADD COLUMN IF NOT EXISTS CgsCode NVARCHAR(2000) NULL,
+    ADD COLUMN IF NOT EXISTS ServiceType INT NULL, ADD COLUMN IF NOT EXISTS MobileNumber NVARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS AssetTypeName NVARCHAR(100) NULL, ADD COLUMN IF NOT EXISTS TicketNumber NVARCHAR(50) NULL;
+
+-- a key's PIN, the AES text 004's AesHelper makes (104_cyvanex.sql)
+ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
+
+-- each registration of the app on a phone (WriteAppRegisterLog): its EnumRegisterResult
+CREATE TABLE IF NOT EXISTS cgsappregisterlogs (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    IMEI NVARCHAR(50) NULL,
+    KeyUserId INT NULL,
+    ErrorIndex INT NOT NULL,
+    LogTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
 DELIMITER //
 
 -- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
@@ -274,12 +303,41 @@ END //
 
 -- CgsUserKeyHelper ---------------------------------------------------------------------------------
 
+-- the locks a key's rights in force open now (a lock right its lock, a lock group right the
+-- group's locks), when the PIN is the key's (a key without one takes 0000, as usp_Cgs2CheckUserPin)
+CREATE OR REPLACE PROCEDURE usp_getRelatedLocksOfMobile(IN KeyId INT, IN Pin NVARCHAR(100))
+BEGIN
+    SELECT DISTINCT l.id AS lockId, l.name AS lockName, l.lockNumber, l.lockGroupId, g.siteId, g.name AS siteName,
+           a.TypeName AS assetTypeName, a.ShortName AS assetTypeShortName, l.systemName, l.systemCode
+    FROM `keys` k JOIN accessrights r ON r.keyId = k.id
+         JOIN locks l ON (r.lockId <> 0 AND l.id = r.lockId) OR (r.lockId = 0 AND l.lockGroupId = r.lockGroupId)
+         LEFT JOIN lockgroups g ON g.id = l.lockGroupId LEFT JOIN assettypes a ON a.ID = l.assetTypeId
+    WHERE k.id = KeyId AND IFNULL(k.PIN, '0000') = Pin AND r.statusId = 1 AND IFNULL(l.statusId, 2) <> 3
+      AND NOW() >= r.startDateTime AND (r.endDateTime IS NULL OR NOW() <= r.endDateTime)
+    ORDER BY l.lockGroupId, l.id;
+END //
+
+-- RefIds: code requests (their LogId, comma-separated) the locks have done: OPEN becomes OPENED,
+-- CLOSE CLOSED
+CREATE OR REPLACE PROCEDURE usp_updateRefStatus(IN RefIds VARCHAR(4000))
+BEGIN
+    UPDATE cgscoderequestlogs c SET c.Description = IF(c.Description = 'OPEN', 'OPENED', 'CLOSED')
+    WHERE FIND_IN_SET(c.LogId, REPLACE(RefIds, ' ', '')) > 0 AND c.Description IN ('OPEN', 'CLOSE');
+END //
+
 -- IsGuardKey: a guard's key is one that opens the asset type Guard (103_keyusers.sql)
 CREATE OR REPLACE FUNCTION ufn_CheckIsGuardUser(keyId INT) RETURNS BOOLEAN READS SQL DATA
     RETURN EXISTS (SELECT 1 FROM keyassettypes ka JOIN assettypes a ON a.ID = ka.AssetTypeId
                    WHERE ka.KeyId = keyId AND a.TypeName = 'Guard') //
 
 -- CgsMobileHelper ----------------------------------------------------------------------------------
+
+-- the registration of the app on the phone, with the key user whose phone it is
+CREATE OR REPLACE PROCEDURE Cgs2AccountUserLog(IN IMEI NVARCHAR(50), IN ErrorIndex INT)
+BEGIN
+    INSERT INTO cgsappregisterlogs (IMEI, KeyUserId, ErrorIndex)
+    VALUES (IMEI, (SELECT MIN(u.ID) FROM KeyUsers u WHERE u.IMEI = IMEI AND u.StatusID = 2), ErrorIndex);
+END //
 
 -- rightIds "3-17-42": the rights now on the key (in force) or gone from it (deleted), as the
 -- encoder's own procedures mark one right at a time (007_mineria.sql)

@@ -138,6 +138,37 @@ namespace BackEnd.Tests
             Assert.Equal(gate + "," + gen, read(mobile.GetSitePlusLocksByAssets(new SqlConnection(cs), key, site)));
         }
 
+        // The locks a key's rights in force open, given its PIN; the lock's done requests confirmed.
+        [Fact]
+        public void RelatedLocksAndDoneRequests()
+        {
+            int key = NewRow("INSERT INTO `keys` (name, PIN) VALUES (@p0, 'pin1')", "K" + tag), site = NewSite(0);
+            Func<int, int> newLock = group => NewRow("INSERT INTO locks (name, lockGroupId) VALUES ('L', @p0)", group);
+            int single = newLock(0), inSite1 = newLock(site), inSite2 = newLock(site), deleted = newLock(0), expired = newLock(0);
+            Action<int, int, int, string> right = (lockId, groupId, status, end) => Sql("INSERT INTO accessrights (keyId, lockId, lockGroupId, " +
+                "scheduleType, startDateTime, endDateTime, statusId) VALUES (@p0, @p1, @p2, 'temporary', NOW() - INTERVAL 1 DAY, " + end + ", @p3)", key, lockId, groupId, status);
+            right(single, 0, 1, "NULL");
+            right(0, site, 1, "NOW() + INTERVAL 1 DAY");
+            right(deleted, 0, 2, "NULL");
+            right(expired, 0, 1, "NOW() - INTERVAL 1 HOUR");
+            Assert.Equal(new object[] { single, inSite1, inSite2 }, keys.GetRelatedLocksOfMobile(key, "pin1").Rows.Cast<DataRow>().Select(r => r["lockId"]));
+            Assert.Empty(keys.GetRelatedLocksOfMobile(key, "pin2").Rows);
+
+            Func<string, int> log = description => NewRow("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description) VALUES (@p0, @p1, 'O', @p2)", key, site, description);
+            int open = log("OPEN"), close = log("CLOSE"), opened = log("OPENED"), other = log("OPEN");
+            keys.UpdateRefStatus(open + "," + close + "," + opened);
+            Assert.Equal("OPENED,CLOSED,OPENED,OPEN", Sql("SELECT GROUP_CONCAT(Description ORDER BY LogId) FROM cgscoderequestlogs WHERE LogId IN (@p0, @p1, @p2, @p3)", open, close, opened, other));
+        }
+
+        // Each registration of the app is logged with the key user whose phone it is.
+        [Fact]
+        public void AppRegisterLog()
+        {
+            int user = NewKeyUser(tag);
+            mobile.WriteAppRegisterLog("I" + tag, 100);
+            Assert.Equal(user + ":100", Sql("SELECT CONCAT(KeyUserId, ':', ErrorIndex) FROM cgsappregisterlogs WHERE IMEI = @p0", "I" + tag));
+        }
+
         // A guard's key opens the asset type Guard.
         [Fact]
         public void GuardKeys()
