@@ -133,6 +133,91 @@ CREATE TABLE IF NOT EXISTS cgsappregisterlogs (
     LogTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
+-- the phone's app (104_cyvanex_app.sql, repeated): the key it was registered with, its push
+-- registration id (RegisterId, the device token), whether the user's manager lets it work
+CREATE TABLE IF NOT EXISTS DormeniaX_AppUsers (
+    KeyUserId INT PRIMARY KEY,
+    KeyId INT NULL,
+    RegisterId NVARCHAR(500) NULL,
+    Email NVARCHAR(100) NULL,
+    Language NVARCHAR(20) NULL,
+    IsAppUserEnabled INT NOT NULL DEFAULT 1,
+    IsWatchable INT NOT NULL DEFAULT 0,
+    UnAuthCount INT NOT NULL DEFAULT 0,
+    Longitude DOUBLE NULL,
+    Latitude DOUBLE NULL,
+    GPSTime DATETIME NULL,
+    UserProfile LONGTEXT NULL,
+    ProfileTime DATETIME NULL,
+    RegisteredTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS blacklistedKeys (
+    keyid INT PRIMARY KEY,
+    syncStatusId INT NOT NULL DEFAULT 1
+);
+-- a key's serial number and state (103_keys.sql, repeated)
+ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
+        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
+        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
+
+-- where the phone was when it asked (app requests, check-ins)
+ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS Longitude DOUBLE NULL, ADD COLUMN IF NOT EXISTS Latitude DOUBLE NULL;
+
+-- the manager approvals of code requests (104_cyvanex.sql, repeated): Status Pending, Approved,
+-- Rejected, or NoResponse when the manager did not answer in time
+CREATE TABLE IF NOT EXISTS codeapprovalmessages (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    KeyUser NVARCHAR(100) NULL,
+    KeyId INT NOT NULL,
+    SiteId NVARCHAR(50) NULL,
+    AssetName NVARCHAR(100) NULL,
+    OprType NVARCHAR(10) NULL,
+    UserPhone NVARCHAR(50) NULL,
+    MgrPhone NVARCHAR(50) NULL,
+    ServiceType NVARCHAR(10) NULL,
+    Workflow NVARCHAR(10) NULL,
+    AsstIds NVARCHAR(200) NULL,
+    Msg NVARCHAR(1000) NULL,
+    OrgMsg NVARCHAR(1000) NULL,
+    MgrResponse NVARCHAR(200) NULL,
+    Status NVARCHAR(10) NOT NULL DEFAULT 'Pending',
+    IsSent INT NOT NULL DEFAULT 0,
+    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ResponseTime DATETIME NULL
+);
+
+-- what the app on a phone says of itself (AppInformation)
+CREATE TABLE IF NOT EXISTS DormeniaX_AppInformation (
+    IMEI NVARCHAR(50) PRIMARY KEY,
+    KeyUserId INT NULL,
+    App NVARCHAR(100) NULL,
+    Build NVARCHAR(50) NULL,
+    Brand NVARCHAR(100) NULL,
+    Platform NVARCHAR(50) NULL,
+    PlatformVersion NVARCHAR(50) NULL,
+    ServerId NVARCHAR(100) NULL,
+    KeyId NVARCHAR(50) NULL,
+    Cloud NVARCHAR(100) NULL,
+    CloudId NVARCHAR(100) NULL,
+    DeviceToken NVARCHAR(500) NULL,
+    UpdatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- the one-time passwords sent to a phone's user by e-mail when the SME app registers (the sender
+-- is not in the project: a row per password sent), used once
+CREATE TABLE IF NOT EXISTS iams_MobileAppOtps (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    IMEI NVARCHAR(50) NOT NULL,
+    EmailId NVARCHAR(100) NOT NULL,
+    Otp NVARCHAR(20) NOT NULL,
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ValidatedTime DATETIME NULL
+);
+
+-- a BLE lock's battery as the phone last read it
+ALTER TABLE locks ADD COLUMN IF NOT EXISTS powerStatus NVARCHAR(20) NULL, ADD COLUMN IF NOT EXISTS powerTime DATETIME NULL;
+
 DELIMITER //
 
 -- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
@@ -299,6 +384,442 @@ BEGIN
     SELECT t.ID, t.LockGroupId INTO ticketId, siteGroupId FROM DormeniaX_Tickets t WHERE t.TicketNumber = ticketNumber
     ORDER BY t.ID DESC LIMIT 1;
     CALL usp_GetSiteLocks(IFNULL(siteGroupId, 0), NULL, IFNULL(ticketId, 0));
+END //
+
+-- the phone's app and its key ----------------------------------------------------------------------
+-- A phone is its key user's (KeyUsers.IMEI); its key the one its app was registered with
+-- (DormeniaX_AppUsers.KeyId), else the user's newest. Answers are EnumRequestResult values (1
+-- RequestSuccess, 100 IncorrectPin, 101 IncorrectIMEI, 103 BlacklistedKey, 104 DeletedKey, 105
+-- IntializeFailedKey, 150 NoKeyIssuedForUser, ...) with the text Messages.en-US.txt gives them.
+
+CREATE OR REPLACE FUNCTION ufn_DataMessage(code INT) RETURNS NVARCHAR(200) DETERMINISTIC
+    RETURN CASE code
+        WHEN 1 THEN 'Done.'
+        WHEN 100 THEN 'The PIN is not correct.'
+        WHEN 101 THEN 'This phone is not registered for the key.'
+        WHEN 103 THEN 'Your key is blacklisted.'
+        WHEN 104 THEN 'Your key has been deleted.'
+        WHEN 105 THEN 'Your key has not been initialized.'
+        WHEN 116 THEN 'The site does not exist.'
+        WHEN 128 THEN 'The lock has been deleted.'
+        WHEN 133 THEN 'The asset type was not found.'
+        WHEN 150 THEN 'No key is issued to you.'
+        ELSE '' END //
+
+-- the active key user whose phone this is
+CREATE OR REPLACE FUNCTION ufn_DataImeiUser(imei NVARCHAR(50)) RETURNS INT READS SQL DATA
+    RETURN (SELECT MAX(u.ID) FROM KeyUsers u WHERE u.IMEI = imei AND IFNULL(imei, '') <> '' AND u.StatusID = 2) //
+
+-- the key of the user's app, else the user's newest
+CREATE OR REPLACE FUNCTION ufn_DataUserKey(userId INT) RETURNS INT READS SQL DATA
+    RETURN IFNULL((SELECT a.KeyId FROM DormeniaX_AppUsers a JOIN Keyuser_Keys kk ON kk.KeyId = a.KeyId AND kk.KeyUserId = a.KeyUserId
+                   WHERE a.KeyUserId = userId),
+                  (SELECT MAX(kk.KeyId) FROM Keyuser_Keys kk WHERE kk.KeyUserId = userId)) //
+
+-- 1 when the key may be used with this PIN (a key without one takes 0000, as usp_Cgs2CheckUserPin),
+-- else what stops it
+CREATE OR REPLACE FUNCTION ufn_DataKeyCheck(keyId INT, pin NVARCHAR(100)) RETURNS INT READS SQL DATA
+    RETURN IFNULL((SELECT CASE WHEN EXISTS (SELECT 1 FROM blacklistedKeys b WHERE b.keyid = k.id) THEN 103
+                               WHEN k.StatusID = 3 THEN 104 WHEN k.StatusID <> 2 THEN 105
+                               WHEN IFNULL(k.PIN, '0000') <> IFNULL(pin, '') THEN 100 ELSE 1 END
+                   FROM `keys` k WHERE k.id = keyId), 150) //
+
+-- the phone's check: 1, 101 (no user has the phone) or the key's
+CREATE OR REPLACE FUNCTION ufn_DataPhoneCheck(imei NVARCHAR(50), pin NVARCHAR(100)) RETURNS INT READS SQL DATA
+    RETURN IF(ufn_DataImeiUser(imei) IS NULL, 101, ufn_DataKeyCheck(ufn_DataUserKey(ufn_DataImeiUser(imei)), pin)) //
+
+-- 1 when the phone is within 50 metres plus its accuracy (at least 100) of the site, as 005's
+-- CheckRadianceAccuracy allows; a site without a position is anywhere
+CREATE OR REPLACE FUNCTION ufn_DataNearSite(groupId INT, lng DOUBLE, lat DOUBLE, accuracy DOUBLE) RETURNS BOOLEAN READS SQL DATA
+    RETURN IFNULL((SELECT 6366197.7 * 2 * ASIN(SQRT(POW(SIN(RADIANS(lat - CAST(g.latitude AS DOUBLE)) / 2), 2) +
+                   COS(RADIANS(CAST(g.latitude AS DOUBLE))) * COS(RADIANS(lat)) * POW(SIN(RADIANS(lng - CAST(g.longitude AS DOUBLE)) / 2), 2)))
+                   <= 50 + GREATEST(IFNULL(accuracy, 0), 100)
+                   FROM lockgroups g WHERE g.id = groupId AND IFNULL(g.latitude, '') <> '' AND IFNULL(g.longitude, '') <> ''), TRUE) //
+
+-- RegisterMobile: the phone registers with the key of this serial number and its PIN, as
+-- usp_RegisterUserMobileAndKey (104_cyvanex_app.sql) does for TelecomMgr: ReturnCode as
+-- EnumRegisterResult (1 RegisterSuccess, 107 Registered already, 108 WrongKeySerial, 103, 104, 101
+-- WrongIMEI: not the holder's phone, 105 BlankKey, 100 IncorrectPin), with the key's system name
+CREATE OR REPLACE PROCEDURE DormeniaX_CgsRegisterUserMobileDevice(IN KeySerialNumber NVARCHAR(50), IN IMEI NVARCHAR(50), IN PinCode NVARCHAR(100))
+BEGIN
+    DECLARE keyId INT DEFAULT (SELECT k.id FROM `keys` k WHERE k.serialNumber = KeySerialNumber ORDER BY k.StatusID = 3, k.id DESC LIMIT 1);
+    DECLARE holder INT DEFAULT (SELECT kk.KeyUserId FROM Keyuser_Keys kk JOIN KeyUsers u ON u.ID = kk.KeyUserId
+                                WHERE kk.KeyId = keyId AND u.StatusID = 2);
+    DECLARE rc INT DEFAULT ufn_DataKeyCheck(keyId, PinCode);
+    SET rc = CASE WHEN keyId IS NULL THEN 108 WHEN rc IN (103, 104) THEN rc
+                  WHEN holder IS NULL OR IFNULL(IMEI, '') = '' OR (SELECT IFNULL(u.IMEI, '') NOT IN ('', IMEI) FROM KeyUsers u WHERE u.ID = holder)
+                       OR EXISTS (SELECT 1 FROM KeyUsers o WHERE o.IMEI = IMEI AND o.ID <> holder AND o.StatusID = 2) THEN 101
+                  WHEN rc <> 1 THEN rc
+                  WHEN EXISTS (SELECT 1 FROM DormeniaX_AppUsers a WHERE a.KeyUserId = holder AND a.KeyId = keyId) THEN 107
+                  ELSE 1 END;
+    IF rc = 1 THEN
+        UPDATE KeyUsers u SET u.IMEI = IMEI WHERE u.ID = holder;
+        INSERT INTO DormeniaX_AppUsers (KeyUserId, KeyId) VALUES (holder, keyId) ON DUPLICATE KEY UPDATE KeyId = keyId, RegisteredTime = NOW();
+    END IF;
+    SELECT rc AS ReturnCode, IF(rc IN (1, 107), k.id, NULL) AS KeyId, IF(rc IN (1, 107), k.systemName, NULL) AS KeySysName
+    FROM (SELECT 1) one LEFT JOIN `keys` k ON k.id = keyId;
+END //
+
+-- RequestCGSCode by the app: the phone's key (a CGS key, its PIN), when the phone is at one of the
+-- sites the key has rights at (no position, 0/0, is not checked): ResultCode 1 and the key's system
+-- name and code with the code's window (it ends at the next five-minute mark, as
+-- usp_Cgs2GetUserKeyByMobile's); else ResultCode the refusal (101, 150, 103, 104, 105, 110
+-- IncorrectKeyType, 100, 107 IncorrectLocation) and no row
+CREATE OR REPLACE PROCEDURE DormeniaX_GetMobileCgsCode(IN PIN NVARCHAR(100), IN IMEI NVARCHAR(50), IN Longitude DOUBLE, IN Latitude DOUBLE,
+    IN Accuracy DOUBLE, OUT ResultCode INT)
+BEGIN
+    DECLARE keyId INT DEFAULT ufn_DataUserKey(ufn_DataImeiUser(IMEI));
+    DECLARE mnt INT DEFAULT MINUTE(NOW()) % 10;
+    SET ResultCode = ufn_DataPhoneCheck(IMEI, PIN);
+    IF ResultCode = 1 AND (SELECT IFNULL(k.firmwareVersion, '') NOT LIKE 'CG%' FROM `keys` k WHERE k.id = keyId) THEN
+        SET ResultCode = 110;
+    END IF;
+    IF ResultCode = 1 AND NOT (IFNULL(Longitude, 0) = 0 AND IFNULL(Latitude, 0) = 0)
+       AND NOT EXISTS (SELECT 1 FROM accessrights r LEFT JOIN locks l ON l.id = r.lockId
+                       WHERE r.keyId = keyId AND r.statusId = 1
+                         AND ufn_DataNearSite(IF(r.lockId <> 0, l.lockGroupId, r.lockGroupId), Longitude, Latitude, Accuracy)) THEN
+        SET ResultCode = 107;
+    END IF;
+    IF ResultCode = 1 THEN
+        SET mnt = IF(mnt < 5, 5 - mnt, 10 - mnt);
+        SELECT k.id, NOW() AS serverTime, CAST(DATE_FORMAT(NOW(), '%Y-%m-%d %H:%i:00') AS DATETIME) + INTERVAL mnt MINUTE AS endTime,
+               k.systemName AS keyId, k.systemCode AS keyPassword, k.firmwareVersion AS keyFirm
+        FROM `keys` k WHERE k.id = keyId;
+    END IF;
+END //
+
+-- GetCGSPlusKeyIdByImei: the CGS key of the phone's user, an initialized one first, then the newest
+CREATE OR REPLACE PROCEDURE usp_GetCGSPlusKeyIdByImei(IN imei NVARCHAR(50))
+BEGIN
+    SELECT k.id AS KeyId FROM KeyUsers u JOIN Keyuser_Keys kk ON kk.KeyUserId = u.ID JOIN `keys` k ON k.id = kk.KeyId
+    WHERE u.ID = ufn_DataImeiUser(imei) AND k.firmwareVersion LIKE 'CG%'
+    ORDER BY k.StatusID = 2 DESC, k.id DESC LIMIT 1;
+END //
+
+-- a code request of the app (WriteRequestCGSLog), logged for the phone's key (0: none)
+CREATE OR REPLACE PROCEDURE usp_WriteAppRequestCGSCodeLog(IN IMEI NVARCHAR(50), IN CodeType INT, IN ErrorIndex INT, IN CGSCode NVARCHAR(2000))
+BEGIN
+    INSERT INTO cgscoderequestlogs (KeyId, CodeType, CgsCode, ServiceType, ErrorIndex, MobileNumber)
+    VALUES (IFNULL(ufn_DataUserKey(ufn_DataImeiUser(IMEI)), 0), CodeType, CGSCode, 3, ErrorIndex, IMEI);
+END //
+
+-- the same with the operation (CI, CO, O, C), the service and the phone's position
+-- (WriteRequestCGSLogCheckIn), at the site the phone last asked for
+CREATE OR REPLACE PROCEDURE usp_WriteAppRequestCGSCodeLogCheckIn(IN IMEI NVARCHAR(50), IN CodeType INT, IN ErrorIndex INT,
+    IN CGSCode NVARCHAR(2000), IN OperationType VARCHAR(10), IN ServiceType NVARCHAR(10), IN `long` DOUBLE, IN lat DOUBLE)
+BEGIN
+    INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, CodeType, CgsCode, ServiceType, ErrorIndex, MobileNumber,
+                                    Longitude, Latitude)
+    VALUES (IFNULL(ufn_DataUserKey(ufn_DataImeiUser(IMEI)), 0),
+            (SELECT c.LockGroupId FROM cgscoderequestlogs c WHERE c.MobileNumber = IMEI AND c.LockGroupId > 0 ORDER BY c.LogId DESC LIMIT 1),
+            UPPER(TRIM(OperationType)), CodeType, CGSCode, CAST(NULLIF(ServiceType, '') AS INT), ErrorIndex, IMEI, `long`, lat);
+END //
+
+-- AppInformation: the app on a registered phone (its user's key keyid and PIN) says what it is
+-- and where its push notifications go (devicetoken: its RegisterId); 1, or the check's code
+CREATE OR REPLACE PROCEDURE DormeniaX_CgsAppInformation(IN app NVARCHAR(100), IN build NVARCHAR(50), IN brand NVARCHAR(100),
+    IN platform NVARCHAR(50), IN platformv NVARCHAR(50), IN serverid NVARCHAR(100), IN imei NVARCHAR(50), IN keyid NVARCHAR(50),
+    IN pin NVARCHAR(100), IN cloud NVARCHAR(100), IN cloudid NVARCHAR(100), IN devicetoken NVARCHAR(500))
+BEGIN
+    DECLARE userId INT DEFAULT ufn_DataImeiUser(imei);
+    DECLARE rc INT DEFAULT IF(userId IS NULL, 101, IF(IFNULL(keyid, '') = '', ufn_DataKeyCheck(ufn_DataUserKey(userId), pin),
+        IF(EXISTS (SELECT 1 FROM Keyuser_Keys kk WHERE kk.KeyUserId = userId AND kk.KeyId = keyid), ufn_DataKeyCheck(keyid, pin), 101)));
+    IF rc = 1 THEN
+        INSERT INTO DormeniaX_AppInformation (IMEI, KeyUserId, App, Build, Brand, Platform, PlatformVersion, ServerId, KeyId, Cloud, CloudId, DeviceToken)
+        VALUES (imei, userId, app, build, brand, platform, platformv, serverid, keyid, cloud, cloudid, devicetoken)
+        ON DUPLICATE KEY UPDATE KeyUserId = userId, App = app, Build = build, Brand = brand, Platform = platform, PlatformVersion = platformv,
+            ServerId = serverid, KeyId = keyid, Cloud = cloud, CloudId = cloudid, DeviceToken = devicetoken, UpdatedTime = NOW();
+        INSERT INTO DormeniaX_AppUsers (KeyUserId, RegisterId) VALUES (userId, devicetoken) ON DUPLICATE KEY UPDATE RegisterId = devicetoken;
+    END IF;
+    SELECT rc AS Result;
+END //
+
+-- the users whose app may work (an active user, a registered phone, enabled by the manager), with
+-- what their app said of itself: those to tell of a service update
+CREATE OR REPLACE PROCEDURE DormeniaX_GetActiveUserListServiceUpdation()
+BEGIN
+    SELECT u.ID AS KeyUserId, CONCAT_WS(' ', u.fnameLang1, u.lnameLang1) AS FullName, u.IMEI, a.RegisterId AS DeviceToken,
+           i.App, i.Build, i.Platform, i.PlatformVersion, i.ServerId
+    FROM DormeniaX_AppUsers a JOIN KeyUsers u ON u.ID = a.KeyUserId LEFT JOIN DormeniaX_AppInformation i ON i.IMEI = u.IMEI
+    WHERE u.StatusID = 2 AND IFNULL(u.IMEI, '') <> '' AND a.IsAppUserEnabled = 1
+    ORDER BY u.ID;
+END //
+
+-- ValidateOTP: the last password sent to the phone's user at this address, within 15 minutes and
+-- not used yet, is the one given: Result 1 (it is used now), else 0
+CREATE OR REPLACE PROCEDURE iams_validatemobileappotp(IN IMEI NVARCHAR(50), IN emailid NVARCHAR(100), IN otp NVARCHAR(20))
+BEGIN
+    DECLARE otpId INT DEFAULT (SELECT MAX(o.ID) FROM iams_MobileAppOtps o WHERE o.IMEI = IMEI AND o.EmailId = emailid);
+    DECLARE rc INT DEFAULT IFNULL((SELECT o.Otp = otp AND o.ValidatedTime IS NULL AND o.CreatedTime >= NOW() - INTERVAL 15 MINUTE
+                                   FROM iams_MobileAppOtps o WHERE o.ID = otpId), 0);
+    IF rc = 1 THEN
+        UPDATE iams_MobileAppOtps o SET o.ValidatedTime = NOW() WHERE o.ID = otpId;
+    END IF;
+    SELECT rc AS Result, IF(rc = 1, 'The one-time password is correct.', 'The one-time password is not correct.') AS Description;
+END //
+
+-- sites, check-in and check-out ----------------------------------------------------------------------
+-- A site is open for a key from its site request O that passed (ErrorIndex 1; a site request has no
+-- asset type, or a front gate's) until its site request C, as 104_cyvanex.sql reads the requests. A
+-- key is checked in at a site from its check-in there (OperationType CI, ErrorIndex 502
+-- SuccessfullyCheckedIn or 503 CheckInByOpenedUser) until its check-out (CO, 513
+-- CheckOutSuccessful).
+
+-- 1 when the key's last site request at the lock group that passed is an open
+CREATE OR REPLACE FUNCTION ufn_DataKeyOpenedSite(keyId INT, groupId INT) RETURNS BOOLEAN READS SQL DATA
+    RETURN IFNULL((SELECT c.OperationType = 'O' FROM cgscoderequestlogs c
+                   WHERE c.KeyId = keyId AND c.LockGroupId = groupId AND c.ErrorIndex = 1 AND c.OperationType IN ('O', 'C')
+                     AND (IFNULL(c.AssetTypeName, '') = '' OR EXISTS (SELECT 1 FROM assettypes t
+                          WHERE (t.TypeName = c.AssetTypeName OR t.ShortName = c.AssetTypeName) AND t.ParentId = 0))
+                   ORDER BY c.LogId DESC LIMIT 1), FALSE) //
+
+-- the key that has the site open (the last to open it), NULL when none has
+CREATE OR REPLACE FUNCTION ufn_DataSiteOpener(groupId INT) RETURNS INT READS SQL DATA
+    RETURN (SELECT c.KeyId FROM cgscoderequestlogs c WHERE c.LockGroupId = groupId AND c.ErrorIndex = 1 AND c.OperationType = 'O'
+              AND ufn_DataKeyOpenedSite(c.KeyId, groupId) ORDER BY c.LogId DESC LIMIT 1) //
+
+-- the LogId of the key's check-in at the site when it is checked in there, else NULL
+CREATE OR REPLACE FUNCTION ufn_DataCheckIn(keyId INT, groupId INT) RETURNS INT READS SQL DATA
+    RETURN (SELECT IF(c.OperationType = 'CI', c.LogId, NULL) FROM cgscoderequestlogs c
+            WHERE c.KeyId = keyId AND c.LockGroupId = groupId AND c.ErrorIndex IN (502, 503, 513) AND c.OperationType IN ('CI', 'CO')
+            ORDER BY c.LogId DESC LIMIT 1) //
+
+-- GetSiteDetailBySiteID: the site (lockgroups.siteId, in use), whether it is open and who opened
+-- it, how many are checked in there, and whether the phone's key opened it or is checked in
+CREATE OR REPLACE PROCEDURE DormeniaX_GetSiteDetailBySiteId(IN siteId NVARCHAR(50), IN IMEI NVARCHAR(50))
+BEGIN
+    DECLARE keyId INT DEFAULT ufn_DataUserKey(ufn_DataImeiUser(IMEI));
+    SELECT g.id AS LockGroupId, g.siteId AS SiteId, g.name AS SiteName, g.latitude AS Latitude, g.longitude AS Longitude,
+           ufn_DataSiteOpener(g.id) IS NOT NULL AS IsOpen, CONCAT_WS(' ', u.fnameLang1, u.lnameLang1) AS OpenedBy,
+           (SELECT COUNT(DISTINCT c.KeyId) FROM cgscoderequestlogs c WHERE c.LockGroupId = g.id AND c.OperationType = 'CI'
+              AND ufn_DataCheckIn(c.KeyId, g.id) IS NOT NULL) AS CheckedInCount,
+           IFNULL(ufn_DataKeyOpenedSite(keyId, g.id), FALSE) AS IsOpenedByMe, ufn_DataCheckIn(keyId, g.id) IS NOT NULL AS IsCheckedIn
+    FROM lockgroups g LEFT JOIN Keyuser_Keys kk ON kk.KeyId = ufn_DataSiteOpener(g.id) LEFT JOIN KeyUsers u ON u.ID = kk.KeyUserId
+    WHERE g.siteId = siteId AND IFNULL(g.statusId, 2) = 2;
+END //
+
+-- CheckInSiteDetails: who is checked in at the site now (IsMe: the phone's user)
+CREATE OR REPLACE PROCEDURE DormeniaX_CheckSiteCheckInDetails(IN siteId NVARCHAR(50), IN IMEI NVARCHAR(50))
+BEGIN
+    DECLARE keyId INT DEFAULT ufn_DataUserKey(ufn_DataImeiUser(IMEI));
+    SELECT c.KeyId, u.ID AS KeyUserId, u.fnameLang1 AS FirstName, u.lnameLang1 AS LastName, u.IMEI, c.EventTime AS CheckInTime,
+           c.KeyId = IFNULL(keyId, 0) AS IsMe
+    FROM lockgroups g JOIN cgscoderequestlogs c ON c.LockGroupId = g.id AND c.LogId = ufn_DataCheckIn(c.KeyId, g.id)
+         LEFT JOIN Keyuser_Keys kk ON kk.KeyId = c.KeyId LEFT JOIN KeyUsers u ON u.ID = kk.KeyUserId
+    WHERE g.siteId = siteId AND IFNULL(g.statusId, 2) = 2
+    ORDER BY c.LogId;
+END //
+
+-- a check-out logged for the key at the site
+CREATE OR REPLACE PROCEDURE usp_DataLogCheckOut(IN keyId INT, IN groupId INT, IN imei NVARCHAR(50), IN lockId INT)
+BEGIN
+    INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, LockId, OperationType, ErrorIndex, ServiceType, MobileNumber)
+    VALUES (keyId, groupId, lockId, 'CO', 513, 3, imei);
+END //
+
+-- AutoCheckOut: a key whose open request at a site was valid has left the sites it was checked in
+-- at elsewhere: it is checked out of them
+CREATE OR REPLACE PROCEDURE DormeniaX_AutoCheckOutOnValidOpenRequest(IN KeyId INT, IN LockgroupId INT, IN OperationType VARCHAR(10), IN IMEI NVARCHAR(50))
+BEGIN
+    DECLARE done INT DEFAULT 0;
+    DECLARE groupId INT;
+    DECLARE others CURSOR FOR SELECT DISTINCT c.LockGroupId FROM cgscoderequestlogs c
+        WHERE c.KeyId = KeyId AND c.OperationType = 'CI' AND c.LockGroupId <> LockgroupId AND ufn_DataCheckIn(KeyId, c.LockGroupId) IS NOT NULL;
+    DECLARE CONTINUE HANDLER FOR NOT FOUND SET done = 1;
+    IF UPPER(TRIM(OperationType)) = 'O' THEN
+        OPEN others;
+        l: LOOP
+            FETCH others INTO groupId;
+            IF done THEN LEAVE l; END IF;
+            CALL usp_DataLogCheckOut(KeyId, groupId, IMEI, NULL);
+        END LOOP;
+        CLOSE others;
+    END IF;
+END //
+
+-- CheckCGSPlusRequestValidBLE's check-in (CI) or check-out (CO) at a BLE lock of the site
+-- (LockSerialNumber: its name or number); it checks the key in or out and answers (OUT
+-- return_value) with the text's EnumRequestResult: 104 deleted key, 111 inactive user, 103
+-- blacklisted, 125 (NotFindAssetLockInSite) no such lock at the site; CI: 501 SiteIsNotOpenTOCheckIn
+-- (nobody has it open), 503 CheckInByOpenedUser (the key opened it), 502 SuccessfullyCheckedIn; CO:
+-- 512 UserRequestOpenCanRequestClose (the key opened it: it closes it instead), 113 InvalidRequest
+-- (not checked in there, or referenceId not its check-in), 511 LastUserCannotCheckOut (nobody else
+-- is there), 513 CheckOutSuccessful.
+CREATE OR REPLACE PROCEDURE DormeniaX_CheckCheckInRequestValidBLE(IN KeyId INT, IN LockgroupId INT, IN OperationType VARCHAR(10),
+    IN IMEI NVARCHAR(50), IN LockSerialNumber NVARCHAR(100), IN referenceId INT, OUT LastRequestSiteID NVARCHAR(50), OUT return_value INT)
+BEGIN
+    DECLARE op VARCHAR(10) DEFAULT UPPER(TRIM(OperationType));
+    DECLARE lockId INT DEFAULT (SELECT MAX(l.id) FROM locks l WHERE l.lockGroupId = LockgroupId AND IFNULL(l.statusId, 2) <> 3
+                                  AND (l.name = LockSerialNumber OR l.lockNumber = LockSerialNumber));
+    DECLARE checkIn INT DEFAULT ufn_DataCheckIn(KeyId, LockgroupId);
+    DECLARE opener INT DEFAULT ufn_DataSiteOpener(LockgroupId);
+    SET return_value = CASE
+        WHEN IFNULL((SELECT k.StatusID FROM `keys` k WHERE k.id = KeyId), 3) = 3 THEN 104
+        WHEN NOT EXISTS (SELECT 1 FROM Keyuser_Keys kk JOIN KeyUsers u ON u.ID = kk.KeyUserId WHERE kk.KeyId = KeyId AND u.StatusID = 2) THEN 111
+        WHEN EXISTS (SELECT 1 FROM blacklistedKeys b WHERE b.keyid = KeyId) THEN 103
+        WHEN lockId IS NULL THEN 125
+        WHEN op = 'CI' THEN IF(opener IS NULL, 501, IF(opener = KeyId, 503, 502))
+        WHEN op = 'CO' THEN CASE WHEN opener = KeyId THEN 512
+                                 WHEN checkIn IS NULL OR IFNULL(referenceId, 0) NOT IN (0, checkIn) THEN 113
+                                 WHEN opener IS NULL AND NOT EXISTS (SELECT 1 FROM cgscoderequestlogs c WHERE c.LockGroupId = LockgroupId
+                                      AND c.KeyId <> KeyId AND c.OperationType = 'CI' AND ufn_DataCheckIn(c.KeyId, LockgroupId) IS NOT NULL) THEN 511
+                                 ELSE 513 END
+        ELSE 113 END;
+    IF return_value IN (502, 503) THEN
+        INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, LockId, OperationType, ErrorIndex, ServiceType, MobileNumber)
+        VALUES (KeyId, LockgroupId, lockId, 'CI', return_value, 3, IMEI);
+    ELSEIF return_value = 513 THEN
+        CALL usp_DataLogCheckOut(KeyId, LockgroupId, IMEI, lockId);
+    END IF;
+END //
+
+-- manager authorization of the app's code requests ----------------------------------------------------
+
+-- GetCodeAuthorizationManagerInfo: the phone's user asks the manager (the key user whose Telephone
+-- is the user's MgrPhone) to authorize a code for the BLE lock LockId (its name or number), or,
+-- without one, an unblock code: the request waits (codeapprovalmessages, Pending) and comes back
+-- with what the manager's phone is told. Result 1, 101 an unknown phone, 128 no such lock.
+CREATE OR REPLACE PROCEDURE DormeniaX_CodeAuthorizationManagerInfo(IN IMEI NVARCHAR(50), IN LockId NVARCHAR(100))
+BEGIN
+    DECLARE userId INT DEFAULT ufn_DataImeiUser(IMEI);
+    DECLARE lid INT DEFAULT (SELECT MAX(l.id) FROM locks l WHERE IFNULL(l.statusId, 2) <> 3 AND (l.name = LockId OR l.lockNumber = LockId));
+    DECLARE rc INT DEFAULT IF(userId IS NULL, 101, IF(IFNULL(LockId, '') <> '' AND lid IS NULL, 128, 1));
+    DECLARE authId INT;
+    IF rc = 1 THEN
+        INSERT INTO codeapprovalmessages (KeyUser, KeyId, SiteId, AssetName, OprType, UserPhone, MgrPhone, ServiceType, AsstIds)
+        SELECT CONCAT_WS(' ', u.fnameLang1, u.lnameLang1), IFNULL(ufn_DataUserKey(u.ID), 0), g.siteId, t.TypeName,
+               IF(lid IS NULL, 'U', 'O'), CONCAT(IFNULL(u.AreaCode, ''), IFNULL(u.Telephone, '')), u.MgrPhone, '3', lid
+        FROM KeyUsers u LEFT JOIN locks l ON l.id = lid LEFT JOIN lockgroups g ON g.id = l.lockGroupId LEFT JOIN assettypes t ON t.ID = l.assetTypeId
+        WHERE u.ID = userId;
+        SET authId = LAST_INSERT_ID();
+    END IF;
+    SELECT rc AS Result, IF(rc = 1, '', ufn_DataMessage(rc)) AS Description, authId AS AuthId, m.KeyUser AS UserName,
+           m.UserPhone, m.SiteId, m.AssetName, m.OprType, u.MgrName, m.MgrPhone, mg.ID AS MgrUserId, mg.IMEI AS MgrIMEI,
+           a.RegisterId AS MgrDeviceToken
+    FROM (SELECT 1) one LEFT JOIN codeapprovalmessages m ON m.ID = authId LEFT JOIN KeyUsers u ON u.ID = userId
+         LEFT JOIN KeyUsers mg ON mg.ID = (SELECT MAX(x.ID) FROM KeyUsers x WHERE x.Telephone = u.MgrPhone AND x.ID <> u.ID
+                                            AND x.StatusID = 2 AND IFNULL(u.MgrPhone, '') <> '')
+         LEFT JOIN DormeniaX_AppUsers a ON a.KeyUserId = mg.ID;
+END //
+
+-- UpdateCodeAuthManagerRes: the manager answers the request authId: acceptFlg Y (also 1, A, Yes,
+-- Accept) approves, anything else rejects, while it waits; the request's status comes back (empty
+-- for no such request)
+CREATE OR REPLACE PROCEDURE DormeniaX_CodeAuthorizationManagerResponse(IN authId INT, IN acceptFlg NVARCHAR(20))
+BEGIN
+    UPDATE codeapprovalmessages m SET m.MgrResponse = acceptFlg, m.ResponseTime = NOW(),
+        m.Status = IF(UPPER(TRIM(acceptFlg)) IN ('Y', '1', 'A', 'YES', 'ACCEPT', 'ACCEPTED', 'APPROVED'), 'Approved', 'Rejected')
+    WHERE m.ID = authId AND m.Status = 'Pending';
+    SELECT m.Status FROM codeapprovalmessages m WHERE m.ID = authId;
+END //
+
+-- UpdateManagerNotRespondCodeRequest: the requests of the service type a manager left waiting 10
+-- minutes get no answer (NoResponse), which usp_GetMgrResp then hands on; how many
+CREATE OR REPLACE PROCEDURE DormeniaX_UpdateManagerNotRespondCodeRequest(IN serviceType NVARCHAR(10))
+BEGIN
+    UPDATE codeapprovalmessages m SET m.Status = 'NoResponse', m.ResponseTime = NOW()
+    WHERE m.ServiceType = serviceType AND m.Status = 'Pending' AND m.RequestTime < NOW() - INTERVAL 10 MINUTE;
+    SELECT ROW_COUNT() AS Updated;
+END //
+
+-- BLE locks of the SME app ----------------------------------------------------------------------------
+
+-- BLELockKeysINSUPDLoad (obj.LockGroupID as SiteId, obj.WayPointId as WayPointName): the phone's
+-- user (PinCode: the PIN of the user's key) with Mode 1 loads the keys of the site's locks the key
+-- may open now (of LockId, of AssetTypeName when given), to keep on the phone; with Mode 2 reports
+-- what it did at LockId (operation O or C: the request is logged as done, OPENED or CLOSED, with the
+-- ticket TicketId and the phone's position; Power is the lock's battery). First table: Result (1,
+-- the check's code, 128 no such lock at the site, 99 WrongRequestFormat another Mode) and
+-- Description; Mode 1 adds the locks.
+CREATE OR REPLACE PROCEDURE DormeniaX_BLELockKeysINSUPDLoad(IN IMEI NVARCHAR(50), IN SiteId INT, IN operation NVARCHAR(10), IN LockId INT,
+    IN AssetTypeName NVARCHAR(100), IN PinCode NVARCHAR(100), IN Latitude NVARCHAR(30), IN Longitude NVARCHAR(30), IN emailid NVARCHAR(100),
+    IN Mode INT, IN TicketId INT, IN Power NVARCHAR(20), IN WayPointName INT)
+BEGIN
+    DECLARE keyId INT DEFAULT ufn_DataUserKey(ufn_DataImeiUser(IMEI));
+    DECLARE rc INT DEFAULT ufn_DataPhoneCheck(IMEI, PinCode);
+    IF rc = 1 AND Mode = 2 AND NOT EXISTS (SELECT 1 FROM locks l WHERE l.id = LockId AND l.lockGroupId = SiteId AND IFNULL(l.statusId, 2) <> 3) THEN
+        SET rc = 128;
+    ELSEIF rc = 1 AND Mode NOT IN (1, 2) THEN
+        SET rc = 99;
+    END IF;
+    IF rc = 1 AND Mode = 2 THEN
+        INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, LockId, LockIds, OperationType, Description, ErrorIndex, ServiceType, MobileNumber,
+                                        AssetTypeName, TicketNumber, Longitude, Latitude)
+        SELECT keyId, SiteId, LockId, LockId, UPPER(TRIM(operation)), IF(UPPER(TRIM(operation)) = 'C', 'CLOSED', 'OPENED'), 1, 3, IMEI,
+               IFNULL(NULLIF(AssetTypeName, ''), t.TypeName), (SELECT tk.TicketNumber FROM DormeniaX_Tickets tk WHERE tk.ID = TicketId),
+               CAST(NULLIF(Longitude, '') AS DOUBLE), CAST(NULLIF(Latitude, '') AS DOUBLE)
+        FROM locks l LEFT JOIN assettypes t ON t.ID = l.assetTypeId WHERE l.id = LockId;
+        UPDATE locks l SET l.powerStatus = Power, l.powerTime = NOW() WHERE l.id = LockId AND IFNULL(Power, '') <> '';
+    END IF;
+    SELECT rc AS Result, ufn_DataMessage(rc) AS Description;
+    IF rc = 1 AND Mode = 1 THEN
+        SELECT DISTINCT l.id AS LockId, l.name AS LockName, l.lockNumber AS LockNumber, l.lockGroupId AS SiteId, t.TypeName AS AssetTypeName,
+               l.systemName AS SystemName, l.systemCode AS SystemCode
+        FROM accessrights r JOIN locks l ON (r.lockId <> 0 AND l.id = r.lockId) OR (r.lockId = 0 AND l.lockGroupId = r.lockGroupId)
+             LEFT JOIN assettypes t ON t.ID = l.assetTypeId
+        WHERE r.keyId = keyId AND r.statusId = 1 AND NOW() >= r.startDateTime AND (r.endDateTime IS NULL OR NOW() <= r.endDateTime)
+          AND l.lockGroupId = SiteId AND IFNULL(l.statusId, 2) <> 3 AND (IFNULL(LockId, 0) = 0 OR l.id = LockId)
+          AND (IFNULL(AssetTypeName, '') = '' OR t.TypeName = AssetTypeName OR t.ShortName = AssetTypeName)
+        ORDER BY l.id;
+    END IF;
+END //
+
+-- a free lock (at no site, not deleted) with this name or number
+CREATE OR REPLACE FUNCTION ufn_DataFreeLock(lockName NVARCHAR(100)) RETURNS INT READS SQL DATA
+    RETURN (SELECT MAX(l.id) FROM locks l WHERE IFNULL(l.lockGroupId, 0) = 0 AND IFNULL(l.statusId, 2) <> 3
+              AND (l.name = lockName OR l.lockNumber = lockName)) //
+
+-- LockAssigndal: the phone's user (the PIN of the user's key) puts the free lock LockId on the
+-- site's asset AssetName; LockUnassigndal takes it off again (it is free). Result 1, the check's
+-- code, 116 no such site, 133 no such asset type, 128 no such lock (free, or at that asset).
+CREATE OR REPLACE PROCEDURE iams_LockAssign(IN imei NVARCHAR(50), IN siteID NVARCHAR(50), IN AssetName NVARCHAR(100),
+    IN LockId NVARCHAR(100), IN pin NVARCHAR(100))
+BEGIN
+    DECLARE groupId INT DEFAULT (SELECT MAX(g.id) FROM lockgroups g WHERE g.siteId = siteID AND IFNULL(g.statusId, 2) = 2);
+    DECLARE typeId INT DEFAULT (SELECT MIN(t.ID) FROM assettypes t WHERE t.TypeName = AssetName OR t.ShortName = AssetName);
+    DECLARE lid INT DEFAULT ufn_DataFreeLock(LockId);
+    DECLARE rc INT DEFAULT ufn_DataPhoneCheck(imei, pin);
+    SET rc = CASE WHEN rc <> 1 THEN rc WHEN groupId IS NULL THEN 116 WHEN typeId IS NULL THEN 133 WHEN lid IS NULL THEN 128 ELSE 1 END;
+    IF rc = 1 THEN
+        UPDATE locks l SET l.lockGroupId = groupId, l.assetTypeId = typeId WHERE l.id = lid;
+    END IF;
+    SELECT rc AS Result, ufn_DataMessage(rc) AS Description;
+END //
+
+CREATE OR REPLACE PROCEDURE iams_LockUnassign(IN imei NVARCHAR(50), IN siteID NVARCHAR(50), IN AssetName NVARCHAR(100),
+    IN LockId NVARCHAR(100), IN pin NVARCHAR(100))
+BEGIN
+    DECLARE groupId INT DEFAULT (SELECT MAX(g.id) FROM lockgroups g WHERE g.siteId = siteID AND IFNULL(g.statusId, 2) = 2);
+    DECLARE lid INT DEFAULT (SELECT MAX(l.id) FROM locks l LEFT JOIN assettypes t ON t.ID = l.assetTypeId
+        WHERE l.lockGroupId = groupId AND IFNULL(l.statusId, 2) <> 3 AND (l.name = LockId OR l.lockNumber = LockId)
+          AND (IFNULL(AssetName, '') = '' OR t.TypeName = AssetName OR t.ShortName = AssetName));
+    DECLARE rc INT DEFAULT ufn_DataPhoneCheck(imei, pin);
+    SET rc = CASE WHEN rc <> 1 THEN rc WHEN groupId IS NULL THEN 116 WHEN lid IS NULL THEN 128 ELSE 1 END;
+    IF rc = 1 THEN
+        UPDATE locks l SET l.lockGroupId = 0, l.assetTypeId = NULL WHERE l.id = lid;
+    END IF;
+    SELECT rc AS Result, ufn_DataMessage(rc) AS Description;
+END //
+
+-- FreeLockList: Result (1, or 101 an unknown phone), then the free locks
+CREATE OR REPLACE PROCEDURE iams_FreeLockListByClient(IN imei NVARCHAR(50))
+BEGIN
+    DECLARE rc INT DEFAULT IF(ufn_DataImeiUser(imei) IS NULL, 101, 1);
+    SELECT rc AS Result, ufn_DataMessage(rc) AS Description;
+    IF rc = 1 THEN
+        SELECT l.id AS LockId, l.name AS LockName, l.lockNumber AS LockNumber, l.powerStatus AS Power
+        FROM locks l WHERE IFNULL(l.lockGroupId, 0) = 0 AND IFNULL(l.statusId, 2) <> 3 ORDER BY l.id;
+    END IF;
+END //
+
+-- WriteLogiAMS: the SME app's request at the site, logged with its error code (EnumRequestResult)
+-- for the phone's key; its LogId comes back
+CREATE OR REPLACE PROCEDURE iams_WriteLogiAMS(IN imei NVARCHAR(50), IN siteID NVARCHAR(50), IN ErrorCode INT, IN ServiceType INT)
+BEGIN
+    INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, ErrorIndex, ServiceType, MobileNumber)
+    VALUES (IFNULL(ufn_DataUserKey(ufn_DataImeiUser(imei)), 0),
+            (SELECT MAX(g.id) FROM lockgroups g WHERE g.siteId = siteID AND IFNULL(g.statusId, 2) = 2), ErrorCode, ServiceType, imei);
+    SELECT LAST_INSERT_ID() AS LogId;
 END //
 
 -- CgsUserKeyHelper ---------------------------------------------------------------------------------

@@ -73,6 +73,109 @@ namespace BackEnd.Tests
                 "L" + assetType, site, type);
         }
 
+        // An initialized CGS key with this PIN, held by the key user.
+        int NewKey(int user, string serial, string pin)
+        {
+            int key = NewRow("INSERT INTO `keys` (name, serialNumber, PIN, firmwareVersion, operationStatus, systemName, systemCode) " +
+                "VALUES (@p0, @p0, @p1, 'CGP1', 'init_Completed', RANDOM_BYTES(5), RANDOM_BYTES(16))", serial, pin);
+            Sql("INSERT INTO Keyuser_Keys (KeyId, KeyUserId) VALUES (@p0, @p1)", key, user);
+            return key;
+        }
+
+        // A right of the key on the site, in force.
+        void NewRight(int key, int site)
+        {
+            Sql("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime) VALUES (@p0, @p1, 'permenent', NOW() - INTERVAL 1 DAY)", key, site);
+        }
+
+        // The app's phone: registered with the key, a code for the key where it has rights, its
+        // requests logged, what the app says of itself kept for the service updates.
+        [Fact]
+        public void PhoneRegistrationAndCode()
+        {
+            int user = NewKeyUser(tag), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
+            NewRight(key, site);
+            string imei = "I" + tag;
+            Func<string, string, object> register = (serial, pin) => mobile.RegisterMobile(serial, pin, imei, "English").Rows[0]["ReturnCode"];
+            Assert.Equal(108, register("SN?" + tag, "pin1"));
+            Assert.Equal(100, register("SN" + tag, "pin2"));
+            Assert.Equal(1, register("SN" + tag, "pin1"));
+            Assert.Equal(107, register("SN" + tag, "pin1"));
+            Assert.Equal(101, mobile.RegisterMobile("SN" + tag, "pin1", "other" + tag, "English").Rows[0]["ReturnCode"]);
+            Assert.Equal(key, keys.GetCGSPlusKeyIdByImei(imei));
+
+            int keyId = 0;
+            DateTime serverTime = DateTime.MinValue, endTime = DateTime.MinValue;
+            byte[] name = null, code = null;
+            string firm = null;
+            Assert.Equal(1, mobile.RequestCGSCode(cs, "pin1", imei, 2.3522, 48.8570, 20, ref keyId, ref serverTime, ref endTime, ref name, ref code, ref firm));
+            Assert.Equal(new object[] { key, "CGP1", 0, 0 }, new object[] { keyId, firm, endTime.Minute % 5, endTime.Second });
+            Assert.Equal(Sql("SELECT systemCode FROM `keys` WHERE id = @p0", key), code);
+            Assert.InRange(endTime - serverTime, TimeSpan.Zero, TimeSpan.FromMinutes(10));
+            Assert.Equal(100, mobile.RequestCGSCode(cs, "pin2", imei, 0, 0, 0, ref keyId, ref serverTime, ref endTime, ref name, ref code, ref firm));
+            Assert.Equal(107, mobile.RequestCGSCode(cs, "pin1", imei, 2.3522, 48.8666, 20, ref keyId, ref serverTime, ref endTime, ref name, ref code, ref firm));
+            Assert.Equal(101, mobile.RequestCGSCode(cs, "pin1", "other" + tag, 0, 0, 0, ref keyId, ref serverTime, ref endTime, ref name, ref code, ref firm));
+
+            mobile.WriteRequestCGSLog(5, imei, 1, "123456");
+            Assert.Equal(key + " 5 1 123456 3", Sql("SELECT CONCAT_WS(' ', KeyId, CodeType, ErrorIndex, CgsCode, ServiceType) FROM cgscoderequestlogs WHERE MobileNumber = @p0", imei));
+
+            Assert.Equal("100", mobile.AppInformation("CyvaNex", "7", "Acme", "Android", "14", "srv", imei, key.ToString(), "pin2", "c", "c1", "tok" + tag));
+            Assert.Equal("1", mobile.AppInformation("CyvaNex", "7", "Acme", "Android", "14", "srv", imei, key.ToString(), "pin1", "c", "c1", "tok" + tag));
+            DataRow active = mobile.GetActiveUserListServiceUpdation().Rows.Cast<DataRow>().Single(r => r["IMEI"].Equals(imei));
+            Assert.Equal(new object[] { "tok" + tag, "Android", "7" }, new[] { active["DeviceToken"], active["Platform"], active["Build"] });
+        }
+
+        // Check-in and check-out at a site's BLE lock while the site is open, what the site's details
+        // then show, and the check-out that a valid open request elsewhere makes.
+        [Fact]
+        public void CheckInAndOut()
+        {
+            int site = NewSite(0), other = NewRow("INSERT INTO lockgroups (name, siteId, statusId) VALUES ('O', @p0, 2)", "O" + tag);
+            NewRow("INSERT INTO locks (name, lockGroupId) VALUES (@p0, @p1)", "BLE" + tag, site);
+            int opener = NewKey(NewKeyUser("1" + tag), "A" + tag, "p"), user = NewKey(NewKeyUser("2" + tag), "B" + tag, "p");
+            Func<int, string, int> check = (key, op) =>
+            {
+                int error = 0;
+                string lastSite = null;
+                Assert.False(keys.CheckCGSPlusRequestValidBLE(key, site, op, ref error, ref lastSite, "I" + tag, "BLE" + tag));
+                return error;
+            };
+            Action<int, string> siteRequest = (key, op) => Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, ErrorIndex) VALUES (@p0, @p1, @p2, 1)", key, site, op);
+            Assert.Equal(501, check(user, "CI"));
+            siteRequest(opener, "O");
+            Assert.Equal(502, check(user, "CI"));
+            Assert.Equal(503, check(opener, "CI"));
+            int error2 = 0;
+            string none = null;
+            Assert.False(keys.CheckCGSPlusRequestValidBLE(user, site, "CI", ref error2, ref none, "I" + tag, "NoSuchLock"));
+            Assert.Equal(125, error2);
+
+            DataRow detail = Read(mobile.GetSiteDetailBySiteID(new SqlConnection(cs), "S" + tag, "I" + tag)).Rows[0];
+            Assert.Equal(new object[] { site, 1, 2L }, new[] { detail["LockGroupId"], Convert.ToInt32(detail["IsOpen"]), detail["CheckedInCount"] });
+            Assert.Equal(new[] { user, opener }, mobile.CheckInSiteDetails("I" + tag, "S" + tag).Rows.Cast<DataRow>().Select(r => (int)r["KeyId"]));
+
+            Assert.Equal(512, check(opener, "CO"));
+            Assert.Equal(513, check(user, "CO"));
+            Assert.Equal(113, check(user, "CO"));
+            Assert.Equal(502, check(user, "CI"));
+            siteRequest(opener, "C");
+            // the site closed, the user is the last one there (the opener checked in, too: 2 users)
+            Assert.Equal(513, check(opener, "CO"));
+            Assert.Equal(511, check(user, "CO"));
+
+            // opening another site checks the user out of this one
+            keys.AutoCheckOut(user, other, "O", "I" + tag);
+            Assert.Empty(mobile.CheckInSiteDetails("I" + tag, "S" + tag).Rows);
+        }
+
+        static DataTable Read(SqlDataReader reader)
+        {
+            var table = new DataTable();
+            table.Load(reader);
+            reader.Close();
+            return table;
+        }
+
         // The helpdesk's tickets: checked one by one, the good ones imported with their asset
         // types, then linked to the helpdesk's ids.
         [Fact]
