@@ -53,7 +53,8 @@ namespace BackEnd.Tests
         [Fact]
         public void ProcedureParameters()
         {
-            Assert.Equal(new[] { "@rightIds" }, CommonHelper.GetProcedureParameters(cs, "usp_ACUpdateSetAccessRights"));
+            Assert.Equal(new[] { "@ticketNumber", "@footPrintsTicketID", "@dormeniaTicketID" },
+                CommonHelper.GetProcedureParameters(cs, "usp_UpdateRoutineTicketSyncInfo"));
             Assert.Empty(CommonHelper.GetProcedureParameters(cs, "usp_NoSuch" + tag));
             Assert.Empty(CommonHelper.GetProcedureParameters(cs, null));
         }
@@ -174,6 +175,89 @@ namespace BackEnd.Tests
             table.Load(reader);
             reader.Close();
             return table;
+        }
+
+        // The app asks the user's manager to authorize a code (a lock's, or an unblock code); the
+        // manager answers once; requests left waiting get no answer.
+        [Fact]
+        public void ManagerAuthorization()
+        {
+            string mgrPhone = new Random().Next(10000000, 99999999).ToString(), service = tag;
+            int manager = NewRow("INSERT INTO KeyUsers (fnameLang1, Telephone, StatusID) VALUES ('Boss', @p0, 2)", mgrPhone);
+            Sql("INSERT INTO DormeniaX_AppUsers (KeyUserId, RegisterId) VALUES (@p0, @p1)", manager, "mgrtok" + tag);
+            int user = NewKeyUser(tag), site = NewSite(0);
+            Sql("UPDATE KeyUsers SET MgrName = 'Boss', MgrPhone = @p0 WHERE ID = @p1", mgrPhone, user);
+            NewAssetLock(site, "Cab" + tag);
+            DataRow info = mobile.GetCodeAuthorizationManagerInfo("I" + tag, "LCab" + tag).Rows[0];
+            Assert.Equal(new object[] { 1, "S" + tag, "Cab" + tag, "O", mgrPhone, "mgrtok" + tag },
+                new[] { info["Result"], info["SiteId"], info["AssetName"], info["OprType"], info["MgrPhone"], info["MgrDeviceToken"] });
+            string authId = info["AuthId"].ToString();
+            Assert.Equal("Approved", mobile.UpdateCodeAuthManagerRes(authId, "Y"));
+            Assert.Equal("Approved", mobile.UpdateCodeAuthManagerResInt(int.Parse(authId), "N"));
+            Assert.Equal("", mobile.UpdateCodeAuthManagerRes("0", "Y"));
+            DataRow unblock = mobile.GetUnblockCodeAuthorizationManagerInfo("I" + tag).Rows[0];
+            Assert.Equal("U", unblock["OprType"]);
+            Assert.Equal("Rejected", mobile.UpdateCodeAuthManagerResInt(Convert.ToInt32(unblock["AuthId"]), "N"));
+            Assert.Equal(101, mobile.GetCodeAuthorizationManagerInfo("nobody" + tag).Rows[0]["Result"]);
+            Assert.Equal(128, mobile.GetCodeAuthorizationManagerInfo("I" + tag, "NoSuchLock").Rows[0]["Result"]);
+
+            int old = NewRow("INSERT INTO codeapprovalmessages (KeyId, ServiceType, RequestTime) VALUES (1, @p0, NOW() - INTERVAL 1 HOUR)", service);
+            NewRow("INSERT INTO codeapprovalmessages (KeyId, ServiceType) VALUES (1, @p0)", service);
+            Assert.Equal("1", mobile.UpdateManagerNotRespondCodeRequest(service));
+            Assert.Equal("NoResponse,Pending", Sql("SELECT GROUP_CONCAT(Status ORDER BY ID) FROM codeapprovalmessages WHERE ServiceType = @p0", service));
+        }
+
+        // The SME app's BLE locks: the keys it may keep for a site, what it did at a lock, a free
+        // lock put on a site's asset and taken off again, its requests logged.
+        [Fact]
+        public void BleLocksOfTheSmeApp()
+        {
+            int user = NewKeyUser(tag), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
+            NewRight(key, site);
+            int cab = NewAssetLock(site, "Cab" + tag), ticket = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber) VALUES (@p0)", "T" + tag);
+            var ble = new Dormenia.Common.Entities.BLELockGroup { IMEI = "I" + tag, LockGroupID = site, PinCode = "pin1", Mode = 1 };
+            DataSet loaded = mobile.BLELockKeysINSUPDLoad(ble);
+            Assert.Equal(1, loaded.Tables[0].Rows[0]["Result"]);
+            Assert.Equal(Sql("SELECT systemCode FROM locks WHERE id = @p0", cab), loaded.Tables[1].Rows.Cast<DataRow>().Single()["SystemCode"]);
+            ble.Mode = 2;
+            ble.LockId = cab;
+            ble.Operation = "O";
+            ble.TicketId = ticket;
+            ble.Power = "80";
+            ble.Latitude = "48.8566";
+            ble.Longitude = "2.3522";
+            Assert.Equal(1, mobile.BLELockKeysINSUPDLoad(ble).Tables[0].Rows[0]["Result"]);
+            Assert.Equal("OPENED Cab" + tag + " T" + tag + " 48.8566 80", Sql("SELECT CONCAT_WS(' ', c.Description, c.AssetTypeName, c.TicketNumber, c.Latitude, l.powerStatus) " +
+                "FROM cgscoderequestlogs c JOIN locks l ON l.id = c.LockId WHERE c.LockId = @p0", cab));
+            ble.PinCode = "pin2";
+            Assert.Equal(100, mobile.BLELockKeysINSUPDLoad(ble).Tables[0].Rows[0]["Result"]);
+
+            int free = NewRow("INSERT INTO locks (name, lockGroupId) VALUES (@p0, 0)", "F" + tag);
+            DataSet list = mobile.FreeLockList("I" + tag);
+            Assert.Contains(list.Tables[1].Rows.Cast<DataRow>(), r => r["LockId"].Equals(free));
+            Assert.Equal(133, mobile.LockAssigndal("I" + tag, "S" + tag, "NoSuchType", "F" + tag, "pin1").Tables[0].Rows[0]["Result"]);
+            Assert.Equal(1, mobile.LockAssigndal("I" + tag, "S" + tag, "Cab" + tag, "F" + tag, "pin1").Tables[0].Rows[0]["Result"]);
+            Assert.Equal(128, mobile.LockAssigndal("I" + tag, "S" + tag, "Cab" + tag, "F" + tag, "pin1").Tables[0].Rows[0]["Result"]);
+            Assert.Equal(site, Sql("SELECT lockGroupId FROM locks WHERE id = @p0", free));
+            Assert.Equal(1, mobile.LockUnassigndal("I" + tag, "S" + tag, "Cab" + tag, "F" + tag, "pin1").Tables[0].Rows[0]["Result"]);
+            Assert.Contains(mobile.FreeLockList("I" + tag).Tables[1].Rows.Cast<DataRow>(), r => r["LockId"].Equals(free));
+            Assert.Equal(101, mobile.FreeLockList("nobody" + tag).Tables[0].Rows[0]["Result"]);
+
+            object logId = mobile.WriteLogiAMS("I" + tag, "S" + tag, 116, 5).Tables[0].Rows[0]["LogId"];
+            Assert.Equal(key + " " + site + " 116 5", Sql("SELECT CONCAT_WS(' ', KeyId, LockGroupId, ErrorIndex, ServiceType) FROM cgscoderequestlogs WHERE LogId = @p0", logId));
+        }
+
+        // A one-time password sent to the phone's user is right once, and only the last one sent.
+        [Fact]
+        public void OneTimePasswords()
+        {
+            string imei = "I" + tag, mail = tag + "@example.com";
+            Sql("INSERT INTO iams_MobileAppOtps (IMEI, EmailId, Otp, CreatedTime) VALUES (@p0, @p1, '1111', NOW() - INTERVAL 1 MINUTE)", imei, mail);
+            Sql("INSERT INTO iams_MobileAppOtps (IMEI, EmailId, Otp) VALUES (@p0, @p1, '2222')", imei, mail);
+            Func<string, object> validate = otp => mobile.ValidateOTP(imei, mail, otp).Tables[0].Rows[0]["Result"];
+            Assert.Equal(0, validate("1111"));
+            Assert.Equal(1, validate("2222"));
+            Assert.Equal(0, validate("2222"));
         }
 
         // The helpdesk's tickets: checked one by one, the good ones imported with their asset
