@@ -228,12 +228,13 @@ BEGIN
         '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
 END //
 
--- the active key user whose phone (area code and number) ends with the same eight digits, as
--- usp_Cgs2GetUserKeyByMobile (the given script) matches a phone
+-- the active key user one of whose phones (AreaCode + Telephone, several separated by ';') ends
+-- with the same eight characters as the number, as 104_cyvanex.sql matches phones
 CREATE OR REPLACE FUNCTION ufn_KeyUserByMobile(mobileNumber NVARCHAR(50)) RETURNS INT READS SQL DATA
     RETURN (SELECT MIN(u.ID) FROM KeyUsers u
-            WHERE u.StatusID = 2 AND IFNULL(mobileNumber, '') <> ''
-              AND RIGHT(TRIM(CONCAT(IFNULL(u.AreaCode, ''), IFNULL(u.Telephone, ''))), 8) = RIGHT(TRIM(mobileNumber), 8)) //
+            WHERE u.StatusID = 2 AND IFNULL(TRIM(mobileNumber), '') <> ''
+              AND LOCATE(CONCAT(RIGHT(TRIM(mobileNumber), 8), ';'),
+                         CONCAT(REPLACE(CONCAT(IFNULL(u.AreaCode, ''), IFNULL(u.Telephone, '')), ' ', ''), ';')) > 0) //
 
 -- FootPrintTicketHelper ----------------------------------------------------------------------------
 -- @TickeAccessInfo: the helpdesk's tickets, one element per ticket, its values as attributes:
@@ -675,8 +676,8 @@ END //
 
 -- manager authorization of the app's code requests ----------------------------------------------------
 
--- GetCodeAuthorizationManagerInfo: the phone's user asks the manager (the key user whose Telephone
--- is the user's MgrPhone) to authorize a code for the BLE lock LockId (its name or number), or,
+-- GetCodeAuthorizationManagerInfo: the phone's user asks the manager (the key user with the user's
+-- MgrPhone) to authorize a code for the BLE lock LockId (its name or number), or,
 -- without one, an unblock code: the request waits (codeapprovalmessages, Pending) and comes back
 -- with what the manager's phone is told. Result 1, 101 an unknown phone, 128 no such lock.
 CREATE OR REPLACE PROCEDURE DormeniaX_CodeAuthorizationManagerInfo(IN IMEI NVARCHAR(50), IN LockId NVARCHAR(100))
@@ -697,8 +698,7 @@ BEGIN
            m.UserPhone, m.SiteId, m.AssetName, m.OprType, u.MgrName, m.MgrPhone, mg.ID AS MgrUserId, mg.IMEI AS MgrIMEI,
            a.RegisterId AS MgrDeviceToken
     FROM (SELECT 1) one LEFT JOIN codeapprovalmessages m ON m.ID = authId LEFT JOIN KeyUsers u ON u.ID = userId
-         LEFT JOIN KeyUsers mg ON mg.ID = (SELECT MAX(x.ID) FROM KeyUsers x WHERE x.Telephone = u.MgrPhone AND x.ID <> u.ID
-                                            AND x.StatusID = 2 AND IFNULL(u.MgrPhone, '') <> '')
+         LEFT JOIN KeyUsers mg ON mg.ID = ufn_KeyUserByMobile(u.MgrPhone)
          LEFT JOIN DormeniaX_AppUsers a ON a.KeyUserId = mg.ID;
 END //
 

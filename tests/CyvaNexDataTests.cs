@@ -271,7 +271,7 @@ namespace BackEnd.Tests
             Func<string, string, string, string> ticket = (number, mobile, end) => string.Format("<Ticket TicketNumber=\"{0}\" MobileNumber=\"{1}\" " +
                 "SiteId=\"S{2}\" AssetTypes=\"{3}\" Title=\"Fix &amp; check\" Description=\"d\" StartTime=\"2024-03-07 08:00:00\" EndTime=\"{4}\" />",
                 number, mobile, tag, cab, end);
-            string xml = "<Tickets>" + ticket("FP1" + tag, "0033" + phone, "2024-03-07 18:00:00") + ticket("FP2" + tag, "1", "2024-03-07 18:00:00") +
+            string xml = "<Tickets>" + ticket("FP1" + tag, "0033" + phone, "2024-03-07 18:00:00") + ticket("FP2" + tag, "+1" + (phone[0] == '9' ? "1" : "9") + phone.Substring(1), "2024-03-07 18:00:00") +
                 ticket("FP3" + tag, phone, "2024-03-07 07:00:00") + "</Tickets>";
             var helper = new FootPrintTicketHelper();
             using (SqlDataReader reader = helper.GetErrorIndexOfTickets(cs, 1, xml))
