@@ -260,6 +260,39 @@ namespace BackEnd.Tests
             Assert.Equal(0, validate("2222"));
         }
 
+        // The calls whose procedures are 104_cyvanex.sql's (the code engine's, the logs', the manager
+        // replies'): they run once that file is loaded.
+        [Fact]
+        public void CallsOnTheCodeEngineProcedures()
+        {
+            string phone = new Random().Next(10000000, 99999999).ToString(), imei = "I" + tag;
+            int user = NewKeyUser(phone), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
+            NewRight(key, site);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site), cab = NewAssetLock(site, "Cab" + tag);
+            Func<SqlDataReader, IEnumerable<object>> lockIds = reader => Read(reader).Rows.Cast<DataRow>().Select(r => r["lockId"]);
+            Assert.Equal(new object[] { gate }, lockIds(mobile.GetPlusLockBySiteId(new SqlConnection(cs), key, "S" + tag)));
+            Assert.Equal(new object[] { gate, cab }, lockIds(mobile.GetPlusLockByLockGroupId(new SqlConnection(cs), key, site)));
+            Assert.Equal(cab, mobile.GetSpecifyPlusLockInfo("LCab" + tag).Rows[0]["lockId"]);
+            Assert.Equal(key, keys.GetCGSPlusKeyIdByMobile("+33" + phone));
+
+            int error = 0;
+            string lastSite = null;
+            Assert.False(keys.CheckCGSPlusRequestValidCheckIn(key, imei, site, "CI", ref error, ref lastSite));
+            Assert.Equal(501, error);
+            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, MobileNumber) VALUES (@p0, @p1, 'O', 'OPEN', 1, @p2)", key, site, imei);
+            DataRow last = Read(mobile.GetLastRequestSiteByImei(new SqlConnection(cs), imei)).Rows[0];
+            Assert.Equal(new object[] { "O", "OPEN", "S" + tag }, new[] { last["OperationType"], last["Description"], last["SiteId"] });
+
+            int log = NewRow("INSERT INTO userkeylogs (keySystemName, lockSystemName, logDate, accessResult) SELECT k.systemName, HEX(l.systemName), " +
+                "'2024/03/07 10:37:00', '1' FROM `keys` k, locks l WHERE k.id = @p0 AND l.id = @p1", key, cab);
+            DataRow access = Read(keys.GetUserAccessLogsInIds(new SqlConnection(cs), new List<SqlParameter> { new SqlParameter("@ID", log - 1) })).Rows[0];
+            Assert.Equal(new object[] { log, "LCab" + tag, "S" + tag }, new[] { access["id"], access["lockName"], access["siteInfo"] });
+
+            Sql("INSERT INTO codeapprovalmessages (KeyId, ServiceType, Status, MgrResponse) VALUES (@p0, @p1, 'Approved', 'Y')", key, tag);
+            Assert.Equal("Y", keys.getMgrResponseMsg(tag, cs).Rows.Cast<DataRow>().Single()["MgrResponse"]);
+            Assert.Empty(keys.getMgrResponseMsg(tag, cs).Rows);
+        }
+
         // The helpdesk's tickets: checked one by one, the good ones imported with their asset
         // types, then linked to the helpdesk's ids.
         [Fact]
