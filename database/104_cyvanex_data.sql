@@ -218,6 +218,39 @@ CREATE TABLE IF NOT EXISTS iams_MobileAppOtps (
 -- a BLE lock's battery as the phone last read it
 ALTER TABLE locks ADD COLUMN IF NOT EXISTS powerStatus NVARCHAR(20) NULL, ADD COLUMN IF NOT EXISTS powerTime DATETIME NULL;
 
+-- the push notifications (104_cyvanex_enterprise.sql, repeated): a sender notes what it sent and
+-- got back, and the site hand-over it was about (Status Pending, Sent or Canceled)
+CREATE TABLE IF NOT EXISTS DormeniaX_PushNotifications (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    NotificationCode INT NULL,
+    KeyUserId INT NULL,
+    PushNotificationType NVARCHAR(20) NULL,
+    PushNotificationTo NVARCHAR(500) NULL,
+    Description NVARCHAR(2000) NULL,
+    PushNotificationMessageCode NVARCHAR(2000) NULL,
+    PushNotificationResponse NVARCHAR(2000) NULL,
+    SiteHandOverId INT NOT NULL DEFAULT 0,
+    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    SentTime DATETIME NULL,
+    KEY (KeyUserId)
+);
+
+-- a site a key has open (FromKeyId) handed over to another key (ToKeyId), whose holder's phone is
+-- asked by a push notification: Pending until the holder accepts (Accepted: the site is then open
+-- for the receiver) or declines (Declined), or it is Canceled when nobody answers in time; the
+-- giver is then told (AcknowledgedTime)
+CREATE TABLE IF NOT EXISTS DormeniaX_SiteHandOver (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    LockGroupId INT NOT NULL,
+    FromKeyId INT NOT NULL,
+    ToKeyId INT NOT NULL,
+    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
+    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ResponseTime DATETIME NULL,
+    AcknowledgedTime DATETIME NULL
+);
+
 DELIMITER //
 
 -- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
@@ -672,6 +705,75 @@ BEGIN
     ELSEIF return_value = 513 THEN
         CALL usp_DataLogCheckOut(KeyId, LockgroupId, IMEI, lockId);
     END IF;
+END //
+
+-- site hand-over and its push notifications --------------------------------------------------------
+
+-- InsertPushNotificationDetails: a push notification sent (to the device PushNotificationTo, of
+-- PushNotificationType Android or iOS) with what the service answered, for the site hand-over
+-- siteHandOverId (0: none); its ID comes back
+CREATE OR REPLACE PROCEDURE DormeniaX_InsertPushNotificationDetails(IN siteHandOverId INT, IN pushNotificationType NVARCHAR(20),
+    IN pushNotificationMessageCode NVARCHAR(2000), IN pushNotificationTo NVARCHAR(500), IN pushNotificationResponse NVARCHAR(2000))
+BEGIN
+    INSERT INTO DormeniaX_PushNotifications (KeyUserId, PushNotificationType, PushNotificationTo, PushNotificationMessageCode,
+                                             PushNotificationResponse, SiteHandOverId, Status, SentTime)
+    VALUES ((SELECT MAX(a.KeyUserId) FROM DormeniaX_AppUsers a WHERE a.RegisterId = pushNotificationTo), pushNotificationType,
+            pushNotificationTo, pushNotificationMessageCode, pushNotificationResponse, IFNULL(siteHandOverId, 0), 'Sent', NOW());
+    SELECT LAST_INSERT_ID() AS ID;
+END //
+
+-- SitehandOverUpdate: the holder of the key with this serial number answers the oldest hand-over
+-- waiting for it: acceptFlg Y (also 1, A, Yes, Accept) accepts, and the site is then open for the
+-- receiver's key, no longer for the giver's (their site requests logged, ErrorIndex 1, as done);
+-- anything else declines. The hand-over's new status comes back (empty when none waits).
+CREATE OR REPLACE PROCEDURE DormeniaX_UpdateSiteHandOverInfo(IN keySerialNumber NVARCHAR(50), IN acceptFlg NVARCHAR(20))
+BEGIN
+    DECLARE handOverId INT DEFAULT (SELECT MIN(h.ID) FROM DormeniaX_SiteHandOver h JOIN `keys` k ON k.id = h.ToKeyId
+                                    WHERE k.serialNumber = keySerialNumber AND h.Status = 'Pending');
+    DECLARE answer NVARCHAR(20) DEFAULT IF(UPPER(TRIM(acceptFlg)) IN ('Y', '1', 'A', 'YES', 'ACCEPT', 'ACCEPTED'), 'Accepted', 'Declined');
+    IF handOverId IS NOT NULL THEN
+        UPDATE DormeniaX_SiteHandOver h SET h.Status = answer, h.ResponseTime = NOW() WHERE h.ID = handOverId;
+        IF answer = 'Accepted' THEN
+            INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, ServiceType)
+            SELECT h.FromKeyId, h.LockGroupId, 'C', 'CLOSED', 1, 3 FROM DormeniaX_SiteHandOver h WHERE h.ID = handOverId
+            UNION ALL
+            SELECT h.ToKeyId, h.LockGroupId, 'O', 'OPENED', 1, 3 FROM DormeniaX_SiteHandOver h WHERE h.ID = handOverId;
+        END IF;
+    END IF;
+    SELECT IF(handOverId IS NULL, '', answer) AS Status;
+END //
+
+-- AcknowledgeSiteHandOver: the hand-overs answered or canceled that the giver has not been told
+-- of, with the giver's device and the receiver's name; they count as told now
+CREATE OR REPLACE PROCEDURE DormeniaX_AcknowledgeSiteHandOver()
+BEGIN
+    DROP TEMPORARY TABLE IF EXISTS tmp_handovers;
+    CREATE TEMPORARY TABLE tmp_handovers AS
+        SELECT h.ID AS SiteHandOverId, g.siteId AS SiteId, g.name AS SiteName, h.Status, h.FromKeyId,
+               CONCAT_WS(' ', fu.fnameLang1, fu.lnameLang1) AS FromUserName, a.RegisterId AS FromDeviceToken, h.ToKeyId,
+               CONCAT_WS(' ', tu.fnameLang1, tu.lnameLang1) AS ToUserName, h.ResponseTime
+        FROM DormeniaX_SiteHandOver h LEFT JOIN lockgroups g ON g.id = h.LockGroupId
+             LEFT JOIN Keyuser_Keys fk ON fk.KeyId = h.FromKeyId LEFT JOIN KeyUsers fu ON fu.ID = fk.KeyUserId
+             LEFT JOIN DormeniaX_AppUsers a ON a.KeyUserId = fu.ID
+             LEFT JOIN Keyuser_Keys tk ON tk.KeyId = h.ToKeyId LEFT JOIN KeyUsers tu ON tu.ID = tk.KeyUserId
+        WHERE h.Status <> 'Pending' AND h.AcknowledgedTime IS NULL;
+    UPDATE DormeniaX_SiteHandOver h JOIN tmp_handovers t ON t.SiteHandOverId = h.ID SET h.AcknowledgedTime = NOW();
+    SELECT * FROM tmp_handovers ORDER BY SiteHandOverId;
+    DROP TEMPORARY TABLE tmp_handovers;
+END //
+
+-- AutoCancelPushNotification: hand-overs nobody answered within pushNotificationElapsedTime minutes
+-- are canceled, with their push notifications; how many
+CREATE OR REPLACE PROCEDURE DormeniaX_AutoCancelPushNotification(IN pushNotificationElapsedTime INT)
+BEGIN
+    DECLARE canceled INT;
+    UPDATE DormeniaX_SiteHandOver h SET h.Status = 'Canceled', h.ResponseTime = NOW()
+    WHERE h.Status = 'Pending' AND h.RequestTime < NOW() - INTERVAL pushNotificationElapsedTime MINUTE;
+    SET canceled = ROW_COUNT();
+    UPDATE DormeniaX_PushNotifications n JOIN DormeniaX_SiteHandOver h ON h.ID = n.SiteHandOverId
+    SET n.Status = 'Canceled'
+    WHERE h.Status = 'Canceled' AND n.Status <> 'Canceled';
+    SELECT canceled AS Canceled;
 END //
 
 -- manager authorization of the app's code requests ----------------------------------------------------

@@ -177,6 +177,36 @@ namespace BackEnd.Tests
             return table;
         }
 
+        // A site handed over: the receiver's phone is notified, the receiver accepts (the site is then
+        // open for the receiver's key), the giver is told once; a hand-over nobody answers is
+        // canceled with its notification.
+        [Fact]
+        public void SiteHandOver()
+        {
+            int site = NewSite(0), giver = NewKey(NewKeyUser("1" + tag), "A" + tag, "p"), receiver = NewKey(NewKeyUser("2" + tag), "B" + tag, "p");
+            // (both holders have the phone "I" + tag: it is the receiver's, the newer)
+            Sql("INSERT INTO DormeniaX_AppUsers (KeyUserId, RegisterId) SELECT KeyUserId, @p1 FROM Keyuser_Keys WHERE KeyId = @p0", receiver, "tok" + tag);
+            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex) VALUES (@p0, @p1, 'O', 'OPEN', 1)", giver, site);
+            Func<string, int> handOver = since => NewRow("INSERT INTO DormeniaX_SiteHandOver (LockGroupId, FromKeyId, ToKeyId, RequestTime) VALUES (@p0, @p1, @p2, " + since + ")", site, giver, receiver);
+            int first = handOver("NOW() - INTERVAL 2 MINUTE");
+            string sent = mobile.InsertPushNotificationDetails("Android", "{\"code\":1}", "tok" + tag, "ok", first);
+            Assert.Equal("Sent " + first, Sql("SELECT CONCAT(n.Status, ' ', n.SiteHandOverId) FROM DormeniaX_PushNotifications n JOIN Keyuser_Keys k ON k.KeyUserId = n.KeyUserId " +
+                "WHERE n.ID = @p0 AND k.KeyId = @p1", sent, receiver));
+
+            Assert.Equal("Accepted", mobile.SitehandOverUpdate("B" + tag, "Y"));
+            Assert.Equal("", mobile.SitehandOverUpdate("B" + tag, "Y"));
+            Assert.Equal(1, Convert.ToInt32(Read(mobile.GetSiteDetailBySiteID(new SqlConnection(cs), "S" + tag, "I" + tag)).Rows[0]["IsOpenedByMe"]));
+            Assert.Contains(mobile.AcknowledgeSiteHandOver().Rows.Cast<DataRow>(), r => r["SiteHandOverId"].Equals(first) && r["Status"].Equals("Accepted"));
+            Assert.DoesNotContain(mobile.AcknowledgeSiteHandOver().Rows.Cast<DataRow>(), r => r["SiteHandOverId"].Equals(first));
+
+            int late = handOver("NOW() - INTERVAL 10 MINUTE"), recent = handOver("NOW()");
+            string lateSent = mobile.InsertPushNotificationDetails("Android", "m", "tok" + tag, "ok", late);
+            mobile.AutoCancelPushNotification(5);
+            Assert.Equal("Canceled,Pending,Canceled", Sql("SELECT CONCAT_WS(',', (SELECT Status FROM DormeniaX_SiteHandOver WHERE ID = @p0), " +
+                "(SELECT Status FROM DormeniaX_SiteHandOver WHERE ID = @p1), (SELECT Status FROM DormeniaX_PushNotifications WHERE ID = @p2))", late, recent, lateSent));
+            Assert.Equal("Declined", mobile.SitehandOverUpdate("B" + tag, "N"));
+        }
+
         // The app asks the user's manager to authorize a code (a lock's, or an unblock code); the
         // manager answers once; requests left waiting get no answer.
         [Fact]
