@@ -119,6 +119,11 @@ namespace BackEnd.Tests
 
             mobile.WriteRequestCGSLog(5, imei, 1, "123456");
             Assert.Equal(key + " 5 1 123456 3", Sql("SELECT CONCAT_WS(' ', KeyId, CodeType, ErrorIndex, CgsCode, ServiceType) FROM cgscoderequestlogs WHERE MobileNumber = @p0", imei));
+            // a check-in is logged at the site the phone last asked for, with its position
+            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, ErrorIndex, MobileNumber) VALUES (@p0, @p1, 'O', 1, @p2)", key, site, imei);
+            mobile.WriteRequestCGSLogCheckIn(5, imei, 502, "", "ci", "3", 2.3522, 48.8566);
+            Assert.Equal(site + " CI 502 3 48.8566", Sql("SELECT CONCAT_WS(' ', LockGroupId, OperationType, ErrorIndex, ServiceType, Latitude) " +
+                "FROM cgscoderequestlogs WHERE MobileNumber = @p0 ORDER BY LogId DESC LIMIT 1", imei));
 
             Assert.Equal("100", mobile.AppInformation("CyvaNex", "7", "Acme", "Android", "14", "srv", imei, key.ToString(), "pin2", "c", "c1", "tok" + tag));
             Assert.Equal("1", mobile.AppInformation("CyvaNex", "7", "Acme", "Android", "14", "srv", imei, key.ToString(), "pin1", "c", "c1", "tok" + tag));
