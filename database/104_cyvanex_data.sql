@@ -1,19 +1,127 @@
 -- 104 CyvaNex.DataAccess (005): what only 005's own helpers need, those 004 does not call
--- (CgsMobileHelper, FootPrintTicketHelper, part of CgsUserKeyHelper). Parameter names as the C#
--- sends them (without @); a ReturnValue parameter is OUT return_value; result columns as the C#
--- reads them, or, where a helper hands back a DataTable/DataSet nobody reads, named like the
--- columns of the sibling procedures. Table columns are always qualified (a parameter of the same
--- name would win). The tables are the ones database/ holds (keys, locks, lockgroups = sites,
--- accessrights, KeyUsers, Keyuser_Keys, assettypes, keyassettypes, settings) and the CyvaNex
--- tables of 104_cyvanex.sql and 104_cyvanex_app.sql, repeated here with the same shape where this
--- file needs them, so that it loads alone.
+-- (CgsMobileHelper, FootPrintTicketHelper, part of CgsUserKeyHelper), each procedure written from
+-- its caller. Parameter names as the C# sends them (without @); a ReturnValue parameter is OUT
+-- return_value; result columns as the C# reads them, or, where a helper hands back a DataTable or
+-- DataSet nobody reads, named like the sibling procedures' (Result and Description for an answer
+-- of the app). Table columns are always qualified (a parameter of the same name would win).
+-- The tables are the ones database/ holds (keys, locks, lockgroups = sites, accessrights, KeyUsers,
+-- Keyuser_Keys, assettypes, keyassettypes, settings) and the CyvaNex tables of 104_cyvanex.sql,
+-- 104_cyvanex_app.sql and 104_cyvanex_enterprise.sql; the tables below that are only 005's are
+-- this file's.
 
--- a site's client, which its settings (CHECKGPS) and way points belong to (0: the system's own);
--- statusId 2: a site in use (103_locks.sql)
-ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS clientId INT NOT NULL DEFAULT 0,
-    ADD COLUMN IF NOT EXISTS statusId INT NULL;
--- a lock's number and statusId (3: deleted), as 103_locks.sql has them
+-- tables of the other groups this file reads, with their shape (103_userkeys.sql, 103_locks.sql,
+-- 104_cyvanex.sql, 104_cyvanex_app.sql, 104_cyvanex_enterprise.sql), so that it loads alone
+ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
+        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
+        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
+ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
+CREATE TABLE IF NOT EXISTS blacklistedKeys (
+    keyid INT PRIMARY KEY,
+    syncStatusId INT NOT NULL DEFAULT 1
+);
 ALTER TABLE locks ADD COLUMN IF NOT EXISTS lockNumber NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS statusId INT NULL;
+ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS statusId INT NULL;
+-- the code requests: Description OPEN or CLOSE for a request that passed, OPENED or CLOSED once
+-- the lock has done it (usp_updateRefStatus)
+CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
+    LogId INT AUTO_INCREMENT PRIMARY KEY,
+    KeyId INT NOT NULL,
+    LockGroupId INT NULL,
+    OperationType VARCHAR(10) NULL,
+    Description NVARCHAR(50) NULL,
+    ErrorIndex INT NOT NULL DEFAULT 0,
+    EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
+    ADD COLUMN IF NOT EXISTS LockId INT NULL, ADD COLUMN IF NOT EXISTS LockIds VARCHAR(1000) NULL,
+    ADD COLUMN IF NOT EXISTS CodeType INT NULL, ADD COLUMN IF NOT EXISTS CgsCode NVARCHAR(2000) NULL,
+    ADD COLUMN IF NOT EXISTS ServiceType INT NULL, ADD COLUMN IF NOT EXISTS MobileNumber NVARCHAR(50) NULL,
+    ADD COLUMN IF NOT EXISTS AssetTypeName NVARCHAR(100) NULL, ADD COLUMN IF NOT EXISTS TicketNumber NVARCHAR(50) NULL;
+-- the manager approvals of code requests: Status Pending, Approved, Rejected, or NoResponse when
+-- the manager did not answer in time (DormeniaX_UpdateManagerNotRespondCodeRequest)
+CREATE TABLE IF NOT EXISTS codeapprovalmessages (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    KeyUser NVARCHAR(100) NULL,
+    KeyId INT NOT NULL,
+    SiteId NVARCHAR(50) NULL,
+    AssetName NVARCHAR(100) NULL,
+    OprType NVARCHAR(10) NULL,
+    UserPhone NVARCHAR(50) NULL,
+    MgrPhone NVARCHAR(50) NULL,
+    ServiceType NVARCHAR(10) NULL,
+    Workflow NVARCHAR(10) NULL,
+    AsstIds NVARCHAR(200) NULL,
+    Msg NVARCHAR(1000) NULL,
+    OrgMsg NVARCHAR(1000) NULL,
+    MgrResponse NVARCHAR(200) NULL,
+    Status NVARCHAR(10) NOT NULL DEFAULT 'Pending',
+    IsSent INT NOT NULL DEFAULT 0,
+    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ResponseTime DATETIME NULL
+);
+-- the phone's app: the key it was registered with, its push registration id (RegisterId, the
+-- device token), whether the user's manager lets it work
+CREATE TABLE IF NOT EXISTS DormeniaX_AppUsers (
+    KeyUserId INT PRIMARY KEY,
+    KeyId INT NULL,
+    RegisterId NVARCHAR(500) NULL,
+    Email NVARCHAR(100) NULL,
+    Language NVARCHAR(20) NULL,
+    IsAppUserEnabled INT NOT NULL DEFAULT 1,
+    IsWatchable INT NOT NULL DEFAULT 0,
+    UnAuthCount INT NOT NULL DEFAULT 0,
+    Longitude DOUBLE NULL,
+    Latitude DOUBLE NULL,
+    GPSTime DATETIME NULL,
+    UserProfile LONGTEXT NULL,
+    ProfileTime DATETIME NULL,
+    RegisteredTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+-- THE tickets: StatusId the EnumTicketStatus value + 6 (6 Created: waits to be sent to the phone);
+-- FootPrintsTicketId the outside helpdesk's own id
+CREATE TABLE IF NOT EXISTS DormeniaX_Tickets (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TicketNumber NVARCHAR(50) NULL,
+    TicketTypeId INT NULL,
+    Title NVARCHAR(200) NULL,
+    MissionDescr NVARCHAR(2000) NULL,
+    KeyUserId INT NULL,
+    LockGroupId INT NULL,
+    StatusId INT NOT NULL DEFAULT 6,
+    StartTime DATETIME NULL,
+    EndTime DATETIME NULL,
+    CreatedBy INT NULL,
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ModifiedTime DATETIME NULL,
+    SentTime DATETIME NULL,
+    SendFailCount INT NOT NULL DEFAULT 0,
+    FootPrintsTicketId INT NULL,
+    KEY (TicketNumber),
+    KEY (KeyUserId)
+);
+-- the push notifications: a sender notes what it sent and got back, and the site hand-over it was
+-- about (Status Pending, Sent or Canceled)
+CREATE TABLE IF NOT EXISTS DormeniaX_PushNotifications (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    NotificationCode INT NULL,
+    KeyUserId INT NULL,
+    PushNotificationType NVARCHAR(20) NULL,
+    PushNotificationTo NVARCHAR(500) NULL,
+    Description NVARCHAR(2000) NULL,
+    PushNotificationMessageCode NVARCHAR(2000) NULL,
+    PushNotificationResponse NVARCHAR(2000) NULL,
+    SiteHandOverId INT NOT NULL DEFAULT 0,
+    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    SentTime DATETIME NULL,
+    KEY (KeyUserId)
+);
+
+-- this file's tables and columns ------------------------------------------------------------------
+
+-- a site's client, which its settings (CHECKGPS) and way points belong to (0: the system's own)
+ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS clientId INT NOT NULL DEFAULT 0;
 
 -- the sites as CgsUserKeyHelper's inline SQL names them (GetLockGroupRadAcc): the lock groups
 -- themselves, SiteRefId being the lock group's id
@@ -31,6 +139,72 @@ CREATE TABLE IF NOT EXISTS iAMS_Waypoints (
     WaypointName NVARCHAR(100) NOT NULL,
     latitude VARCHAR(30) NULL,
     longitude VARCHAR(30) NULL
+);
+
+-- where the phone was when it asked (app requests, check-ins, BLE operations)
+ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS Longitude DOUBLE NULL, ADD COLUMN IF NOT EXISTS Latitude DOUBLE NULL;
+
+-- a BLE lock's battery as the phone last read it
+ALTER TABLE locks ADD COLUMN IF NOT EXISTS powerStatus NVARCHAR(20) NULL, ADD COLUMN IF NOT EXISTS powerTime DATETIME NULL;
+
+-- the asset types a ticket's job is at (a code asked for with the ticket opens the site's locks of
+-- these types)
+CREATE TABLE IF NOT EXISTS DormeniaX_TicketAssetTypes (
+    TicketId INT NOT NULL,
+    AssetTypeId INT NOT NULL,
+    PRIMARY KEY (TicketId, AssetTypeId)
+);
+
+-- each registration of the app on a phone (WriteAppRegisterLog): its EnumRegisterResult
+CREATE TABLE IF NOT EXISTS cgsappregisterlogs (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    IMEI NVARCHAR(50) NULL,
+    KeyUserId INT NULL,
+    ErrorIndex INT NOT NULL,
+    LogTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- what the app on a phone says of itself (AppInformation)
+CREATE TABLE IF NOT EXISTS DormeniaX_AppInformation (
+    IMEI NVARCHAR(50) PRIMARY KEY,
+    KeyUserId INT NULL,
+    App NVARCHAR(100) NULL,
+    Build NVARCHAR(50) NULL,
+    Brand NVARCHAR(100) NULL,
+    Platform NVARCHAR(50) NULL,
+    PlatformVersion NVARCHAR(50) NULL,
+    ServerId NVARCHAR(100) NULL,
+    KeyId NVARCHAR(50) NULL,
+    Cloud NVARCHAR(100) NULL,
+    CloudId NVARCHAR(100) NULL,
+    DeviceToken NVARCHAR(500) NULL,
+    UpdatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- the one-time passwords sent to a phone's user by e-mail when the SME app registers (the sender
+-- is not in the project: a row per password sent), used once
+CREATE TABLE IF NOT EXISTS iams_MobileAppOtps (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    IMEI NVARCHAR(50) NOT NULL,
+    EmailId NVARCHAR(100) NOT NULL,
+    Otp NVARCHAR(20) NOT NULL,
+    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ValidatedTime DATETIME NULL
+);
+
+-- a site a key has open (FromKeyId) handed over to another key (ToKeyId), whose holder's phone is
+-- asked by a push notification: Pending until the holder accepts (Accepted: the site is then open
+-- for the receiver) or declines (Declined), or it is Canceled when nobody answers in time; the
+-- giver is then told (AcknowledgedTime)
+CREATE TABLE IF NOT EXISTS DormeniaX_SiteHandOver (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    LockGroupId INT NOT NULL,
+    FromKeyId INT NOT NULL,
+    ToKeyId INT NOT NULL,
+    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
+    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ResponseTime DATETIME NULL,
+    AcknowledgedTime DATETIME NULL
 );
 
 -- the photos the SME app takes at a site's asset (lock) for an action (open, close, ...): first
@@ -73,184 +247,6 @@ CREATE TABLE IF NOT EXISTS iAMS_ChecklistAnswers (
     PRIMARY KEY (ChecklistItemId, UserId)
 );
 
--- THE tickets (104_cyvanex_app.sql, repeated): StatusId is the EnumTicketStatus value + 6 (6
--- Created: waits to be sent to the phone); FootPrintsTicketId the outside helpdesk's own id
-CREATE TABLE IF NOT EXISTS DormeniaX_Tickets (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    TicketNumber NVARCHAR(50) NULL,
-    TicketTypeId INT NULL,
-    Title NVARCHAR(200) NULL,
-    MissionDescr NVARCHAR(2000) NULL,
-    KeyUserId INT NULL,
-    LockGroupId INT NULL,
-    StatusId INT NOT NULL DEFAULT 6,
-    StartTime DATETIME NULL,
-    EndTime DATETIME NULL,
-    CreatedBy INT NULL,
-    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ModifiedTime DATETIME NULL,
-    SentTime DATETIME NULL,
-    SendFailCount INT NOT NULL DEFAULT 0,
-    FootPrintsTicketId INT NULL,
-    KEY (TicketNumber),
-    KEY (KeyUserId)
-);
-
--- the asset types a ticket's job is at (a code asked for with the ticket opens the site's locks of
--- these types)
-CREATE TABLE IF NOT EXISTS DormeniaX_TicketAssetTypes (
-    TicketId INT NOT NULL,
-    AssetTypeId INT NOT NULL,
-    PRIMARY KEY (TicketId, AssetTypeId)
-);
-
--- the code requests (103_keys.sql, 104_cyvanex.sql, repeated): Description OPEN or CLOSE for a
--- request that passed, OPENED or CLOSED once the lock has done it (usp_updateRefStatus)
-CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
-    LogId INT AUTO_INCREMENT PRIMARY KEY,
-    KeyId INT NOT NULL,
-    LockGroupId INT NULL,
-    OperationType VARCHAR(10) NULL,
-    Description NVARCHAR(50) NULL,
-    ErrorIndex INT NOT NULL DEFAULT 0,
-    EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
-    ADD COLUMN IF NOT EXISTS LockId INT NULL, ADD COLUMN IF NOT EXISTS LockIds VARCHAR(1000) NULL,
-    ADD COLUMN IF NOT EXISTS CodeType INT NULL, ADD COLUMN IF NOT EXISTS CgsCode NVARCHAR(2000) NULL,
-    ADD COLUMN IF NOT EXISTS ServiceType INT NULL, ADD COLUMN IF NOT EXISTS MobileNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS AssetTypeName NVARCHAR(100) NULL, ADD COLUMN IF NOT EXISTS TicketNumber NVARCHAR(50) NULL;
-
--- a key's PIN, the AES text 004's AesHelper makes (104_cyvanex.sql)
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
-
--- each registration of the app on a phone (WriteAppRegisterLog): its EnumRegisterResult
-CREATE TABLE IF NOT EXISTS cgsappregisterlogs (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    IMEI NVARCHAR(50) NULL,
-    KeyUserId INT NULL,
-    ErrorIndex INT NOT NULL,
-    LogTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-
--- the phone's app (104_cyvanex_app.sql, repeated): the key it was registered with, its push
--- registration id (RegisterId, the device token), whether the user's manager lets it work
-CREATE TABLE IF NOT EXISTS DormeniaX_AppUsers (
-    KeyUserId INT PRIMARY KEY,
-    KeyId INT NULL,
-    RegisterId NVARCHAR(500) NULL,
-    Email NVARCHAR(100) NULL,
-    Language NVARCHAR(20) NULL,
-    IsAppUserEnabled INT NOT NULL DEFAULT 1,
-    IsWatchable INT NOT NULL DEFAULT 0,
-    UnAuthCount INT NOT NULL DEFAULT 0,
-    Longitude DOUBLE NULL,
-    Latitude DOUBLE NULL,
-    GPSTime DATETIME NULL,
-    UserProfile LONGTEXT NULL,
-    ProfileTime DATETIME NULL,
-    RegisteredTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-CREATE TABLE IF NOT EXISTS blacklistedKeys (
-    keyid INT PRIMARY KEY,
-    syncStatusId INT NOT NULL DEFAULT 1
-);
--- a key's serial number and state (103_keys.sql, repeated)
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
-        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
-        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
-
--- where the phone was when it asked (app requests, check-ins)
-ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS Longitude DOUBLE NULL, ADD COLUMN IF NOT EXISTS Latitude DOUBLE NULL;
-
--- the manager approvals of code requests (104_cyvanex.sql, repeated): Status Pending, Approved,
--- Rejected, or NoResponse when the manager did not answer in time
-CREATE TABLE IF NOT EXISTS codeapprovalmessages (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    KeyUser NVARCHAR(100) NULL,
-    KeyId INT NOT NULL,
-    SiteId NVARCHAR(50) NULL,
-    AssetName NVARCHAR(100) NULL,
-    OprType NVARCHAR(10) NULL,
-    UserPhone NVARCHAR(50) NULL,
-    MgrPhone NVARCHAR(50) NULL,
-    ServiceType NVARCHAR(10) NULL,
-    Workflow NVARCHAR(10) NULL,
-    AsstIds NVARCHAR(200) NULL,
-    Msg NVARCHAR(1000) NULL,
-    OrgMsg NVARCHAR(1000) NULL,
-    MgrResponse NVARCHAR(200) NULL,
-    Status NVARCHAR(10) NOT NULL DEFAULT 'Pending',
-    IsSent INT NOT NULL DEFAULT 0,
-    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ResponseTime DATETIME NULL
-);
-
--- what the app on a phone says of itself (AppInformation)
-CREATE TABLE IF NOT EXISTS DormeniaX_AppInformation (
-    IMEI NVARCHAR(50) PRIMARY KEY,
-    KeyUserId INT NULL,
-    App NVARCHAR(100) NULL,
-    Build NVARCHAR(50) NULL,
-    Brand NVARCHAR(100) NULL,
-    Platform NVARCHAR(50) NULL,
-    PlatformVersion NVARCHAR(50) NULL,
-    ServerId NVARCHAR(100) NULL,
-    KeyId NVARCHAR(50) NULL,
-    Cloud NVARCHAR(100) NULL,
-    CloudId NVARCHAR(100) NULL,
-    DeviceToken NVARCHAR(500) NULL,
-    UpdatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-
--- the one-time passwords sent to a phone's user by e-mail when the SME app registers (the sender
--- is not in the project: a row per password sent), used once
-CREATE TABLE IF NOT EXISTS iams_MobileAppOtps (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    IMEI NVARCHAR(50) NOT NULL,
-    EmailId NVARCHAR(100) NOT NULL,
-    Otp NVARCHAR(20) NOT NULL,
-    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ValidatedTime DATETIME NULL
-);
-
--- a BLE lock's battery as the phone last read it
-ALTER TABLE locks ADD COLUMN IF NOT EXISTS powerStatus NVARCHAR(20) NULL, ADD COLUMN IF NOT EXISTS powerTime DATETIME NULL;
-
--- the push notifications (104_cyvanex_enterprise.sql, repeated): a sender notes what it sent and
--- got back, and the site hand-over it was about (Status Pending, Sent or Canceled)
-CREATE TABLE IF NOT EXISTS DormeniaX_PushNotifications (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    NotificationCode INT NULL,
-    KeyUserId INT NULL,
-    PushNotificationType NVARCHAR(20) NULL,
-    PushNotificationTo NVARCHAR(500) NULL,
-    Description NVARCHAR(2000) NULL,
-    PushNotificationMessageCode NVARCHAR(2000) NULL,
-    PushNotificationResponse NVARCHAR(2000) NULL,
-    SiteHandOverId INT NOT NULL DEFAULT 0,
-    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
-    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    SentTime DATETIME NULL,
-    KEY (KeyUserId)
-);
-
--- a site a key has open (FromKeyId) handed over to another key (ToKeyId), whose holder's phone is
--- asked by a push notification: Pending until the holder accepts (Accepted: the site is then open
--- for the receiver) or declines (Declined), or it is Canceled when nobody answers in time; the
--- giver is then told (AcknowledgedTime)
-CREATE TABLE IF NOT EXISTS DormeniaX_SiteHandOver (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    LockGroupId INT NOT NULL,
-    FromKeyId INT NOT NULL,
-    ToKeyId INT NOT NULL,
-    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
-    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ResponseTime DATETIME NULL,
-    AcknowledgedTime DATETIME NULL
-);
-
 DELIMITER //
 
 -- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
@@ -269,7 +265,7 @@ CREATE OR REPLACE FUNCTION ufn_KeyUserByMobile(mobileNumber NVARCHAR(50)) RETURN
               AND LOCATE(CONCAT(RIGHT(TRIM(mobileNumber), 8), ';'),
                          CONCAT(REPLACE(CONCAT(IFNULL(u.AreaCode, ''), IFNULL(u.Telephone, '')), ' ', ''), ';')) > 0) //
 
--- FootPrintTicketHelper ----------------------------------------------------------------------------
+-- FootPrintTicketHelper -------------------------------------------------------------------------
 -- @TickeAccessInfo: the helpdesk's tickets, one element per ticket, its values as attributes:
 --   <Tickets><Ticket TicketNumber="FP-1" MobileNumber="5550001" SiteId="S1" AssetTypes="Cabinet,Generator"
 --     Title="..." Description="..." StartTime="2024-03-07 08:00:00" EndTime="2024-03-07 18:00:00" /></Tickets>
@@ -362,7 +358,7 @@ BEGIN
 END //
 
 
--- tickets and the locks they open -------------------------------------------------------------------
+-- tickets and the locks they open ---------------------------------------------------------------
 
 -- a ticket as GetTicketInfoBySms's callers get it: the ticket, its key user and site, its asset
 -- types (comma-separated)
@@ -420,7 +416,7 @@ BEGIN
     CALL usp_GetSiteLocks(IFNULL(siteGroupId, 0), NULL, IFNULL(ticketId, 0));
 END //
 
--- the phone's app and its key ----------------------------------------------------------------------
+-- the phone's app and its key -------------------------------------------------------------------
 -- A phone is its key user's (KeyUsers.IMEI); its key the one its app was registered with
 -- (DormeniaX_AppUsers.KeyId), else the user's newest. Answers are EnumRequestResult values (1
 -- RequestSuccess, 100 IncorrectPin, 101 IncorrectIMEI, 103 BlacklistedKey, 104 DeletedKey, 105
@@ -592,7 +588,7 @@ BEGIN
     SELECT rc AS Result, IF(rc = 1, 'The one-time password is correct.', 'The one-time password is not correct.') AS Description;
 END //
 
--- sites, check-in and check-out ----------------------------------------------------------------------
+-- sites, check-in and check-out -----------------------------------------------------------------
 -- A site is open for a key from its site request O that passed (ErrorIndex 1; a site request has no
 -- asset type, or a front gate's) until its site request C, as 104_cyvanex.sql reads the requests. A
 -- key is checked in at a site from its check-in there (OperationType CI, ErrorIndex 502
@@ -707,7 +703,7 @@ BEGIN
     END IF;
 END //
 
--- site hand-over and its push notifications --------------------------------------------------------
+-- site hand-over and its push notifications -----------------------------------------------------
 
 -- InsertPushNotificationDetails: a push notification sent (to the device PushNotificationTo, of
 -- PushNotificationType Android or iOS) with what the service answered, for the site hand-over
@@ -776,7 +772,7 @@ BEGIN
     SELECT canceled AS Canceled;
 END //
 
--- manager authorization of the app's code requests ----------------------------------------------------
+-- manager authorization of the app's code requests ----------------------------------------------
 
 -- GetCodeAuthorizationManagerInfo: the phone's user asks the manager (the key user with the user's
 -- MgrPhone) to authorize a code for the BLE lock LockId (its name or number), or,
@@ -824,7 +820,7 @@ BEGIN
     SELECT ROW_COUNT() AS Updated;
 END //
 
--- BLE locks of the SME app ----------------------------------------------------------------------------
+-- BLE locks of the SME app ----------------------------------------------------------------------
 
 -- BLELockKeysINSUPDLoad (obj.LockGroupID as SiteId, obj.WayPointId as WayPointName): the phone's
 -- user (PinCode: the PIN of the user's key) with Mode 1 loads the keys of the site's locks the key
@@ -924,7 +920,7 @@ BEGIN
     SELECT LAST_INSERT_ID() AS LogId;
 END //
 
--- CgsUserKeyHelper ---------------------------------------------------------------------------------
+-- a key's locks and done requests, guards -------------------------------------------------------
 
 -- the locks a key's rights in force open now (a lock right its lock, a lock group right the
 -- group's locks), when the PIN is the key's (a key without one takes 0000, as usp_Cgs2CheckUserPin)
@@ -953,7 +949,7 @@ CREATE OR REPLACE FUNCTION ufn_CheckIsGuardUser(keyId INT) RETURNS BOOLEAN READS
     RETURN EXISTS (SELECT 1 FROM keyassettypes ka JOIN assettypes a ON a.ID = ka.AssetTypeId
                    WHERE ka.KeyId = keyId AND a.TypeName = 'Guard') //
 
--- CgsMobileHelper ----------------------------------------------------------------------------------
+-- logs, rights on the key, photos, checklists ---------------------------------------------------
 
 -- the registration of the app on the phone, with the key user whose phone it is
 CREATE OR REPLACE PROCEDURE Cgs2AccountUserLog(IN IMEI NVARCHAR(50), IN ErrorIndex INT)
