@@ -30,6 +30,44 @@ namespace BackEnd.Tests
                 "S" + tag, clientId);
         }
 
+        // An active key user with this phone.
+        int NewKeyUser(string phone)
+        {
+            return NewRow("INSERT INTO KeyUsers (fnameLang1, lnameLang1, AreaCode, Telephone, IMEI, StatusID) VALUES (@p0, 'Lee', '+33', @p1, @p2, 2)",
+                "Ann" + tag, phone, "I" + tag);
+        }
+
+        // An initialized CGS key with this PIN, held by the key user.
+        int NewKey(int user, string serial, string pin)
+        {
+            int key = NewRow("INSERT INTO `keys` (name, serialNumber, PIN, firmwareVersion, operationStatus, systemName, systemCode) " +
+                "VALUES (@p0, @p0, @p1, 'CGP1', 'init_Completed', RANDOM_BYTES(5), RANDOM_BYTES(16))", serial, pin);
+            Sql("INSERT INTO Keyuser_Keys (KeyId, KeyUserId) VALUES (@p0, @p1)", key, user);
+            return key;
+        }
+
+        // A right of the key on the site, in force.
+        void NewRight(int key, int site)
+        {
+            Sql("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime) VALUES (@p0, @p1, 'permenent', NOW() - INTERVAL 1 DAY)", key, site);
+        }
+
+        // A lock of the site, of a new asset type of its own.
+        int NewAssetLock(int site, string assetType)
+        {
+            int type = NewRow("INSERT INTO assettypes (TypeName, ShortName, ParentId) VALUES (@p0, @p0, 1)", assetType);
+            return NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, @p2, RANDOM_BYTES(3), RANDOM_BYTES(16))",
+                "L" + assetType, site, type);
+        }
+
+        static DataTable Read(SqlDataReader reader)
+        {
+            var table = new DataTable();
+            table.Load(reader);
+            reader.Close();
+            return table;
+        }
+
         // Scripts split at GO through the SMO stand-in; the object look-up and the connection check.
         [Fact]
         public void BulkScriptsAndObjectLookup()
@@ -59,34 +97,132 @@ namespace BackEnd.Tests
             Assert.Empty(CommonHelper.GetProcedureParameters(cs, null));
         }
 
-        // An active key user with this phone.
-        int NewKeyUser(string phone)
+        // Great-circle distance in km on a 40,000 km circumference: a quarter circle, London-Paris,
+        // and a route of three points.
+        [Fact]
+        public void Distances()
         {
-            return NewRow("INSERT INTO KeyUsers (fnameLang1, lnameLang1, AreaCode, Telephone, IMEI, StatusID) VALUES (@p0, 'Lee', '+33', @p1, @p2, 2)",
-                "Ann" + tag, phone, "I" + tag);
+            Location equator = new Location { Latitude = 0, Longitude = 0 }, east = new Location { Latitude = 0, Longitude = 90 };
+            Location pole = new Location { Latitude = 90, Longitude = 0 };
+            Assert.Equal(10000, TrackingHelper.CalculateDistance(equator, east), 6);
+            Assert.InRange(TrackingHelper.CalculateDistance(new Location { Latitude = 51.5074, Longitude = -0.1278 },
+                new Location { Latitude = 48.8566, Longitude = 2.3522 }), 342, 345);
+            Assert.Equal(0, TrackingHelper.CalculateDistance(east, east));
+            Assert.Equal(20000, TrackingHelper.CalculateDistance(equator, east, pole), 6);
+            Assert.Equal(0, TrackingHelper.CalculateDistance(equator));
         }
 
-        // A lock of the site, of a new asset type of its own.
-        int NewAssetLock(int site, string assetType)
+        // A guard's key opens the asset type Guard.
+        [Fact]
+        public void GuardKeys()
         {
-            int type = NewRow("INSERT INTO assettypes (TypeName, ShortName, ParentId) VALUES (@p0, @p0, 1)", assetType);
-            return NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, @p2, RANDOM_BYTES(3), RANDOM_BYTES(16))",
-                "L" + assetType, site, type);
+            int guard = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "G" + tag), other = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName IN ('Front Gate', 'Guard')", guard);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName = 'Front Gate'", other);
+            Assert.True(keys.IsGuardKey(guard));
+            Assert.False(keys.IsGuardKey(other));
+            Assert.False(keys.IsGuardKey(0));
         }
 
-        // An initialized CGS key with this PIN, held by the key user.
-        int NewKey(int user, string serial, string pin)
+        // The GPS check at a site or at a way point of its client: 50 m, then the phone's accuracy
+        // (at least 100 m), more; none when the client's CHECKGPS is not true.
+        [Fact]
+        public void RadianceAccuracy()
         {
-            int key = NewRow("INSERT INTO `keys` (name, serialNumber, PIN, firmwareVersion, operationStatus, systemName, systemCode) " +
-                "VALUES (@p0, @p0, @p1, 'CGP1', 'init_Completed', RANDOM_BYTES(5), RANDOM_BYTES(16))", serial, pin);
-            Sql("INSERT INTO Keyuser_Keys (KeyId, KeyUserId) VALUES (@p0, @p1)", key, user);
-            return key;
+            int client = new Random().Next(100000, 2000000000), site = NewSite(client);
+            Sql("INSERT INTO settings (clientId, name, value) VALUES (@p0, 'CHECKGPS', 'true')", client);
+            Sql("INSERT INTO iAMS_Waypoints (ClientId, WaypointName, latitude, longitude) VALUES (@p0, 'WP1', '48.8666', '2.3522')", client);
+            Assert.Equal(new[] { "48.8566", "2.3522", "", "", "true" }, keys.GetLockGroupRadAcc(site));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8570, 5));
+            // 1.1 km north: outside 150 m, inside 50 m + 2 km
+            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 2000));
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5, "WP1"));
+            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8566, 5, "WP1"));
+            Sql("UPDATE settings SET value = 'false' WHERE clientId = @p0", client);
+            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
         }
 
-        // A right of the key on the site, in force.
-        void NewRight(int key, int site)
+        // The locks a key's rights in force open, given its PIN; the lock's done requests confirmed.
+        [Fact]
+        public void RelatedLocksAndDoneRequests()
         {
-            Sql("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime) VALUES (@p0, @p1, 'permenent', NOW() - INTERVAL 1 DAY)", key, site);
+            int key = NewRow("INSERT INTO `keys` (name, PIN) VALUES (@p0, 'pin1')", "K" + tag), site = NewSite(0);
+            Func<int, int> newLock = group => NewRow("INSERT INTO locks (name, lockGroupId) VALUES ('L', @p0)", group);
+            int single = newLock(0), inSite1 = newLock(site), inSite2 = newLock(site), deleted = newLock(0), expired = newLock(0);
+            Action<int, int, int, string> right = (lockId, groupId, status, end) => Sql("INSERT INTO accessrights (keyId, lockId, lockGroupId, " +
+                "scheduleType, startDateTime, endDateTime, statusId) VALUES (@p0, @p1, @p2, 'temporary', NOW() - INTERVAL 1 DAY, " + end + ", @p3)", key, lockId, groupId, status);
+            right(single, 0, 1, "NULL");
+            right(0, site, 1, "NOW() + INTERVAL 1 DAY");
+            right(deleted, 0, 2, "NULL");
+            right(expired, 0, 1, "NOW() - INTERVAL 1 HOUR");
+            Assert.Equal(new object[] { single, inSite1, inSite2 }, keys.GetRelatedLocksOfMobile(key, "pin1").Rows.Cast<DataRow>().Select(r => r["lockId"]));
+            Assert.Empty(keys.GetRelatedLocksOfMobile(key, "pin2").Rows);
+
+            Func<string, int> log = description => NewRow("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description) VALUES (@p0, @p1, 'O', @p2)", key, site, description);
+            int open = log("OPEN"), close = log("CLOSE"), opened = log("OPENED"), other = log("OPEN");
+            keys.UpdateRefStatus(open + "," + close + "," + opened);
+            Assert.Equal("OPENED,CLOSED,OPENED,OPEN", Sql("SELECT GROUP_CONCAT(Description ORDER BY LogId) FROM cgscoderequestlogs WHERE LogId IN (@p0, @p1, @p2, @p3)", open, close, opened, other));
+        }
+
+        // A ticket found by its number or by the phone, site and asset type of an SMS; the locks its
+        // code opens (front gate and the ticket's asset types), and those a key's asset types open.
+        [Fact]
+        public void TicketsAndTheirLocks()
+        {
+            string phone = new Random().Next(10000000, 99999999).ToString();
+            int user = NewKeyUser(phone), site = NewSite(0);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site);
+            int cab = NewAssetLock(site, "Cab" + tag), gen = NewAssetLock(site, "Gen" + tag);
+            int ticket = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, KeyUserId, LockGroupId, StartTime, EndTime) " +
+                "VALUES (@p0, 'Fix', @p1, @p2, NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR)", "T" + tag, user, site);
+            Sql("INSERT INTO DormeniaX_TicketAssetTypes (TicketId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id = @p1", ticket, cab);
+            Func<SqlDataReader, string> tickets = reader => string.Join(",", Read(reader).Rows.Cast<DataRow>().Select(r => r["ID"] + " " + r["AssetTypeNames"]));
+            Func<SqlDataReader, string> locks = reader => string.Join(",", Read(reader).Rows.Cast<DataRow>().Select(r => r["lockId"]));
+            Assert.Equal(ticket + " Cab" + tag, tickets(keys.GetTicketInfoBySms(new SqlConnection(cs), "T" + tag, null, null, true)));
+            Assert.Equal(ticket + " Cab" + tag, tickets(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "+33" + phone, "S" + tag)));
+            Assert.Equal(ticket + " Cab" + tag, tickets(keys.GetTicketInfoBySms(new SqlConnection(cs), "", phone, "S" + tag)));
+            Assert.Equal("", tickets(keys.GetTicketInfoBySms(new SqlConnection(cs), "Gen" + tag, phone, "S" + tag)));
+            Assert.Null(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "", "S" + tag));
+
+            Assert.Equal(gate + "," + cab, locks(mobile.GetSitePlusLocksByTicketAssets(new SqlConnection(cs), "T" + tag)));
+            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id IN (@p1, @p2)", key, gate, gen);
+            Assert.Equal(gate + "," + gen, locks(mobile.GetSitePlusLocksByAssets(new SqlConnection(cs), key, site)));
+        }
+
+        // The helpdesk's tickets: checked one by one, the good ones imported with their asset
+        // types, then linked to the helpdesk's ids.
+        [Fact]
+        public void FootprintsTickets()
+        {
+            string phone = new Random().Next(10000000, 99999999).ToString(), cab = "Cab" + tag;
+            int user = NewKeyUser(phone), site = NewSite(0);
+            NewAssetLock(site, cab);
+            Func<string, string, string, string> ticket = (number, mobile, end) => string.Format("<Ticket TicketNumber=\"{0}\" MobileNumber=\"{1}\" " +
+                "SiteId=\"S{2}\" AssetTypes=\"{3}\" Title=\"Fix &amp; check\" Description=\"d\" StartTime=\"2024-03-07 08:00:00\" EndTime=\"{4}\" />",
+                number, mobile, tag, cab, end);
+            string xml = "<Tickets>" + ticket("FP1" + tag, "0033" + phone, "2024-03-07 18:00:00") + ticket("FP2" + tag, "+1" + (phone[0] == '9' ? "1" : "9") + phone.Substring(1), "2024-03-07 18:00:00") +
+                ticket("FP3" + tag, phone, "2024-03-07 07:00:00") + "</Tickets>";
+            var helper = new FootPrintTicketHelper();
+            using (SqlDataReader reader = helper.GetErrorIndexOfTickets(cs, 1, xml))
+            {
+                var errors = new List<string>();
+                while (reader.Read()) errors.Add(reader["TicketNumber"] + ":" + reader["ErrorIndex"]);
+                Assert.Equal(new[] { "FP1" + tag + ":0", "FP2" + tag + ":135", "FP3" + tag + ":117" }, errors);
+            }
+            Assert.True(helper.InsertFootprintsTickets(cs, 1, xml));
+            Assert.Equal(user + " " + site + " Fix & check 6 " + cab, Sql("SELECT CONCAT_WS(' ', t.KeyUserId, t.LockGroupId, t.Title, t.StatusId, a.TypeName) " +
+                "FROM DormeniaX_Tickets t JOIN DormeniaX_TicketAssetTypes ta ON ta.TicketId = t.ID JOIN assettypes a ON a.ID = ta.AssetTypeId WHERE t.TicketNumber = @p0", "FP1" + tag));
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP2" + tag, "FP3" + tag));
+            // the same number again: nothing to import
+            Assert.False(helper.InsertFootprintsTickets(cs, 1, "<Tickets>" + ticket("FP1" + tag, phone, "2024-03-07 18:00:00") + "</Tickets>"));
+
+            helper.UpdateFootprintsTicketSyncInfo(cs, "FP1" + tag, 4711);
+            int routine = NewRow("INSERT INTO DormeniaX_Tickets (Title, KeyUserId, LockGroupId) VALUES ('Routine', @p0, @p1)", user, site);
+            helper.UpdateRoutineTicketSyncInfo(cs, "FP4" + tag, 4712, routine);
+            Assert.Equal("FP1" + tag + ":4711,FP4" + tag + ":4712", Sql("SELECT GROUP_CONCAT(TicketNumber, ':', FootPrintsTicketId ORDER BY ID) " +
+                "FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP1" + tag, "FP4" + tag));
         }
 
         // The app's phone: registered with the key, a code for the key where it has rights, its
@@ -131,6 +267,27 @@ namespace BackEnd.Tests
             Assert.Equal(new object[] { "tok" + tag, "Android", "7" }, new[] { active["DeviceToken"], active["Platform"], active["Build"] });
         }
 
+        // Each registration of the app is logged with the key user whose phone it is.
+        [Fact]
+        public void AppRegisterLog()
+        {
+            int user = NewKeyUser(tag);
+            mobile.WriteAppRegisterLog("I" + tag, 100);
+            Assert.Equal(user + ":100", Sql("SELECT CONCAT(KeyUserId, ':', ErrorIndex) FROM cgsappregisterlogs WHERE IMEI = @p0", "I" + tag));
+        }
+
+        // The encoder's results in bulk: rights now on the key, deleted rights gone from it.
+        [Fact]
+        public void AccessRightsOnKey()
+        {
+            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            Func<int, int> right = status => NewRow("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime, statusId) VALUES (@p0, 1, 'permenent', NOW(), @p1)", key, status);
+            int set1 = right(1), set2 = right(1), deleted = right(2), untouched = right(1);
+            mobile.UpdateSetAccessRights(new List<int> { set1, set2, deleted });
+            mobile.UpdateDeleteAccessRights(new List<int> { deleted, untouched });
+            Assert.Equal("1,1,1,0", Sql("SELECT GROUP_CONCAT(onKey ORDER BY id) FROM accessrights WHERE keyId = @p0", key));
+        }
+
         // Check-in and check-out at a site's BLE lock while the site is open, what the site's details
         // then show, and the check-out that a valid open request elsewhere makes.
         [Fact]
@@ -172,14 +329,6 @@ namespace BackEnd.Tests
             // opening another site checks the user out of this one
             keys.AutoCheckOut(user, other, "O", "I" + tag);
             Assert.Empty(mobile.CheckInSiteDetails("I" + tag, "S" + tag).Rows);
-        }
-
-        static DataTable Read(SqlDataReader reader)
-        {
-            var table = new DataTable();
-            table.Load(reader);
-            reader.Close();
-            return table;
         }
 
         // A site handed over: the receiver's phone is notified, the receiver accepts (the site is then
@@ -295,178 +444,6 @@ namespace BackEnd.Tests
             Assert.Equal(0, validate("2222"));
         }
 
-        // The calls whose procedures are 104_cyvanex.sql's (the code engine's, the logs', the manager
-        // replies'): they run once that file is loaded.
-        [Fact]
-        public void CallsOnTheCodeEngineProcedures()
-        {
-            string phone = new Random().Next(10000000, 99999999).ToString(), imei = "I" + tag;
-            int user = NewKeyUser(phone), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
-            NewRight(key, site);
-            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site), cab = NewAssetLock(site, "Cab" + tag);
-            Func<SqlDataReader, IEnumerable<object>> lockIds = reader => Read(reader).Rows.Cast<DataRow>().Select(r => r["lockId"]);
-            Assert.Equal(new object[] { gate }, lockIds(mobile.GetPlusLockBySiteId(new SqlConnection(cs), key, "S" + tag)));
-            Assert.Equal(new object[] { gate, cab }, lockIds(mobile.GetPlusLockByLockGroupId(new SqlConnection(cs), key, site)));
-            Assert.Equal(cab, mobile.GetSpecifyPlusLockInfo("LCab" + tag).Rows[0]["lockId"]);
-            Assert.Equal(key, keys.GetCGSPlusKeyIdByMobile("+33" + phone));
-
-            int error = 0;
-            string lastSite = null;
-            Assert.False(keys.CheckCGSPlusRequestValidCheckIn(key, imei, site, "CI", ref error, ref lastSite));
-            Assert.Equal(501, error);
-            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, MobileNumber) VALUES (@p0, @p1, 'O', 'OPEN', 1, @p2)", key, site, imei);
-            DataRow last = Read(mobile.GetLastRequestSiteByImei(new SqlConnection(cs), imei)).Rows[0];
-            Assert.Equal(new object[] { "O", "OPEN", "S" + tag }, new[] { last["OperationType"], last["Description"], last["SiteId"] });
-
-            int log = NewRow("INSERT INTO userkeylogs (keySystemName, lockSystemName, logDate, accessResult) SELECT k.systemName, HEX(l.systemName), " +
-                "'2024/03/07 10:37:00', '1' FROM `keys` k, locks l WHERE k.id = @p0 AND l.id = @p1", key, cab);
-            DataRow access = Read(keys.GetUserAccessLogsInIds(new SqlConnection(cs), new List<SqlParameter> { new SqlParameter("@ID", log - 1) })).Rows[0];
-            Assert.Equal(new object[] { log, "LCab" + tag, "S" + tag }, new[] { access["id"], access["lockName"], access["siteInfo"] });
-
-            Sql("INSERT INTO codeapprovalmessages (KeyId, ServiceType, Status, MgrResponse) VALUES (@p0, @p1, 'Approved', 'Y')", key, tag);
-            Assert.Equal("Y", keys.getMgrResponseMsg(tag, cs).Rows.Cast<DataRow>().Single()["MgrResponse"]);
-            Assert.Empty(keys.getMgrResponseMsg(tag, cs).Rows);
-        }
-
-        // The helpdesk's tickets: checked one by one, the good ones imported with their asset
-        // types, then linked to the helpdesk's ids.
-        [Fact]
-        public void FootprintsTickets()
-        {
-            string phone = new Random().Next(10000000, 99999999).ToString(), cab = "Cab" + tag;
-            int user = NewKeyUser(phone), site = NewSite(0);
-            NewAssetLock(site, cab);
-            Func<string, string, string, string> ticket = (number, mobile, end) => string.Format("<Ticket TicketNumber=\"{0}\" MobileNumber=\"{1}\" " +
-                "SiteId=\"S{2}\" AssetTypes=\"{3}\" Title=\"Fix &amp; check\" Description=\"d\" StartTime=\"2024-03-07 08:00:00\" EndTime=\"{4}\" />",
-                number, mobile, tag, cab, end);
-            string xml = "<Tickets>" + ticket("FP1" + tag, "0033" + phone, "2024-03-07 18:00:00") + ticket("FP2" + tag, "+1" + (phone[0] == '9' ? "1" : "9") + phone.Substring(1), "2024-03-07 18:00:00") +
-                ticket("FP3" + tag, phone, "2024-03-07 07:00:00") + "</Tickets>";
-            var helper = new FootPrintTicketHelper();
-            using (SqlDataReader reader = helper.GetErrorIndexOfTickets(cs, 1, xml))
-            {
-                var errors = new List<string>();
-                while (reader.Read()) errors.Add(reader["TicketNumber"] + ":" + reader["ErrorIndex"]);
-                Assert.Equal(new[] { "FP1" + tag + ":0", "FP2" + tag + ":135", "FP3" + tag + ":117" }, errors);
-            }
-            Assert.True(helper.InsertFootprintsTickets(cs, 1, xml));
-            Assert.Equal(user + " " + site + " Fix & check 6 " + cab, Sql("SELECT CONCAT_WS(' ', t.KeyUserId, t.LockGroupId, t.Title, t.StatusId, a.TypeName) " +
-                "FROM DormeniaX_Tickets t JOIN DormeniaX_TicketAssetTypes ta ON ta.TicketId = t.ID JOIN assettypes a ON a.ID = ta.AssetTypeId WHERE t.TicketNumber = @p0", "FP1" + tag));
-            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP2" + tag, "FP3" + tag));
-            // the same number again: nothing to import
-            Assert.False(helper.InsertFootprintsTickets(cs, 1, "<Tickets>" + ticket("FP1" + tag, phone, "2024-03-07 18:00:00") + "</Tickets>"));
-
-            helper.UpdateFootprintsTicketSyncInfo(cs, "FP1" + tag, 4711);
-            int routine = NewRow("INSERT INTO DormeniaX_Tickets (Title, KeyUserId, LockGroupId) VALUES ('Routine', @p0, @p1)", user, site);
-            helper.UpdateRoutineTicketSyncInfo(cs, "FP4" + tag, 4712, routine);
-            Assert.Equal("FP1" + tag + ":4711,FP4" + tag + ":4712", Sql("SELECT GROUP_CONCAT(TicketNumber, ':', FootPrintsTicketId ORDER BY ID) " +
-                "FROM DormeniaX_Tickets WHERE TicketNumber IN (@p0, @p1)", "FP1" + tag, "FP4" + tag));
-        }
-
-        // A ticket found by its number or by the phone, site and asset type of an SMS; the locks its
-        // code opens (front gate and the ticket's asset types), and those a key's asset types open.
-        [Fact]
-        public void TicketsAndTheirLocks()
-        {
-            string phone = new Random().Next(10000000, 99999999).ToString();
-            int user = NewKeyUser(phone), site = NewSite(0);
-            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site);
-            int cab = NewAssetLock(site, "Cab" + tag), gen = NewAssetLock(site, "Gen" + tag);
-            int ticket = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, KeyUserId, LockGroupId, StartTime, EndTime) " +
-                "VALUES (@p0, 'Fix', @p1, @p2, NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR)", "T" + tag, user, site);
-            Sql("INSERT INTO DormeniaX_TicketAssetTypes (TicketId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id = @p1", ticket, cab);
-            Func<SqlDataReader, string> read = reader =>
-            {
-                var rows = new List<string>();
-                while (reader.Read()) rows.Add(reader.FieldCount > 7 ? reader["ID"] + " " + reader["AssetTypeNames"] : reader["lockId"].ToString());
-                reader.Close();
-                return string.Join(",", rows);
-            };
-            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "T" + tag, null, null, true)));
-            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "+33" + phone, "S" + tag)));
-            Assert.Equal(ticket + " Cab" + tag, read(keys.GetTicketInfoBySms(new SqlConnection(cs), "", phone, "S" + tag)));
-            Assert.Equal("", read(keys.GetTicketInfoBySms(new SqlConnection(cs), "Gen" + tag, phone, "S" + tag)));
-            Assert.Null(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "", "S" + tag));
-
-            Assert.Equal(gate + "," + cab, read(mobile.GetSitePlusLocksByTicketAssets(new SqlConnection(cs), "T" + tag)));
-            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
-            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id IN (@p1, @p2)", key, gate, gen);
-            Assert.Equal(gate + "," + gen, read(mobile.GetSitePlusLocksByAssets(new SqlConnection(cs), key, site)));
-        }
-
-        // The locks a key's rights in force open, given its PIN; the lock's done requests confirmed.
-        [Fact]
-        public void RelatedLocksAndDoneRequests()
-        {
-            int key = NewRow("INSERT INTO `keys` (name, PIN) VALUES (@p0, 'pin1')", "K" + tag), site = NewSite(0);
-            Func<int, int> newLock = group => NewRow("INSERT INTO locks (name, lockGroupId) VALUES ('L', @p0)", group);
-            int single = newLock(0), inSite1 = newLock(site), inSite2 = newLock(site), deleted = newLock(0), expired = newLock(0);
-            Action<int, int, int, string> right = (lockId, groupId, status, end) => Sql("INSERT INTO accessrights (keyId, lockId, lockGroupId, " +
-                "scheduleType, startDateTime, endDateTime, statusId) VALUES (@p0, @p1, @p2, 'temporary', NOW() - INTERVAL 1 DAY, " + end + ", @p3)", key, lockId, groupId, status);
-            right(single, 0, 1, "NULL");
-            right(0, site, 1, "NOW() + INTERVAL 1 DAY");
-            right(deleted, 0, 2, "NULL");
-            right(expired, 0, 1, "NOW() - INTERVAL 1 HOUR");
-            Assert.Equal(new object[] { single, inSite1, inSite2 }, keys.GetRelatedLocksOfMobile(key, "pin1").Rows.Cast<DataRow>().Select(r => r["lockId"]));
-            Assert.Empty(keys.GetRelatedLocksOfMobile(key, "pin2").Rows);
-
-            Func<string, int> log = description => NewRow("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description) VALUES (@p0, @p1, 'O', @p2)", key, site, description);
-            int open = log("OPEN"), close = log("CLOSE"), opened = log("OPENED"), other = log("OPEN");
-            keys.UpdateRefStatus(open + "," + close + "," + opened);
-            Assert.Equal("OPENED,CLOSED,OPENED,OPEN", Sql("SELECT GROUP_CONCAT(Description ORDER BY LogId) FROM cgscoderequestlogs WHERE LogId IN (@p0, @p1, @p2, @p3)", open, close, opened, other));
-        }
-
-        // Each registration of the app is logged with the key user whose phone it is.
-        [Fact]
-        public void AppRegisterLog()
-        {
-            int user = NewKeyUser(tag);
-            mobile.WriteAppRegisterLog("I" + tag, 100);
-            Assert.Equal(user + ":100", Sql("SELECT CONCAT(KeyUserId, ':', ErrorIndex) FROM cgsappregisterlogs WHERE IMEI = @p0", "I" + tag));
-        }
-
-        // A guard's key opens the asset type Guard.
-        [Fact]
-        public void GuardKeys()
-        {
-            int guard = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "G" + tag), other = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
-            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName IN ('Front Gate', 'Guard')", guard);
-            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName = 'Front Gate'", other);
-            Assert.True(keys.IsGuardKey(guard));
-            Assert.False(keys.IsGuardKey(other));
-            Assert.False(keys.IsGuardKey(0));
-        }
-
-        // The GPS check at a site or at a way point of its client: 50 m, then the phone's accuracy
-        // (at least 100 m), more; none when the client's CHECKGPS is not true.
-        [Fact]
-        public void RadianceAccuracy()
-        {
-            int client = new Random().Next(100000, 2000000000), site = NewSite(client);
-            Sql("INSERT INTO settings (clientId, name, value) VALUES (@p0, 'CHECKGPS', 'true')", client);
-            Sql("INSERT INTO iAMS_Waypoints (ClientId, WaypointName, latitude, longitude) VALUES (@p0, 'WP1', '48.8666', '2.3522')", client);
-            Assert.Equal(new[] { "48.8566", "2.3522", "", "", "true" }, keys.GetLockGroupRadAcc(site));
-            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8570, 5));
-            // 1.1 km north: outside 150 m, inside 50 m + 2 km
-            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
-            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 2000));
-            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5, "WP1"));
-            Assert.False(keys.CheckRadianceAccuracy(site, 2.3522, 48.8566, 5, "WP1"));
-            Sql("UPDATE settings SET value = 'false' WHERE clientId = @p0", client);
-            Assert.True(keys.CheckRadianceAccuracy(site, 2.3522, 48.8666, 5));
-        }
-
-        // The encoder's results in bulk: rights now on the key, deleted rights gone from it.
-        [Fact]
-        public void AccessRightsOnKey()
-        {
-            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
-            Func<int, int> right = status => NewRow("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime, statusId) VALUES (@p0, 1, 'permenent', NOW(), @p1)", key, status);
-            int set1 = right(1), set2 = right(1), deleted = right(2), untouched = right(1);
-            mobile.UpdateSetAccessRights(new List<int> { set1, set2, deleted });
-            mobile.UpdateDeleteAccessRights(new List<int> { deleted, untouched });
-            Assert.Equal("1,1,1,0", Sql("SELECT GROUP_CONCAT(onKey ORDER BY id) FROM accessrights WHERE keyId = @p0", key));
-        }
-
         // A photo is announced, then sent onto the announced row; one never announced gets its own.
         [Fact]
         public void ActionPhotos()
@@ -501,19 +478,37 @@ namespace BackEnd.Tests
             Assert.Equal(0, Convert.ToInt32(mobile.ChecklistINSUPDLoad(answer).Tables[0].Rows[0]["Result"]));
         }
 
-        // Great-circle distance in km on a 40,000 km circumference: a quarter circle, London-Paris,
-        // and a route of three points.
+        // The calls whose procedures are 104_cyvanex.sql's (the code engine's, the logs', the manager
+        // replies'): they run once that file is loaded.
         [Fact]
-        public void Distances()
+        public void CallsOnTheCodeEngineProcedures()
         {
-            Location equator = new Location { Latitude = 0, Longitude = 0 }, east = new Location { Latitude = 0, Longitude = 90 };
-            Location pole = new Location { Latitude = 90, Longitude = 0 };
-            Assert.Equal(10000, TrackingHelper.CalculateDistance(equator, east), 6);
-            Assert.InRange(TrackingHelper.CalculateDistance(new Location { Latitude = 51.5074, Longitude = -0.1278 },
-                new Location { Latitude = 48.8566, Longitude = 2.3522 }), 342, 345);
-            Assert.Equal(0, TrackingHelper.CalculateDistance(east, east));
-            Assert.Equal(20000, TrackingHelper.CalculateDistance(equator, east, pole), 6);
-            Assert.Equal(0, TrackingHelper.CalculateDistance(equator));
+            string phone = new Random().Next(10000000, 99999999).ToString(), imei = "I" + tag;
+            int user = NewKeyUser(phone), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
+            NewRight(key, site);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site), cab = NewAssetLock(site, "Cab" + tag);
+            Func<SqlDataReader, IEnumerable<object>> lockIds = reader => Read(reader).Rows.Cast<DataRow>().Select(r => r["lockId"]);
+            Assert.Equal(new object[] { gate }, lockIds(mobile.GetPlusLockBySiteId(new SqlConnection(cs), key, "S" + tag)));
+            Assert.Equal(new object[] { gate, cab }, lockIds(mobile.GetPlusLockByLockGroupId(new SqlConnection(cs), key, site)));
+            Assert.Equal(cab, mobile.GetSpecifyPlusLockInfo("LCab" + tag).Rows[0]["lockId"]);
+            Assert.Equal(key, keys.GetCGSPlusKeyIdByMobile("+33" + phone));
+
+            int error = 0;
+            string lastSite = null;
+            Assert.False(keys.CheckCGSPlusRequestValidCheckIn(key, imei, site, "CI", ref error, ref lastSite));
+            Assert.Equal(501, error);
+            Sql("INSERT INTO cgscoderequestlogs (KeyId, LockGroupId, OperationType, Description, ErrorIndex, MobileNumber) VALUES (@p0, @p1, 'O', 'OPEN', 1, @p2)", key, site, imei);
+            DataRow last = Read(mobile.GetLastRequestSiteByImei(new SqlConnection(cs), imei)).Rows[0];
+            Assert.Equal(new object[] { "O", "OPEN", "S" + tag }, new[] { last["OperationType"], last["Description"], last["SiteId"] });
+
+            int log = NewRow("INSERT INTO userkeylogs (keySystemName, lockSystemName, logDate, accessResult) SELECT k.systemName, HEX(l.systemName), " +
+                "'2024/03/07 10:37:00', '1' FROM `keys` k, locks l WHERE k.id = @p0 AND l.id = @p1", key, cab);
+            DataRow access = Read(keys.GetUserAccessLogsInIds(new SqlConnection(cs), new List<SqlParameter> { new SqlParameter("@ID", log - 1) })).Rows[0];
+            Assert.Equal(new object[] { log, "LCab" + tag, "S" + tag }, new[] { access["id"], access["lockName"], access["siteInfo"] });
+
+            Sql("INSERT INTO codeapprovalmessages (KeyId, ServiceType, Status, MgrResponse) VALUES (@p0, @p1, 'Approved', 'Y')", key, tag);
+            Assert.Equal("Y", keys.getMgrResponseMsg(tag, cs).Rows.Cast<DataRow>().Single()["MgrResponse"]);
+            Assert.Empty(keys.getMgrResponseMsg(tag, cs).Rows);
         }
     }
 }
