@@ -36,9 +36,6 @@ ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
     ADD COLUMN IF NOT EXISTS AssetTypeName NVARCHAR(100) NULL, ADD COLUMN IF NOT EXISTS TicketNumber NVARCHAR(50) NULL,
     ADD COLUMN IF NOT EXISTS Workflow VARCHAR(5) NULL, ADD COLUMN IF NOT EXISTS KeySerialNumber NVARCHAR(50) NULL;
 
--- a user key's accesses as the encoder downloads them (007_mineria.sql), numbered for the readers
--- that fetch the ones after a given id
-ALTER TABLE userkeylogs ADD COLUMN IF NOT EXISTS id INT AUTO_INCREMENT PRIMARY KEY FIRST;
 
 -- a code request that waits for the key holder's manager (ApprovalMsgToMgr): Status Pending until
 -- the manager's reply (MgrResponse) makes it Approved (Y or YES) or Rejected; IsSent 1 once the

@@ -6,12 +6,11 @@
 --
 -- A phone is its key user's: KeyUsers.IMEI (103_keyusers.sql), set by the desktop or by the first
 -- registration. A key user's key is Keyuser_Keys; the key's serial number, PIN and state are on
--- `keys`: serialNumber and StatusID as 103_userkeys.sql has them (repeated below so this file loads
--- alone), PIN the AES text 004's AesHelper makes of the PIN with the AesKey app setting (Base64),
--- so a PIN is compared as the C# sends it. A key is blacklisted (blocked) while blacklistedKeys
--- holds it. A key user's manager is the key user one of whose phones (AreaCode + Telephone, several
--- separated by ';') is the user's MgrPhone, matched on the last eight characters as 104_cyvanex.sql
--- matches phones.
+-- `keys`: serialNumber and StatusID as 103_userkeys.sql has them, PIN the AES text 004's AesHelper
+-- makes of the PIN with the AesKey app setting (Base64), so a PIN is compared as the C# sends it. A
+-- key is blacklisted (blocked) while blacklistedKeys holds it. A key user's manager is the key user
+-- one of whose phones (AreaCode + Telephone, several separated by ';') is the user's MgrPhone,
+-- matched on the last eight characters as 104_cyvanex.sql matches phones.
 --
 -- The app's answers: Result is an EnumRequestResult value (1 RequestSuccess, 100 IncorrectPin,
 -- 101 IncorrectIMEI, 102 PendingToDeleteKey, 103 BlacklistedKey, 104 DeletedKey, 105
@@ -19,41 +18,8 @@
 -- Messages.en-US.txt gives that value (ufn_AppMessage). Registration answers EnumRegisterResult,
 -- whose codes 100-105 and 108 are the same.
 
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
-        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
-        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
--- a lock's description, number and state, a site's state, as 103_locks.sql has them
-ALTER TABLE locks ADD COLUMN IF NOT EXISTS descLang1 NVARCHAR(200) NULL, ADD COLUMN IF NOT EXISTS lockNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS statusId INT NULL;
-ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS statusId INT NULL;
-CREATE TABLE IF NOT EXISTS blacklistedKeys (
-    keyid INT PRIMARY KEY,
-    syncStatusId INT NOT NULL DEFAULT 1
-);
-
--- the manager approval messages of 104_cyvanex.sql, as it makes them
-CREATE TABLE IF NOT EXISTS codeapprovalmessages (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    KeyUser NVARCHAR(100) NULL,
-    KeyId INT NOT NULL,
-    SiteId NVARCHAR(50) NULL,
-    AssetName NVARCHAR(100) NULL,
-    OprType NVARCHAR(10) NULL,
-    UserPhone NVARCHAR(50) NULL,
-    MgrPhone NVARCHAR(50) NULL,
-    ServiceType NVARCHAR(10) NULL,
-    Workflow NVARCHAR(10) NULL,
-    AsstIds NVARCHAR(200) NULL,
-    Msg NVARCHAR(1000) NULL,
-    OrgMsg NVARCHAR(1000) NULL,
-    MgrResponse NVARCHAR(200) NULL,
-    Status NVARCHAR(10) NOT NULL DEFAULT 'Pending',
-    IsSent INT NOT NULL DEFAULT 0,
-    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ResponseTime DATETIME NULL
-);
+-- the tables of the other groups this file reads (keys, locks, lockgroups, blacklistedKeys, the
+-- manager approval messages codeapprovalmessages) are made by the files before it
 
 -- The app registered on a key user's phone (KeyUsers.IMEI): the key it was registered with, the
 -- app's push registration id (RegisterId: the device token the push notifications go to), whether
@@ -186,23 +152,7 @@ CREATE TABLE IF NOT EXISTS DormeniaX_SyncLocks (
 
 DELIMITER //
 
--- helpers ------------------------------------------------------------------------------------------
-
--- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
--- them); as 103_locks.sql has it
-CREATE OR REPLACE FUNCTION ufn_XmlRowValue(x LONGTEXT, n INT, attr VARCHAR(50)) RETURNS NVARCHAR(4000) DETERMINISTIC
-BEGIN
-    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(x, CONCAT('/*/*[', n, ']/@', attr)),
-        '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
-END //
-
--- 1 when one of the ';'-separated phones ends with the same eight characters as the number asked;
--- as 104_cyvanex.sql has it
-CREATE OR REPLACE FUNCTION ufn_CgsPhoneMatches(phones NVARCHAR(200), mobile NVARCHAR(50)) RETURNS BOOLEAN DETERMINISTIC
-BEGIN
-    RETURN IFNULL(TRIM(mobile), '') <> '' AND
-        LOCATE(CONCAT(RIGHT(TRIM(mobile), 8), ';'), CONCAT(REPLACE(IFNULL(phones, ''), ' ', ''), ';')) > 0;
-END //
+-- helpers (103_locks.sql's ufn_XmlRowValue and 104_cyvanex.sql's ufn_CgsPhoneMatches are used too) --
 
 -- 1 when the active key user usr is one the key user mgr manages
 CREATE OR REPLACE FUNCTION ufn_AppManages(mgr INT, usr INT) RETURNS BOOLEAN READS SQL DATA

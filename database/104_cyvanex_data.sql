@@ -9,114 +9,11 @@
 -- 104_cyvanex_app.sql and 104_cyvanex_enterprise.sql; the tables below that are only 005's are
 -- this file's.
 
--- tables of the other groups this file reads, with their shape (103_userkeys.sql, 103_locks.sql,
--- 104_cyvanex.sql, 104_cyvanex_app.sql, 104_cyvanex_enterprise.sql), so that it loads alone
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS serialNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS StatusID INT AS (CASE WHEN keyStatus IN ('PendingDelete', 'Deleted') OR operationStatus = 'Deleted' THEN 3
-        WHEN keyStatus = 'AccessRightsFailed' THEN 5 WHEN operationStatus = 'init_Completed' THEN 2
-        WHEN operationStatus = 'Wrong_Key_Type' THEN 4 ELSE 1 END) VIRTUAL;
-ALTER TABLE `keys` ADD COLUMN IF NOT EXISTS PIN NVARCHAR(100) NULL;
-CREATE TABLE IF NOT EXISTS blacklistedKeys (
-    keyid INT PRIMARY KEY,
-    syncStatusId INT NOT NULL DEFAULT 1
-);
-ALTER TABLE locks ADD COLUMN IF NOT EXISTS lockNumber NVARCHAR(50) NULL, ADD COLUMN IF NOT EXISTS statusId INT NULL;
-ALTER TABLE lockgroups ADD COLUMN IF NOT EXISTS statusId INT NULL;
--- the code requests: Description OPEN or CLOSE for a request that passed, OPENED or CLOSED once
--- the lock has done it (usp_updateRefStatus)
-CREATE TABLE IF NOT EXISTS cgscoderequestlogs (
-    LogId INT AUTO_INCREMENT PRIMARY KEY,
-    KeyId INT NOT NULL,
-    LockGroupId INT NULL,
-    OperationType VARCHAR(10) NULL,
-    Description NVARCHAR(50) NULL,
-    ErrorIndex INT NOT NULL DEFAULT 0,
-    EventTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
-ALTER TABLE cgscoderequestlogs ADD COLUMN IF NOT EXISTS AccountId INT NULL,
-    ADD COLUMN IF NOT EXISTS LockId INT NULL, ADD COLUMN IF NOT EXISTS LockIds VARCHAR(1000) NULL,
-    ADD COLUMN IF NOT EXISTS CodeType INT NULL, ADD COLUMN IF NOT EXISTS CgsCode NVARCHAR(2000) NULL,
-    ADD COLUMN IF NOT EXISTS ServiceType INT NULL, ADD COLUMN IF NOT EXISTS MobileNumber NVARCHAR(50) NULL,
-    ADD COLUMN IF NOT EXISTS AssetTypeName NVARCHAR(100) NULL, ADD COLUMN IF NOT EXISTS TicketNumber NVARCHAR(50) NULL;
--- the manager approvals of code requests: Status Pending, Approved, Rejected, or NoResponse when
--- the manager did not answer in time (DormeniaX_UpdateManagerNotRespondCodeRequest)
-CREATE TABLE IF NOT EXISTS codeapprovalmessages (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    KeyUser NVARCHAR(100) NULL,
-    KeyId INT NOT NULL,
-    SiteId NVARCHAR(50) NULL,
-    AssetName NVARCHAR(100) NULL,
-    OprType NVARCHAR(10) NULL,
-    UserPhone NVARCHAR(50) NULL,
-    MgrPhone NVARCHAR(50) NULL,
-    ServiceType NVARCHAR(10) NULL,
-    Workflow NVARCHAR(10) NULL,
-    AsstIds NVARCHAR(200) NULL,
-    Msg NVARCHAR(1000) NULL,
-    OrgMsg NVARCHAR(1000) NULL,
-    MgrResponse NVARCHAR(200) NULL,
-    Status NVARCHAR(10) NOT NULL DEFAULT 'Pending',
-    IsSent INT NOT NULL DEFAULT 0,
-    RequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ResponseTime DATETIME NULL
-);
--- the phone's app: the key it was registered with, its push registration id (RegisterId, the
--- device token), whether the user's manager lets it work
-CREATE TABLE IF NOT EXISTS DormeniaX_AppUsers (
-    KeyUserId INT PRIMARY KEY,
-    KeyId INT NULL,
-    RegisterId NVARCHAR(500) NULL,
-    Email NVARCHAR(100) NULL,
-    Language NVARCHAR(20) NULL,
-    IsAppUserEnabled INT NOT NULL DEFAULT 1,
-    IsWatchable INT NOT NULL DEFAULT 0,
-    UnAuthCount INT NOT NULL DEFAULT 0,
-    Longitude DOUBLE NULL,
-    Latitude DOUBLE NULL,
-    GPSTime DATETIME NULL,
-    UserProfile LONGTEXT NULL,
-    ProfileTime DATETIME NULL,
-    RegisteredTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
-);
--- THE tickets: StatusId the EnumTicketStatus value + 6 (6 Created: waits to be sent to the phone);
--- FootPrintsTicketId the outside helpdesk's own id
-CREATE TABLE IF NOT EXISTS DormeniaX_Tickets (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    TicketNumber NVARCHAR(50) NULL,
-    TicketTypeId INT NULL,
-    Title NVARCHAR(200) NULL,
-    MissionDescr NVARCHAR(2000) NULL,
-    KeyUserId INT NULL,
-    LockGroupId INT NULL,
-    StatusId INT NOT NULL DEFAULT 6,
-    StartTime DATETIME NULL,
-    EndTime DATETIME NULL,
-    CreatedBy INT NULL,
-    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    ModifiedTime DATETIME NULL,
-    SentTime DATETIME NULL,
-    SendFailCount INT NOT NULL DEFAULT 0,
-    FootPrintsTicketId INT NULL,
-    KEY (TicketNumber),
-    KEY (KeyUserId)
-);
--- the push notifications: a sender notes what it sent and got back, and the site hand-over it was
--- about (Status Pending, Sent or Canceled)
-CREATE TABLE IF NOT EXISTS DormeniaX_PushNotifications (
-    ID INT AUTO_INCREMENT PRIMARY KEY,
-    NotificationCode INT NULL,
-    KeyUserId INT NULL,
-    PushNotificationType NVARCHAR(20) NULL,
-    PushNotificationTo NVARCHAR(500) NULL,
-    Description NVARCHAR(2000) NULL,
-    PushNotificationMessageCode NVARCHAR(2000) NULL,
-    PushNotificationResponse NVARCHAR(2000) NULL,
-    SiteHandOverId INT NOT NULL DEFAULT 0,
-    Status NVARCHAR(20) NOT NULL DEFAULT 'Pending',
-    CreatedTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    SentTime DATETIME NULL,
-    KEY (KeyUserId)
-);
+-- the tables of the other groups this file reads are made by the files before it (103_*.sql,
+-- 104_cyvanex.sql, 104_cyvanex_app.sql) and by 104_cyvanex_enterprise.sql (the push notifications,
+-- DormeniaX_PushNotifications). A code request's Description reads OPEN or CLOSE when it passed,
+-- OPENED or CLOSED once the lock has done it (usp_updateRefStatus); a manager approval that got no
+-- answer in time is NoResponse (DormeniaX_UpdateManagerNotRespondCodeRequest).
 
 -- this file's tables and columns ------------------------------------------------------------------
 
@@ -248,14 +145,6 @@ CREATE TABLE IF NOT EXISTS iAMS_ChecklistAnswers (
 );
 
 DELIMITER //
-
--- attribute attr of the n-th row of an XML parameter, its entities decoded (ExtractValue leaves
--- them); 103_locks.sql's, repeated
-CREATE OR REPLACE FUNCTION ufn_XmlRowValue(x LONGTEXT, n INT, attr VARCHAR(50)) RETURNS NVARCHAR(4000) DETERMINISTIC
-BEGIN
-    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(x, CONCAT('/*/*[', n, ']/@', attr)),
-        '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
-END //
 
 -- the active key user one of whose phones (AreaCode + Telephone, several separated by ';') ends
 -- with the same eight characters as the number, as 104_cyvanex.sql matches phones
