@@ -16,11 +16,13 @@ namespace BackEnd.Tests
         readonly CommandsManager cm = new CommandsManager();
         const string cs = Hosts.ConnectString;
         readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        // the signed-in account: one of no department, which sees every department's rows
+        readonly int account = Convert.ToInt32(Sql("INSERT INTO accounts (loginName, pwdHash) VALUES (@p0, ''); SELECT LAST_INSERT_ID()", "k" + Guid.NewGuid().ToString("N")));
 
         int NewKeyUser(string first)
         {
             int id = 0;
-            cm.InsertNewKeyUser(cs, new KeyUser { AccountID = 1, SessionID = "s", FnameLang1 = first, LnameLang1 = "Lee",
+            cm.InsertNewKeyUser(cs, new KeyUser { AccountID = account, SessionID = "s", FnameLang1 = first, LnameLang1 = "Lee",
                 EmpID = "E" + first, IMEI = "I" + first, Password = "pin", Telephone = "555", Photo = new byte[] { 1, 2, 3 } }, ref id);
             return id;
         }
@@ -35,31 +37,31 @@ namespace BackEnd.Tests
         {
             int id = NewKeyUser("Ann" + tag);
             Assert.True(id > 0);
-            KeyUser user = cm.GetKeyUsers(cs, 1, "s", 1).Single(u => u.UserID == id);
+            KeyUser user = cm.GetKeyUsers(cs, account, "s", 1).Single(u => u.UserID == id);
             Assert.Equal("Ann" + tag, user.FnameLang1);
             Assert.Equal(FunctionFactory.GetMD5_32("pin", "ASCII"), user.Password);
             Assert.Equal(new object[] { 1, "555", new byte[] { 1, 2, 3 } }, new object[] { user.IsActive, user.Telephone, user.Photo });
-            Assert.Contains(cm.GetFreeKeyUsers(cs, 1, "s"), u => u.UserID == id);
+            Assert.Contains(cm.GetFreeKeyUsers(cs, account, "s"), u => u.UserID == id);
 
-            user.AccountID = 1;
+            user.AccountID = account;
             user.Employer = "Acme";
             user.Password = "";
             cm.ModifyKeyUser(cs, user);
-            user = cm.GetKeyUsers(cs, 1, "s", 1).Single(u => u.UserID == id);
+            user = cm.GetKeyUsers(cs, account, "s", 1).Single(u => u.UserID == id);
             Assert.Equal("Acme", user.Employer);
             Assert.Equal(FunctionFactory.GetMD5_32("pin", "ASCII"), user.Password);
 
-            Assert.Equal(0, cm.CheckIsKeyUserExisted(cs, 1, "s", "EAnn" + tag, 0, id));
-            Assert.Equal(1, cm.CheckIsKeyUserExisted(cs, 1, "s", "EAnn" + tag, 0, 0));
-            Assert.Equal(1, cm.CheckIsKeyUserExisted(cs, 1, "s", "Ann" + tag + " Lee", 1, 0));
-            Assert.Equal(0, cm.CheckIsIMEIExisted(cs, 1, "s", id, "IAnn" + tag));
-            Assert.Equal(1, cm.CheckIsIMEIExisted(cs, 1, "s", 0, "IAnn" + tag));
+            Assert.Equal(0, cm.CheckIsKeyUserExisted(cs, account, "s", "EAnn" + tag, 0, id));
+            Assert.Equal(1, cm.CheckIsKeyUserExisted(cs, account, "s", "EAnn" + tag, 0, 0));
+            Assert.Equal(1, cm.CheckIsKeyUserExisted(cs, account, "s", "Ann" + tag + " Lee", 1, 0));
+            Assert.Equal(0, cm.CheckIsIMEIExisted(cs, account, "s", id, "IAnn" + tag));
+            Assert.Equal(1, cm.CheckIsIMEIExisted(cs, account, "s", 0, "IAnn" + tag));
 
-            cm.DeleteKeyUser(cs, 1, "s", id);
-            Assert.DoesNotContain(cm.GetKeyUsers(cs, 1, "s", 1), u => u.UserID == id);
-            Assert.Equal(0, cm.GetKeyUsers(cs, 1, "s", 0).Single(u => u.UserID == id).IsActive);
-            Assert.Contains(cm.GetInactiveKeyUsers(cs, 1, "s"), u => u.UserID == id);
-            Assert.Equal("Acme", cm.GelInactiveKeyUsersByKeyword(cs, 1, "s", "Ann" + tag).Single().Employer);
+            cm.DeleteKeyUser(cs, account, "s", id);
+            Assert.DoesNotContain(cm.GetKeyUsers(cs, account, "s", 1), u => u.UserID == id);
+            Assert.Equal(0, cm.GetKeyUsers(cs, account, "s", 0).Single(u => u.UserID == id).IsActive);
+            Assert.Contains(cm.GetInactiveKeyUsers(cs, account, "s"), u => u.UserID == id);
+            Assert.Equal("Acme", cm.GelInactiveKeyUsersByKeyword(cs, account, "s", "Ann" + tag).Single().Employer);
         }
 
         // a key user's rights to sites through its key; the key's failed start removes the user
@@ -72,77 +74,77 @@ namespace BackEnd.Tests
             int dept = NewRow("INSERT INTO departments (nameLang1) VALUES (@p0)", "D" + tag);
             int siteA = NewRow("INSERT INTO lockgroups (name, siteId, deptId) VALUES ('A', @p0, @p1)", "A" + tag, dept);
             int siteB = NewRow("INSERT INTO lockgroups (name, siteId, deptId) VALUES ('B', @p0, @p1)", "B" + tag, dept);
-            Assert.DoesNotContain(cm.GetFreeKeyUsers(cs, 1, "s"), u => u.UserID == id);
+            Assert.DoesNotContain(cm.GetFreeKeyUsers(cs, account, "s"), u => u.UserID == id);
 
             DateTime start = new DateTime(2024, 3, 1, 8, 0, 0), end = new DateTime(2024, 4, 1, 18, 30, 0);
-            cm.InsertKeyUserAccessRight(cs, 1, "s", keyId, SerializationHelper.Serialize(new List<UserAccessRight> {
+            cm.InsertKeyUserAccessRight(cs, account, "s", keyId, SerializationHelper.Serialize(new List<UserAccessRight> {
                 new UserAccessRight { LockGroupId = siteA, StartTime = start, EndTime = end } }));
-            UserAccessRight right = cm.GetKeyUserAccessRights(cs, 1, "s", id).Single();
+            UserAccessRight right = cm.GetKeyUserAccessRights(cs, account, "s", id).Single();
             Assert.Equal(new object[] { id, "A" + tag, "A", "D" + tag, start, end },
                 new object[] { right.KeyUserId, right.SiteId, right.SiteName, right.Department, right.StartTime, right.EndTime });
 
-            cm.UpdateKeyUserAccessRight(cs, 1, "s", id, SerializationHelper.Serialize(new List<UserAccessRight> {
+            cm.UpdateKeyUserAccessRight(cs, account, "s", id, SerializationHelper.Serialize(new List<UserAccessRight> {
                 new UserAccessRight { LockGroupId = siteB, StartTime = start, EndTime = end.AddDays(1) } }));
-            right = cm.GetKeyUserAccessRights(cs, 1, "s", id).Single();
+            right = cm.GetKeyUserAccessRights(cs, account, "s", id).Single();
             Assert.Equal(new object[] { siteB, end.AddDays(1) }, new object[] { right.LockGroupId, right.EndTime });
 
-            cm.RemoveKeyUser(cs, 1, "s", keyId);
-            Assert.DoesNotContain(cm.GetKeyUsers(cs, 1, "s", 0), u => u.UserID == id);
+            cm.RemoveKeyUser(cs, account, "s", keyId);
+            Assert.DoesNotContain(cm.GetKeyUsers(cs, account, "s", 0), u => u.UserID == id);
         }
 
         [Fact]
         public void KeyGroups()
         {
             int dept = NewRow("INSERT INTO departments (nameLang1, nameLang2) VALUES (@p0, 'D2')", "D" + tag);
-            cm.InsertNewKeyGroup(cs, new KeyGroup { CUserID = 1, SessionID = "s", DepartID = dept, NameLang1 = "G" + tag, NameLang2 = "G2" + tag, DescLang1 = "d" });
-            KeyGroup group = cm.GetKeyGroups(cs, 1, "s").Single(g => g.NameLang1 == "G" + tag);
+            cm.InsertNewKeyGroup(cs, new KeyGroup { CUserID = account, SessionID = "s", DepartID = dept, NameLang1 = "G" + tag, NameLang2 = "G2" + tag, DescLang1 = "d" });
+            KeyGroup group = cm.GetKeyGroups(cs, account, "s").Single(g => g.NameLang1 == "G" + tag);
             Assert.Equal(new object[] { dept, "D" + tag, "D2" }, new object[] { group.DepartID, group.DepartNameLang1, group.DepartNameLang2 });
-            Assert.Contains(cm.GetKeyGroupsWithoutDepts(cs, 1, "s"), g => g.ID == group.ID && g.DescLang1 == "d");
+            Assert.Contains(cm.GetKeyGroupsWithoutDepts(cs, account, "s"), g => g.ID == group.ID && g.DescLang1 == "d");
             Assert.Equal(group.ID, cm.GetKeyGroupsInDepartment(cs, dept).Single().ID);
 
             group.NameLang1 = "H" + tag;
             group.DescLang2 = "e";
             cm.ModifyKeyGroup(cs, group);
-            KeyGroup detail = cm.GetKeyGroupDetail(cs, 1, "s", group.ID);
+            KeyGroup detail = cm.GetKeyGroupDetail(cs, account, "s", group.ID);
             Assert.Equal(new object[] { "H" + tag, "e", dept }, new object[] { detail.NameLang1, detail.DescLang2, detail.DepartID });
-            Assert.Equal(1, cm.CheckKeyGroupNameIsExist(cs, 1, "s", "H" + tag, "", 0));
-            Assert.Equal(1, cm.CheckKeyGroupNameIsExist(cs, 1, "s", "x", "G2" + tag, 0));
-            Assert.Equal(0, cm.CheckKeyGroupNameIsExist(cs, 1, "s", "H" + tag, "G2" + tag, group.ID));
+            Assert.Equal(1, cm.CheckKeyGroupNameIsExist(cs, account, "s", "H" + tag, "", 0));
+            Assert.Equal(1, cm.CheckKeyGroupNameIsExist(cs, account, "s", "x", "G2" + tag, 0));
+            Assert.Equal(0, cm.CheckKeyGroupNameIsExist(cs, account, "s", "H" + tag, "G2" + tag, group.ID));
 
             // a group that holds a key is not deleted (3038; its text needs WPF, so the call throws)
             int keyId = NewRow("INSERT INTO `keys` (name, keyGroupId) VALUES (@p0, @p1)", "K" + tag, group.ID);
-            Assert.ThrowsAny<Exception>(() => cm.DeleteKeyGroup(cs, 1, "s", group.ID));
-            Assert.Equal("H" + tag, cm.GetKeyGroupDetail(cs, 1, "s", group.ID).NameLang1);
+            Assert.ThrowsAny<Exception>(() => cm.DeleteKeyGroup(cs, account, "s", group.ID));
+            Assert.Equal("H" + tag, cm.GetKeyGroupDetail(cs, account, "s", group.ID).NameLang1);
             Sql("DELETE FROM `keys` WHERE id = @p0", keyId);
-            cm.DeleteKeyGroup(cs, 1, "s", group.ID);
-            Assert.Equal(0, cm.GetKeyGroupDetail(cs, 1, "s", group.ID).ID);
+            cm.DeleteKeyGroup(cs, account, "s", group.ID);
+            Assert.Equal(0, cm.GetKeyGroupDetail(cs, account, "s", group.ID).ID);
         }
 
         // asset types added, changed, checked against locks and keys, deleted; the seeded lists
         [Fact]
         public void AssetTypesVendorsAreas()
         {
-            cm.UpdateAssetType(cs, 1, "s", 0, "Pump" + tag, "P", "pumps", 0, 1);
-            AssetType pump = cm.GetAssetTypes(cs, 1, "s", "Pump" + tag, 0).Single();
-            cm.UpdateAssetType(cs, 1, "s", 0, "Valve" + tag, "V", "valves", pump.ID, 1);
-            AssetType valve = cm.GetAssetTypes(cs, 1, "s", "Valve" + tag, 1).Single();
+            cm.UpdateAssetType(cs, account, "s", 0, "Pump" + tag, "P", "pumps", 0, 1);
+            AssetType pump = cm.GetAssetTypes(cs, account, "s", "Pump" + tag, 0).Single();
+            cm.UpdateAssetType(cs, account, "s", 0, "Valve" + tag, "V", "valves", pump.ID, 1);
+            AssetType valve = cm.GetAssetTypes(cs, account, "s", "Valve" + tag, 1).Single();
             Assert.Equal(new object[] { "V", "valves", pump.ID, "Pump" + tag, 2 },
                 new object[] { valve.ShortName, valve.Descriptions, valve.ParentId, valve.ParentName, valve.LevelNumber });
-            cm.UpdateAssetType(cs, 1, "s", valve.ID, "Valve" + tag, "V2", "valves", pump.ID, 2);
-            Assert.Equal("V2", cm.GetAssetTypes(cs, 1, "s", "Valve" + tag, 0).Single().ShortName);
+            cm.UpdateAssetType(cs, account, "s", valve.ID, "Valve" + tag, "V2", "valves", pump.ID, 2);
+            Assert.Equal("V2", cm.GetAssetTypes(cs, account, "s", "Valve" + tag, 0).Single().ShortName);
 
             Sql("INSERT INTO locks (name, assetTypeId) VALUES (@p0, @p1)", "L" + tag, pump.ID);
             Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) VALUES (1, @p0), (2, @p0)", pump.ID);
-            Assert.Equal(new[] { 1, 2, 3, 0 }, new[] { cm.CheckAssetType2LocksKeys(cs, 1, "s", pump.ID, 0),
-                cm.CheckAssetType2LocksKeys(cs, 1, "s", pump.ID, 1), cm.CheckAssetType2LocksKeys(cs, 1, "s", pump.ID, 2),
-                cm.CheckAssetType2LocksKeys(cs, 1, "s", valve.ID, 2) });
+            Assert.Equal(new[] { 1, 2, 3, 0 }, new[] { cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 0),
+                cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 1), cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 2),
+                cm.CheckAssetType2LocksKeys(cs, account, "s", valve.ID, 2) });
 
-            cm.UpdateAssetType(cs, 1, "s", valve.ID, "", "", "", 0, 3);
-            Assert.Empty(cm.GetAssetTypes(cs, 1, "s", "Valve" + tag, 0));
+            cm.UpdateAssetType(cs, account, "s", valve.ID, "", "", "", 0, 3);
+            Assert.Empty(cm.GetAssetTypes(cs, account, "s", "Valve" + tag, 0));
 
-            Assert.Equal(new[] { "Contractor", "Internal staff" }, cm.GetVendors(cs, 1, "s", "").Select(v => v.VendorName).Take(2));
-            Assert.Equal("Contractor", cm.GetVendors(cs, 1, "s", "tract").Single().VendorName);
-            Assert.Equal(new[] { "North", "South", "East", "West" }, cm.GetOperationalAreas(cs, 1, "s").Take(4).Select(a => a.Name));
+            Assert.Equal(new[] { "Contractor", "Internal staff" }, cm.GetVendors(cs, account, "s", "").Select(v => v.VendorName).Take(2));
+            Assert.Equal("Contractor", cm.GetVendors(cs, account, "s", "tract").Single().VendorName);
+            Assert.Equal(new[] { "North", "South", "East", "West" }, cm.GetOperationalAreas(cs, account, "s").Take(4).Select(a => a.Name));
         }
 
         [Fact]
@@ -154,11 +156,11 @@ namespace BackEnd.Tests
 
             int site = NewRow("INSERT INTO lockgroups (name, siteId, deptId, latitude, longitude) VALUES ('Yard', @p0, @p1, '1.5', @p2)",
                 "S" + tag, dept, tag);
-            Assert.Equal(new[] { 1, 0, 1, 0, 0 }, new[] { cm.CheckIsSiteExisted(cs, 1, "s", "S" + tag, dept, 0, 0),
-                cm.CheckIsSiteExisted(cs, 1, "s", "S" + tag, dept, 0, site), cm.CheckIsSiteExisted(cs, 1, "s", "Yard", dept, 1, 0),
-                cm.CheckIsSiteExisted(cs, 1, "s", "Yard", top, 1, 0), cm.CheckIsSiteExisted(cs, 1, "s", "Yard", dept, 1, site) });
-            Assert.Equal(new[] { 1, 0, 0 }, new[] { cm.CheckIsSiteLatLongExisted(cs, 1, "s", "1.5", tag, 0),
-                cm.CheckIsSiteLatLongExisted(cs, 1, "s", "1.5", tag, site), cm.CheckIsSiteLatLongExisted(cs, 1, "s", "1.6", tag, 0) });
+            Assert.Equal(new[] { 1, 0, 1, 0, 0 }, new[] { cm.CheckIsSiteExisted(cs, account, "s", "S" + tag, dept, 0, 0),
+                cm.CheckIsSiteExisted(cs, account, "s", "S" + tag, dept, 0, site), cm.CheckIsSiteExisted(cs, account, "s", "Yard", dept, 1, 0),
+                cm.CheckIsSiteExisted(cs, account, "s", "Yard", top, 1, 0), cm.CheckIsSiteExisted(cs, account, "s", "Yard", dept, 1, site) });
+            Assert.Equal(new[] { 1, 0, 0 }, new[] { cm.CheckIsSiteLatLongExisted(cs, account, "s", "1.5", tag, 0),
+                cm.CheckIsSiteLatLongExisted(cs, account, "s", "1.5", tag, site), cm.CheckIsSiteLatLongExisted(cs, account, "s", "1.6", tag, 0) });
         }
     }
 }
