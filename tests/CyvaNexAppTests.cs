@@ -119,7 +119,7 @@ namespace BackEnd.Tests
             telecom.RegisterUserMobileAndKey("I" + tag, "1234", "SEve" + tag, 1, "English");
             int region = NewRow("INSERT INTO departments (nameLang1) VALUES (@p0)", "R" + tag);
             int cluster = NewRow("INSERT INTO departments (nameLang1, parentId) VALUES (@p0, @p1)", "C" + tag, region);
-            int site = NewRow("INSERT INTO lockgroups (name, deptId, latitude, longitude, statusId) VALUES (@p0, @p1, '1.5', '', 2)", "Site" + tag, cluster);
+            int site = NewRow("INSERT INTO lockgroups (name, deptId, latitude, longitude, statusId, systemName, systemCode) VALUES (@p0, @p1, '1.5', '', 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "Site" + tag, cluster);
             int sent = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, MissionDescr, KeyUserId, LockGroupId) VALUES (@p0, 'Fix', 'Door', @p1, @p2)", "T" + tag, user, site);
             int failed = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, KeyUserId) VALUES (@p0, 'Look', @p1)", "U" + tag, user);
 
@@ -222,10 +222,10 @@ namespace BackEnd.Tests
             Holder("Jo" + tag, "M" + tag, "65" + tag.Substring(0, 8));
             int user = Holder("Kim" + tag, "I" + tag, "", tag.Substring(0, 8));
             int gate = Convert.ToInt32(Sql("SELECT ID FROM assettypes WHERE TypeName = 'Front Gate'"));
-            int siteA = NewRow("INSERT INTO lockgroups (name, siteId, statusId) VALUES (@p0, @p0, 2)", "A" + tag);
-            int siteB = NewRow("INSERT INTO lockgroups (name, siteId, statusId) VALUES (@p0, @p0, 2)", "B" + tag);
-            int lockA = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, statusId) VALUES (@p0, @p1, @p2, 2)", "LA" + tag, siteA, gate);
-            int lockB = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, statusId) VALUES (@p0, @p1, @p2, 2)", "LB" + tag, siteB, gate);
+            int siteA = NewRow("INSERT INTO lockgroups (name, siteId, statusId, systemName, systemCode) VALUES (@p0, @p0, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "A" + tag);
+            int siteB = NewRow("INSERT INTO lockgroups (name, siteId, statusId, systemName, systemCode) VALUES (@p0, @p0, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "B" + tag);
+            int lockA = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, statusId, systemName, systemCode) VALUES (@p0, @p1, @p2, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "LA" + tag, siteA, gate);
+            int lockB = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, statusId, systemName, systemCode) VALUES (@p0, @p1, @p2, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "LB" + tag, siteB, gate);
             Func<string, string, int, List<string>> swap = (imei, pin, refId) =>
                 manager.swapLocks(imei, "A" + tag, "Front Gate", "LA" + tag, "B" + tag, "Front Gate", "LB" + tag, pin, refId);
 
@@ -253,7 +253,7 @@ namespace BackEnd.Tests
         public void BleLockIsDeletedFromThePhone()
         {
             Holder("Lu" + tag, "I" + tag);
-            int lockId = NewRow("INSERT INTO locks (name, statusId, operationStatus) VALUES (@p0, 2, 'init_Completed')", "L" + tag);
+            int lockId = NewRow("INSERT INTO locks (name, statusId, operationStatus, systemName, systemCode) VALUES (@p0, 2, 'init_Completed', RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag);
             Assert.Equal("100", manager.deleteLock("I" + tag, "L" + tag, "0000", 1));
             Assert.Equal("128", manager.deleteLock("I" + tag, "None" + tag, "1234", 1));
             Assert.Equal("1", manager.deleteLock("I" + tag, "L" + tag, "1234", 1));
@@ -288,7 +288,7 @@ namespace BackEnd.Tests
                 EnumSyncErrorCode.SiteIsNotExist }, sites.Select(r => r.ErrorCode).ToArray());
             Assert.Equal("1.5", Sql("SELECT latitude FROM lockgroups WHERE iTocSiteId = @p0 AND siteId = @p1", org, org.ToString()));
 
-            NewRow("INSERT INTO `keys` (name, serialNumber) VALUES (@p0, @p0)", "K" + tag);
+            NewRow("INSERT INTO `keys` (name, serialNumber, systemName, systemCode) VALUES (@p0, @p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
             List<SyncResult> keys = manager.UpdateSyncKeys(new List<SyncKey> {
                 new SyncKey { EmployeeID = "E" + tag, FirstName = "Mo", LastName = tag, OrganizationID = org + 1, KeySerialNumber = "K" + tag, OperateType = 0 },
                 new SyncKey { EmployeeID = "F" + tag, FirstName = "No", OrganizationID = org + 1, KeySerialNumber = "K" + tag, OperateType = 0 },
@@ -305,8 +305,8 @@ namespace BackEnd.Tests
         public void OutsideSystemTakesTheLockChangesAndAnswersForThem()
         {
             DateTime start = DateTime.Now.AddSeconds(-2);
-            int site = NewRow("INSERT INTO lockgroups (name, iTocSiteId, statusId) VALUES (@p0, 77, 2)", "S" + tag);
-            int lockId = NewRow("INSERT INTO locks (name, lockNumber, lockGroupId, assetTypeId, statusId) VALUES (@p0, @p1, @p2, 1, 1)", "L" + tag, "N" + tag, site);
+            int site = NewRow("INSERT INTO lockgroups (name, iTocSiteId, statusId, systemName, systemCode) VALUES (@p0, 77, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "S" + tag);
+            int lockId = NewRow("INSERT INTO locks (name, lockNumber, lockGroupId, assetTypeId, statusId, systemName, systemCode) VALUES (@p0, @p1, @p2, 1, 1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag, "N" + tag, site);
             Sql("UPDATE locks SET statusId = 2, operationStatus = 'init_Completed' WHERE id = @p0", lockId);
             Sql("UPDATE locks SET descLang1 = 'back door' WHERE id = @p0", lockId);
             Sql("UPDATE locks SET statusId = 3 WHERE id = @p0", lockId);

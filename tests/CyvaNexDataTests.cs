@@ -26,7 +26,7 @@ namespace BackEnd.Tests
         // A site (lock group) of its own client, at Paris.
         int NewSite(int clientId)
         {
-            return NewRow("INSERT INTO lockgroups (name, siteId, latitude, longitude, clientId, statusId) VALUES (@p0, @p0, '48.8566', '2.3522', @p1, 2)",
+            return NewRow("INSERT INTO lockgroups (name, siteId, latitude, longitude, clientId, statusId, systemName, systemCode) VALUES (@p0, @p0, '48.8566', '2.3522', @p1, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))",
                 "S" + tag, clientId);
         }
 
@@ -116,7 +116,7 @@ namespace BackEnd.Tests
         [Fact]
         public void GuardKeys()
         {
-            int guard = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "G" + tag), other = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            int guard = NewRow("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "G" + tag), other = NewRow("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
             Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName IN ('Front Gate', 'Guard')", guard);
             Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, ID FROM assettypes WHERE TypeName = 'Front Gate'", other);
             Assert.True(keys.IsGuardKey(guard));
@@ -147,8 +147,8 @@ namespace BackEnd.Tests
         [Fact]
         public void RelatedLocksAndDoneRequests()
         {
-            int key = NewRow("INSERT INTO `keys` (name, PIN) VALUES (@p0, 'pin1')", "K" + tag), site = NewSite(0);
-            Func<int, int> newLock = group => NewRow("INSERT INTO locks (name, lockGroupId) VALUES ('L', @p0)", group);
+            int key = NewRow("INSERT INTO `keys` (name, PIN, systemName, systemCode) VALUES (@p0, 'pin1', RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag), site = NewSite(0);
+            Func<int, int> newLock = group => NewRow("INSERT INTO locks (name, lockGroupId, systemName, systemCode) VALUES ('L', @p0, RANDOM_BYTES(3), RANDOM_BYTES(16))", group);
             int single = newLock(0), inSite1 = newLock(site), inSite2 = newLock(site), deleted = newLock(0), expired = newLock(0);
             Action<int, int, int, string> right = (lockId, groupId, status, end) => Sql("INSERT INTO accessrights (keyId, lockId, lockGroupId, " +
                 "scheduleType, startDateTime, endDateTime, statusId) VALUES (@p0, @p1, @p2, 'temporary', NOW() - INTERVAL 1 DAY, " + end + ", @p3)", key, lockId, groupId, status);
@@ -172,7 +172,7 @@ namespace BackEnd.Tests
         {
             string phone = new Random().Next(10000000, 99999999).ToString();
             int user = NewKeyUser(phone), site = NewSite(0);
-            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES ('Gate', @p0, 1, RANDOM_BYTES(3), RANDOM_BYTES(16))", site);
             int cab = NewAssetLock(site, "Cab" + tag), gen = NewAssetLock(site, "Gen" + tag);
             int ticket = NewRow("INSERT INTO DormeniaX_Tickets (TicketNumber, Title, KeyUserId, LockGroupId, StartTime, EndTime) " +
                 "VALUES (@p0, 'Fix', @p1, @p2, NOW() - INTERVAL 1 HOUR, NOW() + INTERVAL 1 HOUR)", "T" + tag, user, site);
@@ -186,7 +186,7 @@ namespace BackEnd.Tests
             Assert.Null(keys.GetTicketInfoBySms(new SqlConnection(cs), "Cab" + tag, "", "S" + tag));
 
             Assert.Equal(gate + "," + cab, locks(mobile.GetSitePlusLocksByTicketAssets(new SqlConnection(cs), "T" + tag)));
-            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            int key = NewRow("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
             Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT @p0, assetTypeId FROM locks WHERE id IN (@p1, @p2)", key, gate, gen);
             Assert.Equal(gate + "," + gen, locks(mobile.GetSitePlusLocksByAssets(new SqlConnection(cs), key, site)));
         }
@@ -280,7 +280,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AccessRightsOnKey()
         {
-            int key = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            int key = NewRow("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
             Func<int, int> right = status => NewRow("INSERT INTO accessrights (keyId, lockGroupId, scheduleType, startDateTime, statusId) VALUES (@p0, 1, 'permenent', NOW(), @p1)", key, status);
             int set1 = right(1), set2 = right(1), deleted = right(2), untouched = right(1);
             mobile.UpdateSetAccessRights(new List<int> { set1, set2, deleted });
@@ -293,8 +293,8 @@ namespace BackEnd.Tests
         [Fact]
         public void CheckInAndOut()
         {
-            int site = NewSite(0), other = NewRow("INSERT INTO lockgroups (name, siteId, statusId) VALUES ('O', @p0, 2)", "O" + tag);
-            NewRow("INSERT INTO locks (name, lockGroupId) VALUES (@p0, @p1)", "BLE" + tag, site);
+            int site = NewSite(0), other = NewRow("INSERT INTO lockgroups (name, siteId, statusId, systemName, systemCode) VALUES ('O', @p0, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "O" + tag);
+            NewRow("INSERT INTO locks (name, lockGroupId, systemName, systemCode) VALUES (@p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "BLE" + tag, site);
             int opener = NewKey(NewKeyUser("1" + tag), "A" + tag, "p"), user = NewKey(NewKeyUser("2" + tag), "B" + tag, "p");
             Func<int, string, int> check = (key, op) =>
             {
@@ -416,7 +416,7 @@ namespace BackEnd.Tests
             ble.PinCode = "pin2";
             Assert.Equal(100, mobile.BLELockKeysINSUPDLoad(ble).Tables[0].Rows[0]["Result"]);
 
-            int free = NewRow("INSERT INTO locks (name, lockGroupId) VALUES (@p0, 0)", "F" + tag);
+            int free = NewRow("INSERT INTO locks (name, lockGroupId, systemName, systemCode) VALUES (@p0, 0, RANDOM_BYTES(3), RANDOM_BYTES(16))", "F" + tag);
             DataSet list = mobile.FreeLockList("I" + tag);
             Assert.Contains(list.Tables[1].Rows.Cast<DataRow>(), r => r["LockId"].Equals(free));
             Assert.Equal(133, mobile.LockAssigndal("I" + tag, "S" + tag, "NoSuchType", "F" + tag, "pin1").Tables[0].Rows[0]["Result"]);
@@ -486,7 +486,7 @@ namespace BackEnd.Tests
             string phone = new Random().Next(10000000, 99999999).ToString(), imei = "I" + tag;
             int user = NewKeyUser(phone), site = NewSite(0), key = NewKey(user, "SN" + tag, "pin1");
             NewRight(key, site);
-            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES ('Gate', @p0, 1)", site), cab = NewAssetLock(site, "Cab" + tag);
+            int gate = NewRow("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES ('Gate', @p0, 1, RANDOM_BYTES(3), RANDOM_BYTES(16))", site), cab = NewAssetLock(site, "Cab" + tag);
             Func<SqlDataReader, IEnumerable<object>> lockIds = reader => Read(reader).Rows.Cast<DataRow>().Select(r => r["lockId"]);
             Assert.Equal(new object[] { gate }, lockIds(mobile.GetPlusLockBySiteId(new SqlConnection(cs), key, "S" + tag)));
             Assert.Equal(new object[] { gate, cab }, lockIds(mobile.GetPlusLockByLockGroupId(new SqlConnection(cs), key, site)));

@@ -203,12 +203,12 @@ namespace BackEnd.Tests
             t.Mgr = Id(person, "Mia", "Boss", "T" + t.Tag, null, t.MgrImei, t.Dept);
             t.User = Id(person, "Ann", "Field", null, "T" + t.Tag, t.UserImei, t.Dept);
             t.Other = Id(person, "Bob", "Field", null, "T" + t.Tag, t.OtherImei, t.Dept);
-            string site = "INSERT INTO lockgroups (name, siteId, latitude, longitude, deptId, statusId) VALUES (@p0, @p1, @p2, '114.1700', @p3, 2)";
+            string site = "INSERT INTO lockgroups (name, siteId, latitude, longitude, deptId, statusId, systemName, systemCode) VALUES (@p0, @p1, @p2, '114.1700', @p3, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))";
             t.Site = Id(site, "Tower " + t.Tag, t.SiteId, "22.3000", t.Dept);
             t.Site2 = Id(site, "Depot " + t.Tag, t.Site2Id, "22.3180", t.Dept);
-            t.FrontGate = Id("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES (@p0, @p1, 1)", "FG" + t.Tag, t.Site);
-            t.Guard = Id("INSERT INTO locks (name, lockGroupId, assetTypeId) VALUES (@p0, @p1, 2)", "GD" + t.Tag, t.Site);
-            string key = "INSERT INTO `keys` (name, serialNumber, PIN, operationStatus) VALUES (@p0, @p0, @p1, 'init_Completed')";
+            t.FrontGate = Id("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, 1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "FG" + t.Tag, t.Site);
+            t.Guard = Id("INSERT INTO locks (name, lockGroupId, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, 2, RANDOM_BYTES(3), RANDOM_BYTES(16))", "GD" + t.Tag, t.Site);
+            string key = "INSERT INTO `keys` (name, serialNumber, PIN, operationStatus, systemName, systemCode) VALUES (@p0, @p0, @p1, 'init_Completed', RANDOM_BYTES(5), RANDOM_BYTES(16))";
             t.Key = Id(key, "K" + t.Tag, AesHelper.AesEncrypt("1234"));
             t.OtherKey = Id(key, "L" + t.Tag, AesHelper.AesEncrypt("1234"));
             t.MgrKey = Id(key, "N" + t.Tag, AesHelper.AesEncrypt("1234"));

@@ -195,7 +195,7 @@ namespace BackEnd.Tests
             // 008's workflow: a new lock put on a transfer key (by its id), the login, a key in the encoder
             var db = new CommandDBEnginee();
             byte[] name = BitConverter.GetBytes(User);
-            int lockId = Convert.ToInt32(Sql("insert into locks (name, processType, operationStatus) values ('l', 'Lock_Init', 'Pending'); select last_insert_id()"));
+            int lockId = Convert.ToInt32(Sql("insert into locks (name, processType, operationStatus, systemName, systemCode) values ('l', 'Lock_Init', 'Pending', RANDOM_BYTES(3), RANDOM_BYTES(16)); select last_insert_id()"));
             Sql("insert into transkeys (name, systemName) values ('t', @p0)", name);
             db.UpdateLockStatusAfterInitilizedById(lockId, 1, 1);
             db.UpdateLoginStatus(User, true, false);

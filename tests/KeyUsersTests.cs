@@ -69,11 +69,11 @@ namespace BackEnd.Tests
         public void KeyUserAccessRights()
         {
             int id = NewKeyUser("Bob" + tag);
-            int keyId = NewRow("INSERT INTO `keys` (name) VALUES (@p0)", "K" + tag);
+            int keyId = NewRow("INSERT INTO `keys` (name, systemName, systemCode) VALUES (@p0, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
             Sql("INSERT INTO Keyuser_Keys (KeyId, KeyUserId) VALUES (@p0, @p1)", keyId, id);
             int dept = NewRow("INSERT INTO departments (nameLang1) VALUES (@p0)", "D" + tag);
-            int siteA = NewRow("INSERT INTO lockgroups (name, siteId, deptId) VALUES ('A', @p0, @p1)", "A" + tag, dept);
-            int siteB = NewRow("INSERT INTO lockgroups (name, siteId, deptId) VALUES ('B', @p0, @p1)", "B" + tag, dept);
+            int siteA = NewRow("INSERT INTO lockgroups (name, siteId, deptId, systemName, systemCode) VALUES ('A', @p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "A" + tag, dept);
+            int siteB = NewRow("INSERT INTO lockgroups (name, siteId, deptId, systemName, systemCode) VALUES ('B', @p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "B" + tag, dept);
             Assert.DoesNotContain(cm.GetFreeKeyUsers(cs, account, "s"), u => u.UserID == id);
 
             DateTime start = new DateTime(2024, 3, 1, 8, 0, 0), end = new DateTime(2024, 4, 1, 18, 30, 0);
@@ -112,7 +112,7 @@ namespace BackEnd.Tests
             Assert.Equal(0, cm.CheckKeyGroupNameIsExist(cs, account, "s", "H" + tag, "G2" + tag, group.ID));
 
             // a group that holds a key is not deleted (3038; its text needs WPF, so the call throws)
-            int keyId = NewRow("INSERT INTO `keys` (name, keyGroupId) VALUES (@p0, @p1)", "K" + tag, group.ID);
+            int keyId = NewRow("INSERT INTO `keys` (name, keyGroupId, systemName, systemCode) VALUES (@p0, @p1, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag, group.ID);
             Assert.ThrowsAny<Exception>(() => cm.DeleteKeyGroup(cs, account, "s", group.ID));
             Assert.Equal("H" + tag, cm.GetKeyGroupDetail(cs, account, "s", group.ID).NameLang1);
             Sql("DELETE FROM `keys` WHERE id = @p0", keyId);
@@ -133,7 +133,7 @@ namespace BackEnd.Tests
             cm.UpdateAssetType(cs, account, "s", valve.ID, "Valve" + tag, "V2", "valves", pump.ID, 2);
             Assert.Equal("V2", cm.GetAssetTypes(cs, account, "s", "Valve" + tag, 0).Single().ShortName);
 
-            Sql("INSERT INTO locks (name, assetTypeId) VALUES (@p0, @p1)", "L" + tag, pump.ID);
+            Sql("INSERT INTO locks (name, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag, pump.ID);
             Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) VALUES (1, @p0), (2, @p0)", pump.ID);
             Assert.Equal(new[] { 1, 2, 3, 0 }, new[] { cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 0),
                 cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 1), cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 2),
@@ -154,7 +154,7 @@ namespace BackEnd.Tests
             int dept = NewRow("INSERT INTO departments (nameLang1, parentId) VALUES ('Sales', @p0)", top);
             Assert.Equal("HQ" + tag + "/Sales/", cm.GetFullOrganizations(cs, dept));
 
-            int site = NewRow("INSERT INTO lockgroups (name, siteId, deptId, latitude, longitude) VALUES ('Yard', @p0, @p1, '1.5', @p2)",
+            int site = NewRow("INSERT INTO lockgroups (name, siteId, deptId, latitude, longitude, systemName, systemCode) VALUES ('Yard', @p0, @p1, '1.5', @p2, RANDOM_BYTES(3), RANDOM_BYTES(16))",
                 "S" + tag, dept, tag);
             Assert.Equal(new[] { 1, 0, 1, 0, 0 }, new[] { cm.CheckIsSiteExisted(cs, account, "s", "S" + tag, dept, 0, 0),
                 cm.CheckIsSiteExisted(cs, account, "s", "S" + tag, dept, 0, site), cm.CheckIsSiteExisted(cs, account, "s", "Yard", dept, 1, 0),

@@ -175,7 +175,7 @@ namespace BackEnd.Tests
         [Fact]
         public void KeyRightsAreStoredBeforeTheKeyTypeCheckReachesWpf()
         {
-            int lockId = Insert("insert into locks (name) values (@p0)", "L" + tag);
+            int lockId = Insert("insert into locks (name, systemName, systemCode) values (@p0, RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag);
             var key = new UserKey { NameLang1 = "K" + tag, UserKeyType = "Normal Key" };
             key.AccessRightList.Add(Right(EnumScheduleType.Permanent, lockId, "2024-03-01 00:00", "0"));
             int id = 0;
@@ -193,7 +193,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AccessRightProfiles()
         {
-            int lockId = Insert("insert into locks (name) values (@p0)", "L" + tag);
+            int lockId = Insert("insert into locks (name, systemName, systemCode) values (@p0, RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag);
             var weekly = Right(EnumScheduleType.Weekly, lockId, "2024-03-01 00:00", "0");
             weekly.DailySlots.Weekdays.Add(new Slot { StartTime = "07:00", EndTime = "19:00" });
             var profile = new AccessRightProfile { NameLang1 = "P" + tag, NameLang2 = "P2" + tag, DescLang1 = "d",
