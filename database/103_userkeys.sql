@@ -336,10 +336,7 @@ CREATE OR REPLACE PROCEDURE usp_createkey(IN accountid INT, IN session NVARCHAR(
     IN AssetTypeIds NVARCHAR(4000), IN OprArea INT, IN VendorName NVARCHAR(100), OUT keyid INT,
     OUT keySystemName BINARY(5), OUT keySystemCode BINARY(16), OUT return_value BIGINT)
 BEGIN
-    REPEAT
-        SET keySystemName = RANDOM_BYTES(5);
-    UNTIL NOT EXISTS (SELECT 1 FROM `keys` k WHERE k.systemName = keySystemName)
-      AND NOT EXISTS (SELECT 1 FROM transkeys t WHERE t.systemName = keySystemName) END REPEAT;
+    SET keySystemName = ufn_NewKeySystemName();
     SET keySystemCode = RANDOM_BYTES(16);
     INSERT INTO `keys` (name, nameLang2, descLang1, descLang2, locLang1, locLang2, serialNumber, keyGroupId, keyTypeId,
                         oprArea, VendorName, deptId, systemName, systemCode, userId, processType, operationStatus)

@@ -796,7 +796,7 @@ END //
 
 -- Sites are lock groups (iTocSiteId the outside id; siteId, the id the app and SMS name, is the
 -- outside id too); their organization a synced department. A new site gets the system name and
--- code a lock group has (3 bytes unique over locks and lock groups, 16 random bytes). Codes: 102
+-- code a lock group has (103_locks.sql's ufn_NewLockSystemName, 16 random bytes). Codes: 102
 -- ClusterIsNotExist (the organization), 103 DuplicateSite (its name), 104 SiteIsNotExist.
 CREATE OR REPLACE PROCEDURE usp_UpdateSites(IN sites LONGTEXT)
 BEGIN
@@ -805,7 +805,6 @@ BEGIN
     DECLARE sid, op, grp, dept, code INT;
     DECLARE nm NVARCHAR(100);
     DECLARE lat, lng VARCHAR(30);
-    DECLARE sysName VARBINARY(3);
     CREATE OR REPLACE TEMPORARY TABLE tmp_SyncResults (n INT AUTO_INCREMENT PRIMARY KEY, id INT, statusId INT, errorCode INT);
     WHILE i <= n DO
         SET sid = ufn_XmlRowValue(sites, i, 'id'), op = ufn_XmlRowValue(sites, i, 'operation'),
@@ -822,12 +821,8 @@ BEGIN
             ELSE 0 END;
         IF code = 0 THEN
             IF op = 0 THEN
-                REPEAT
-                    SET sysName = RANDOM_BYTES(3);
-                UNTIL sysName <> 0x000000 AND NOT EXISTS (SELECT 1 FROM locks l WHERE l.systemName = sysName)
-                      AND NOT EXISTS (SELECT 1 FROM lockgroups g WHERE g.systemName = sysName) END REPEAT;
                 INSERT INTO lockgroups (name, systemName, systemCode, deptId, siteId, latitude, longitude, statusId, iTocSiteId)
-                VALUES (nm, sysName, RANDOM_BYTES(16), dept, sid, lat, lng, 2, sid);
+                VALUES (nm, ufn_NewLockSystemName(), RANDOM_BYTES(16), dept, sid, lat, lng, 2, sid);
             ELSEIF op = 1 THEN
                 UPDATE lockgroups g SET g.name = nm, g.deptId = dept, g.latitude = lat, g.longitude = lng WHERE g.id = grp;
             ELSE
