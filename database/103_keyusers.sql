@@ -321,10 +321,10 @@ BEGIN
     SET return_value = 0;
 END //
 
--- refused (3038, KeyGroup_Has_ExistKey) while keys belong to the group
+-- refused (3038, KeyGroup_Has_ExistKey) while keys not deleted belong to the group
 CREATE OR REPLACE PROCEDURE usp_deleteKeygroup(IN accountId INT, IN session NVARCHAR(100), IN keygroupid INT, OUT return_value BIGINT)
 BEGIN
-    IF EXISTS (SELECT 1 FROM `keys` k WHERE k.keyGroupId = keygroupid) THEN
+    IF EXISTS (SELECT 1 FROM `keys` k WHERE k.keyGroupId = keygroupid AND k.StatusID <> 3) THEN
         SET return_value = 3038;
     ELSE
         DELETE FROM keygroups WHERE id = keygroupid;
@@ -399,13 +399,14 @@ BEGIN
     SET return_value = 0;
 END //
 
--- how many locks (CheckType 0), user keys (1) or both (2) have the asset type
+-- how many locks (CheckType 0), user keys (1) or both (2) not deleted have the asset type
 CREATE OR REPLACE PROCEDURE usp_CheckAssetType2LocksKeys(IN accountid INT, IN session NVARCHAR(100), IN ID INT, IN CheckType INT,
     OUT return_value BIGINT)
 BEGIN
     DECLARE n INT;
-    SET n = IF(CheckType = 1, 0, (SELECT COUNT(*) FROM locks l WHERE l.assetTypeId = ID))
-          + IF(CheckType = 0, 0, (SELECT COUNT(*) FROM keyassettypes ka WHERE ka.AssetTypeId = ID));
+    SET n = IF(CheckType = 1, 0, (SELECT COUNT(*) FROM locks l WHERE l.assetTypeId = ID AND l.statusId IN (1, 2, 4)))
+          + IF(CheckType = 0, 0, (SELECT COUNT(*) FROM keyassettypes ka JOIN `keys` k ON k.id = ka.KeyId
+                                  WHERE ka.AssetTypeId = ID AND k.StatusID <> 3));
     SELECT n AS result;
     SET return_value = 0;
 END //

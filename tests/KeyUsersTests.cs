@@ -115,7 +115,9 @@ namespace BackEnd.Tests
             int keyId = NewRow("INSERT INTO `keys` (name, keyGroupId, systemName, systemCode) VALUES (@p0, @p1, RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag, group.ID);
             Assert.ThrowsAny<Exception>(() => cm.DeleteKeyGroup(cs, account, "s", group.ID));
             Assert.Equal("H" + tag, cm.GetKeyGroupDetail(cs, account, "s", group.ID).NameLang1);
-            Sql("DELETE FROM `keys` WHERE id = @p0", keyId);
+            // once its only key is deleted (the key lists leave it out), the group is
+            cm.DeleteKey(cs, account, "s", keyId, true, 0, "Deleted");
+            Assert.Empty(cm.GetKeysInKeyGroup(cs, group.ID));
             cm.DeleteKeyGroup(cs, account, "s", group.ID);
             Assert.Equal(0, cm.GetKeyGroupDetail(cs, account, "s", group.ID).ID);
         }
@@ -133,8 +135,12 @@ namespace BackEnd.Tests
             cm.UpdateAssetType(cs, account, "s", valve.ID, "Valve" + tag, "V2", "valves", pump.ID, 2);
             Assert.Equal("V2", cm.GetAssetTypes(cs, account, "s", "Valve" + tag, 0).Single().ShortName);
 
-            Sql("INSERT INTO locks (name, assetTypeId, systemName, systemCode) VALUES (@p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16))", "L" + tag, pump.ID);
-            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) VALUES (1, @p0), (2, @p0)", pump.ID);
+            // deleted locks and keys (statusId 3, keyStatus Deleted) do not count
+            Sql("INSERT INTO locks (name, assetTypeId, systemName, systemCode, statusId) VALUES (@p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16), 2), " +
+                "(@p0, @p1, RANDOM_BYTES(3), RANDOM_BYTES(16), 3)", "L" + tag, pump.ID);
+            Sql("INSERT INTO `keys` (name, keyStatus, systemName, systemCode) VALUES (@p0, NULL, RANDOM_BYTES(5), RANDOM_BYTES(16)), " +
+                "(@p0, NULL, RANDOM_BYTES(5), RANDOM_BYTES(16)), (@p0, 'Deleted', RANDOM_BYTES(5), RANDOM_BYTES(16))", "K" + tag);
+            Sql("INSERT INTO keyassettypes (KeyId, AssetTypeId) SELECT k.id, @p1 FROM `keys` k WHERE k.name = @p0", "K" + tag, pump.ID);
             Assert.Equal(new[] { 1, 2, 3, 0 }, new[] { cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 0),
                 cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 1), cm.CheckAssetType2LocksKeys(cs, account, "s", pump.ID, 2),
                 cm.CheckAssetType2LocksKeys(cs, account, "s", valve.ID, 2) });
