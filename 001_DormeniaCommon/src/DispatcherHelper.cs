@@ -113,6 +113,7 @@ namespace Dormenia.Common
         {
             var uri = new Uri(source, UriKind.Relative);
             var imageBitmap = new BitmapImage(uri);
+            imageBitmap.Freeze();
 
             if (img.Dispatcher.CheckAccess())
             {
