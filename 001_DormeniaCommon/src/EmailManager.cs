@@ -162,9 +162,11 @@ namespace Dormenia.Common
         {           
             // Every failure, including a bad address or server error, is shown in a message box
             // and swallowed, so callers never see an exception.
+            System.Net.Mail.SmtpClient mailClient = null;
+            System.Net.Mail.MailMessage newMessage = null;
             try
             {                
-                System.Net.Mail.SmtpClient mailClient = new SmtpClient();
+                mailClient = new SmtpClient();
                 mailClient.Host = this.mailServerHost;  // your smtp server address here           
                 mailClient.Port = this.mailServerPort;
                 // Default Windows credentials are turned off so the configured account and
@@ -175,7 +177,7 @@ namespace Dormenia.Common
                 mailClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                 mailClient.EnableSsl = this.isEnableSsl;
                 
-                System.Net.Mail.MailMessage newMessage = new System.Net.Mail.MailMessage();
+                newMessage = new System.Net.Mail.MailMessage();
                 newMessage.Subject = subject;
                 // The display name is fixed; only the address comes from the caller.
                 newMessage.From = new MailAddress(from, "Report Sender");
@@ -217,6 +219,29 @@ namespace Dormenia.Common
             catch(System.Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (newMessage != null)
+                {
+                    newMessage.Dispose();
+                }
+
+                if (attaches != null)
+                {
+                    foreach (Attachment a in attaches)
+                    {
+                        if (a != null)
+                        {
+                            a.Dispose();
+                        }
+                    }
+                }
+
+                if (mailClient != null)
+                {
+                    mailClient.Dispose();
+                }
             }            
         }
 
