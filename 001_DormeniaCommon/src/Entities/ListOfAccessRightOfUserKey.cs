@@ -387,12 +387,12 @@ namespace Dormenia.Common.Entities
                     if (languageType == "single")
                     {
                         if (language.ToLower().Trim() == "arabic")
-                            return startDate += string.Format(":{0}", Messages.GetMessageByKey(language1, "Start"));
+                            return startDate + string.Format(":{0}", Messages.GetMessageByKey(language1, "Start"));
                         else
-                            return startDate = string.Format("{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
+                            return string.Format("{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
                     }
                     else
-                        return startDate += string.Format(":{0}/S", Messages.GetMessageByKey("Arabic", "Start"));
+                        return startDate + string.Format(":{0}/S", Messages.GetMessageByKey("Arabic", "Start"));
 
                 }
                 else
@@ -402,12 +402,12 @@ namespace Dormenia.Common.Entities
                     if (languageType == "single")
                     {
                         if (language.ToLower().Trim() == language1.ToLower())
-                            return startDate = string.Format("{0}: ", Messages.GetMessageByKey(language1, "Start")) + startDate;
+                            return string.Format("{0}: ", Messages.GetMessageByKey(language1, "Start")) + startDate;
                         else
-                            return startDate = string.Format("{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
+                            return string.Format("{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
                     }
                     else
-                        return startDate = string.Format("S/{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
+                        return string.Format("S/{0}: ", Messages.GetMessageByKey(language2, "Start")) + startDate;
                 }
             }
             set { this.startDate = value; }
@@ -428,7 +428,7 @@ namespace Dormenia.Common.Entities
                 // adds an "/E" marker.
                 if (language1.ToLower() == "arabic" || language2.ToLower() == "arabic")
                 {
-                    return endDate = endDate == "0"
+                    return endDate == "0"
                                   ? languageType == "single"
                                         ? language.ToLower().Trim() == "arabic"
                                            ? string.Format("{1}: {0}", Messages.GetMessageByKey(language1, "EndPeriod"), Messages.GetMessageByKey(language1, "NoLimited"))
@@ -451,7 +451,7 @@ namespace Dormenia.Common.Entities
                     // Outside Arabic, "0" gives e.g. "<EndPeriod1>/<EndPeriod2>:
                     // <NoLimited1>/<NoLimited2>" in dual mode, and a real date gives
                     // "<EndPeriod1>/<EndPeriod2>: 2020-12-31".
-                    return endDate = endDate == "0"
+                    return endDate == "0"
                                   ? languageType == "single"
                                         ? language == language1
                                             ? string.Format("{0}: {1}", endPeriod1, noLimited1)
