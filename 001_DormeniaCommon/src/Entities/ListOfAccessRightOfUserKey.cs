@@ -651,17 +651,17 @@ namespace Dormenia.Common.Entities
                 if (languageType == "single")
                 {
                     name = language == language1
-                               ? (keyUserNameLang1 == string.Empty ? keyUserNameLang2 : keyUserNameLang1)
-                               : (keyUserNameLang2 == string.Empty ? keyUserNameLang1 : keyUserNameLang2);
+                               ? (KeyUserNameLang1 == string.Empty ? KeyUserNameLang2 : KeyUserNameLang1)
+                               : (KeyUserNameLang2 == string.Empty ? KeyUserNameLang1 : KeyUserNameLang2);
                 }
                 else
                 {
                     // Whitespace-only first-language user names count as empty here, so the second
                     // name is used alone.
-                    if (string.IsNullOrWhiteSpace(keyUserNameLang1))
-                        name = keyUserNameLang2;
+                    if (string.IsNullOrWhiteSpace(KeyUserNameLang1))
+                        name = KeyUserNameLang2;
                     else
-                        name = keyUserNameLang1 + (keyUserNameLang2.Trim() == string.Empty ? string.Empty : " / " + keyUserNameLang2);
+                        name = KeyUserNameLang1 + (KeyUserNameLang2.Trim() == string.Empty ? string.Empty : " / " + KeyUserNameLang2);
                 }
 
                 return name;
@@ -985,15 +985,15 @@ namespace Dormenia.Common.Entities
                 if (languageType == "single")
                 {
                     name = language == language1
-                               ? (accountNameLang1 == string.Empty ? accountNameLang2 : accountNameLang1)
-                               : (accountNameLang2 == string.Empty ? accountNameLang1 : accountNameLang2);
+                               ? (AccountNameLang1 == string.Empty ? AccountNameLang2 : AccountNameLang1)
+                               : (AccountNameLang2 == string.Empty ? AccountNameLang1 : AccountNameLang2);
                 }
                 else
                 {
-                    if (accountNameLang1 == string.Empty)
-                        name = accountNameLang2;
+                    if (AccountNameLang1 == string.Empty)
+                        name = AccountNameLang2;
                     else
-                        name = accountNameLang1 + (accountNameLang2 == string.Empty ? string.Empty : " / " + accountNameLang2);
+                        name = AccountNameLang1 + (AccountNameLang2 == string.Empty ? string.Empty : " / " + AccountNameLang2);
                 }
                 return name;
             }

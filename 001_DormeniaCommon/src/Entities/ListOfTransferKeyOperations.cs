@@ -210,19 +210,16 @@ namespace Dormenia.Common.Entities
             get
             {
                 string accountName = string.Empty;
-                // AccountName reads the fields directly, not the properties, so the surname-first
-                // reorder is never applied here unless AccountNameLang1 or AccountNameLang2 was
-                // read first.
                 if (this.languageType == "single")
                 {
-                    accountName = (this.language == this.language1 ? (this.accountNameLang1 == string.Empty ? this.accountNameLang2 : this.accountNameLang1) : (this.accountNameLang2 == string.Empty ? this.accountNameLang1 : this.accountNameLang2));
+                    accountName = (this.language == this.language1 ? (this.AccountNameLang1 == string.Empty ? this.AccountNameLang2 : this.AccountNameLang1) : (this.AccountNameLang2 == string.Empty ? this.AccountNameLang1 : this.AccountNameLang2));
                 }
                 else
                 {
-                    if (this.accountNameLang1 == string.Empty)
-                        accountName = accountNameLang2;
+                    if (this.AccountNameLang1 == string.Empty)
+                        accountName = AccountNameLang2;
                     else
-                        accountName = accountNameLang1 + (this.accountNameLang2 == string.Empty ? string.Empty : " / " + this.accountNameLang2);
+                        accountName = AccountNameLang1 + (this.AccountNameLang2 == string.Empty ? string.Empty : " / " + this.AccountNameLang2);
                 }
 
                 return accountName;

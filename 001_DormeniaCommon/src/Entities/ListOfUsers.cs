@@ -70,8 +70,8 @@ namespace Dormenia.Common.Entities
         }
 
         /// <summary>
-        /// Reads the UserName1 and UserName2 getters' fields directly, so any Chinese reordering
-        /// only shows here after those getters have run.
+        /// Reads through the UserName1 and UserName2 getters, so any Chinese reordering is
+        /// always applied here.
         /// </summary>
         public string UserName
         {
@@ -82,17 +82,17 @@ namespace Dormenia.Common.Entities
                     // In single mode, the value for the current language is chosen and the other
                     // language is the fallback. Only String.Empty triggers the fallback; a null
                     // preferred value is returned as null.
-                    userName = (this.language == this.language1 ? (userName1 == String.Empty ? userName2 : userName1) : (userName2 == String.Empty ? userName1 : userName2));
+                    userName = (this.language == this.language1 ? (UserName1 == String.Empty ? UserName2 : UserName1) : (UserName2 == String.Empty ? UserName1 : UserName2));
                 }
                 else
                 {
                     // In dual mode the result is "first / second", for example "Anna / Ana". If
                     // the first is null or empty, only the second is used. A null second gives
                     // "Anna / " with nothing after the slash, because null is not String.Empty.
-                    if (String.IsNullOrEmpty(userName1))
-                        userName = userName2;
+                    if (String.IsNullOrEmpty(UserName1))
+                        userName = UserName2;
                     else
-                        userName = userName1 + (userName2 == String.Empty ? String.Empty : " / " + userName2);
+                        userName = UserName1 + (UserName2 == String.Empty ? String.Empty : " / " + UserName2);
                 }
 
                 return userName;
