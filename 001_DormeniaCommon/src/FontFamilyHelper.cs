@@ -153,9 +153,7 @@ namespace Dormenia.Common
                     return font;
                 }
             }
-            // Null when the font is not installed. The template builders pass this result straight
-            // into SetValue, so a missing font yields a null FontFamily value on the template's
-            // TextBlocks.
+            // Null when the font is not installed; the template builders then leave the font unset.
             return null;
         }
 
@@ -277,7 +275,11 @@ namespace Dormenia.Common
 
             FrameworkElementFactory fe1 = new FrameworkElementFactory(typeof(TextBlock));
             fe1.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(firstFieldName));
-            fe1.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily1));
+            System.Windows.Media.FontFamily wpfFF1 = FontFamilyHelper.GetWpfFontFamily(fontFamily1);
+            if (wpfFF1 != null)
+            {
+                fe1.SetValue(TextBlock.FontFamilyProperty, wpfFF1);
+            }
             fe1.SetValue(TextBlock.FontSizeProperty, fontSize1);
             stackPanelFactory.AppendChild(fe1);
 
@@ -298,7 +300,8 @@ namespace Dormenia.Common
 
                 FrameworkElementFactory fe3 = new FrameworkElementFactory(typeof(TextBlock));
                 fe3.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(secondFieldName));
-                fe3.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily2));
+                System.Windows.Media.FontFamily wpfFF3 = FontFamilyHelper.GetWpfFontFamily(fontFamily2);
+                if (wpfFF3 != null) fe3.SetValue(TextBlock.FontFamilyProperty, wpfFF3);
                 fe3.SetValue(TextBlock.FontSizeProperty, fontSize2);
                 stackPanelFactory.AppendChild(fe3);
             }
@@ -326,7 +329,8 @@ namespace Dormenia.Common
 
             FrameworkElementFactory fe1 = new FrameworkElementFactory(typeof(TextBlock));
             fe1.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(firstFieldName));
-            fe1.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily1));
+            System.Windows.Media.FontFamily wpfFF1 = FontFamilyHelper.GetWpfFontFamily(fontFamily1);
+            if (wpfFF1 != null) fe1.SetValue(TextBlock.FontFamilyProperty, wpfFF1);
             fe1.SetValue(TextBlock.FontSizeProperty, fontSize1);
             stackPanelFactory.AppendChild(fe1);
 
@@ -343,7 +347,8 @@ namespace Dormenia.Common
 
                 FrameworkElementFactory fe3 = new FrameworkElementFactory(typeof(TextBlock));
                 fe3.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(secondFieldName));
-                fe3.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily2));
+                System.Windows.Media.FontFamily wpfFF3 = FontFamilyHelper.GetWpfFontFamily(fontFamily2);
+                if (wpfFF3 != null) fe3.SetValue(TextBlock.FontFamilyProperty, wpfFF3);
                 fe3.SetValue(TextBlock.FontSizeProperty, fontSize2);
                 stackPanelFactory.AppendChild(fe3);
             }
@@ -392,7 +397,8 @@ namespace Dormenia.Common
 
             FrameworkElementFactory fe1 = new FrameworkElementFactory(typeof(TextBlock));
             fe1.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(firstFieldName));
-            fe1.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily1));
+            System.Windows.Media.FontFamily wpfFF1 = FontFamilyHelper.GetWpfFontFamily(fontFamily1);
+            if (wpfFF1 != null) fe1.SetValue(TextBlock.FontFamilyProperty, wpfFF1);
             fe1.SetValue(TextBlock.FontSizeProperty, fontSize1);
             stackPanelFactory.AppendChild(fe1);
 
@@ -407,7 +413,8 @@ namespace Dormenia.Common
 
                 FrameworkElementFactory fe3 = new FrameworkElementFactory(typeof(TextBlock));
                 fe3.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(secondFieldName));
-                fe3.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily2));
+                System.Windows.Media.FontFamily wpfFF3 = FontFamilyHelper.GetWpfFontFamily(fontFamily2);
+                if (wpfFF3 != null) fe3.SetValue(TextBlock.FontFamilyProperty, wpfFF3);
                 fe3.SetValue(TextBlock.FontSizeProperty, fontSize2);
                 stackPanelFactory.AppendChild(fe3);
             }
@@ -444,7 +451,8 @@ namespace Dormenia.Common
 
             FrameworkElementFactory fe1 = new FrameworkElementFactory(typeof(TextBlock));
             fe1.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(firstFieldName));
-            fe1.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily1));
+            System.Windows.Media.FontFamily wpfFF1 = FontFamilyHelper.GetWpfFontFamily(fontFamily1);
+            if (wpfFF1 != null) fe1.SetValue(TextBlock.FontFamilyProperty, wpfFF1);
             fe1.SetValue(TextBlock.FontSizeProperty, fontSize1);
             stackPanelFactory.AppendChild(fe1);
 
@@ -457,7 +465,8 @@ namespace Dormenia.Common
 
                 FrameworkElementFactory fe3 = new FrameworkElementFactory(typeof(TextBlock));
                 fe3.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(secondFieldName));
-                fe3.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily2));
+                System.Windows.Media.FontFamily wpfFF3 = FontFamilyHelper.GetWpfFontFamily(fontFamily2);
+                if (wpfFF3 != null) fe3.SetValue(TextBlock.FontFamilyProperty, wpfFF3);
                 fe3.SetValue(TextBlock.FontSizeProperty, fontSize2);
                 stackPanelFactory.AppendChild(fe3);
             }
@@ -496,7 +505,8 @@ namespace Dormenia.Common
 
             FrameworkElementFactory fe1 = new FrameworkElementFactory(typeof(TextBlock));
             fe1.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(firstFieldName));
-            fe1.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily1));
+            System.Windows.Media.FontFamily wpfFF1 = FontFamilyHelper.GetWpfFontFamily(fontFamily1);
+            if (wpfFF1 != null) fe1.SetValue(TextBlock.FontFamilyProperty, wpfFF1);
             fe1.SetValue(TextBlock.FontSizeProperty, fontSize1);
             stackPanelFactory.AppendChild(fe1);
 
@@ -509,7 +519,8 @@ namespace Dormenia.Common
 
                 FrameworkElementFactory fe3 = new FrameworkElementFactory(typeof(TextBlock));
                 fe3.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(secondFieldName));
-                fe3.SetValue(TextBlock.FontFamilyProperty, FontFamilyHelper.GetWpfFontFamily(fontFamily2));
+                System.Windows.Media.FontFamily wpfFF3 = FontFamilyHelper.GetWpfFontFamily(fontFamily2);
+                if (wpfFF3 != null) fe3.SetValue(TextBlock.FontFamilyProperty, wpfFF3);
                 fe3.SetValue(TextBlock.FontSizeProperty, fontSize2);
                 stackPanelFactory.AppendChild(fe3);
             }
@@ -677,7 +688,11 @@ namespace Dormenia.Common
                             // floor in the next lines is what actually bounds the width.
                             double minWidth = 60;
                             col.Header = FontFamilyHelper.GetColumnHeaderTextBlock(lang, headerMsgKey, fontFamily, fontSize, out minWidth);
-                            (col as DataGridTextColumn).FontFamily = FontFamilyHelper.GetWpfFontFamily(fontFamily);
+                            System.Windows.Media.FontFamily wpfFF = FontFamilyHelper.GetWpfFontFamily(fontFamily);
+                            if (wpfFF != null)
+                            {
+                                (col as DataGridTextColumn).FontFamily = wpfFF;
+                            }
                             (col as DataGridTextColumn).FontSize = fontSize;
                             (col as DataGridTextColumn).MinWidth = minWidth < 60 ? 60 : minWidth;
                         }
@@ -715,7 +730,8 @@ namespace Dormenia.Common
                         {
                             double minWidth = 60;
                             col.Header = FontFamilyHelper.GetColumnHeaderTextBlock(uiLanguage, headerMsgKey, fontFamily, fontSize, out minWidth);
-                            (col as DataGridTextColumn).FontFamily = FontFamilyHelper.GetWpfFontFamily(fontFamily);
+                            System.Windows.Media.FontFamily wpfFF = FontFamilyHelper.GetWpfFontFamily(fontFamily);
+                            if (wpfFF != null) (col as DataGridTextColumn).FontFamily = wpfFF;
                             (col as DataGridTextColumn).FontSize = fontSize;
                             (col as DataGridTextColumn).MinWidth = minWidth < 60 ? 60 : minWidth;
                         }
