@@ -865,7 +865,7 @@ namespace Dormenia.Common
                         Border bord = GetListBoxItemChildControl<Border>(listListBox[0], j, "borderItemName");
                         if (bord != null)
                         {
-                            if (bord.Visibility == Visibility.Collapsed)
+                            if (bord.Visibility != Visibility.Visible)
                                 bord.Visibility = Visibility.Visible;
                             TextBlock itemName = GetListBoxItemChildControl<TextBlock>(listListBox[0], j, "itemName");
                             if (itemName!=null) 
@@ -1022,7 +1022,8 @@ namespace Dormenia.Common
                         {
 
                             // Once the row count reaches objectAddCount, the numbering is hidden.
-                            itemBorder.Visibility = Visibility.Hidden;
+                            if (itemBorder != null)
+                                itemBorder.Visibility = Visibility.Hidden;
                             if (EnumNumber == 2)
                             {
                                 if (itemBorder2 != null)
