@@ -136,7 +136,16 @@ namespace Dormenia.Common
                 string str = log.ToString();
 
                 // Adds one database round trip per logged business exception.
-                string errStr = GetErrorDetailInfo(ex.ErrorIndex);
+                string errStr;
+                try
+                {
+                    errStr = GetErrorDetailInfo(ex.ErrorIndex);
+                }
+                catch
+                {
+                    Write(str);
+                    throw;
+                }
                 str += errStr;
                 Write(str);
             }
@@ -326,10 +335,12 @@ namespace Dormenia.Common
                 oBalloonHelp.Icon = new Icon(@"resources\images\DormeniaXconnect_icon.ico", 40, 40);
                 oBalloonHelp.ShowBalloonTip(400);
             }
-            // Disposing right after ShowBalloonTip removes the tray icon, so the balloon may
-            // vanish almost at once.
+            // The tray icon is disposed once the balloon is closed or clicked.
             if (oBalloonHelp.Icon != null)
-                oBalloonHelp.Dispose();
+            {
+                oBalloonHelp.BalloonTipClosed += delegate { oBalloonHelp.Dispose(); };
+                oBalloonHelp.BalloonTipClicked += delegate { oBalloonHelp.Dispose(); };
+            }
         }
 
         public static bool isDriveExists(DriveInfo[] driveArr, string drive)
