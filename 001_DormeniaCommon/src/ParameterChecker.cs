@@ -66,10 +66,9 @@ namespace Dormenia.Common
         public static bool CheckLevel(string parameter, string bullet, string fieldName)
         {
             bool rtn = false;
-            // IndexOf gives the position of the first bullet, not a count of them. The value is
-            // accepted when the bullet is absent (-1) or first appears before index 6: "abcdef/x"
-            // with "/" gives 6 and is rejected.
-            int iLevel = parameter.IndexOf(bullet);
+            // The bullets in the value are counted: six or more bullets means more than six levels,
+            // and the value is rejected.
+            int iLevel = parameter.Split(new string[] { bullet }, StringSplitOptions.None).Length - 1;
             if (iLevel >= 6)
                 rtn = false;
             else
