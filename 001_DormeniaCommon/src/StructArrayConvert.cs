@@ -195,8 +195,10 @@ namespace Dormenia.Common
                         continue;
                     }
                 }
-                // A field of any type not matched above reuses byteValue from the previous field,
-                // or throws if no earlier field set it.
+                // A field of any type not matched above is marshalled through StructToBytes,
+                // which throws if the type cannot be marshalled.
+                else
+                    byteValue = StructToBytes(fi.GetValue(structObj));
                 content = CombineBytes(content, byteValue);
             }
             return content;
