@@ -22,9 +22,9 @@ namespace Dormenia.Common
             //fall into Daylight Saving Time (DST) format 
             bool isDST = local.IsDaylightSavingTime(DateTime.Now);
 
-            // Adds the year's daylight-saving delta to the current offset; during daylight time
-            // GetUtcOffset may already include it, so the delta can count twice.
-            timezoneOffset = -(local.GetUtcOffset(DateTime.Now) + local.GetDaylightChanges(DateTime.Now.Year).Delta).TotalHours;
+            // During daylight time GetUtcOffset already includes the year's daylight-saving delta,
+            // so it is subtracted to leave the standard offset.
+            timezoneOffset = -(local.GetUtcOffset(DateTime.Now) - (isDST ? local.GetDaylightChanges(DateTime.Now.Year).Delta : TimeSpan.Zero)).TotalHours;
 
             return timezoneOffset;
         }
