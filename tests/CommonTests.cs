@@ -142,6 +142,8 @@ namespace BackEnd.Tests
         {
             var doc = XMLHelper.ListToXmlDocument(new List<Item> { new Item { Name = "a", Code = new byte[] { 0x0A, 0xFF }, Hidden = 1 } });
             Assert.Equal("<Items><Item Name=\"a\" Code=\"0AFF\" /></Items>", doc.DocumentElement.OuterXml);
+            // a value not set adds no attribute
+            Assert.Equal("<Items><Item /></Items>", XMLHelper.ListToXmlDocument(new List<Item> { new Item() }).DocumentElement.OuterXml);
 
             Assert.Equal("\"path\":\"C:\\\\x\\/y \\\"z\\\"\"", JSONHelper.GetKeyPairs("path", "C:\\x/y \"z\"\n"));
             Assert.Equal("\"rate\":1.5", JSONHelper.GetKeyPairs("rate", "1,5", true));

@@ -44,19 +44,24 @@ namespace Dormenia.Common
                         if (attri != null)
                         {
                             // A byte array is written as uppercase hex with no separators, e.g.
-                            // {0x0A,0xFF} becomes "0AFF"; a null array makes BitConverter.ToString
-                            // throw.
+                            // {0x0A,0xFF} becomes "0AFF"; a null array adds no attribute.
                             if (pro.PropertyType == typeof(byte[]))
                             {
-                                XAttribute xa = new XAttribute(pro.Name, BitConverter.ToString(((pro.GetValue(item, null) as byte[]))).Replace("-", ""));
-                                columns.Add(xa);
+                                if (pro.GetValue(item, null) != null)
+                                {
+                                    XAttribute xa = new XAttribute(pro.Name, BitConverter.ToString(((pro.GetValue(item, null) as byte[]))).Replace("-", ""));
+                                    columns.Add(xa);
+                                }
                             }
                             else
                             {
                                 // A null property value adds no attribute, because XAttribute does
                                 // not accept null content.
-                                XAttribute xa = new XAttribute(pro.Name, pro.GetValue(item, null));
-                                columns.Add(xa);
+                                if (pro.GetValue(item, null) != null)
+                                {
+                                    XAttribute xa = new XAttribute(pro.Name, pro.GetValue(item, null));
+                                    columns.Add(xa);
+                                }
                             }
                         }
 
@@ -99,9 +104,12 @@ namespace Dormenia.Common
                 }
                 if (typeAtt != null)
                 {
-                    // An XmlType attribute with no TypeName set gives an empty name, which
-                    // XElement rejects.
+                    // An XmlType attribute with no TypeName set falls back to the class name.
                     typeName = (typeAtt as System.Xml.Serialization.XmlTypeAttribute).TypeName;
+                    if (string.IsNullOrEmpty(typeName))
+                    {
+                        typeName = t.Name;
+                    }
                 }
                 else
                 {
@@ -126,7 +134,7 @@ namespace Dormenia.Common
                             {
                                 // The XmlElement ElementName, when set, replaces the property name
                                 // as the attribute name.
-                                XAttribute xa = new XAttribute(string.IsNullOrEmpty(elementAtt.ElementName) ? pro.Name : elementAtt.ElementName, BitConverter.ToString(((pro.GetValue(item, null) as byte[]))).Replace("-", ""));
+                                XAttribute xa = new XAttribute(string.IsNullOrEmpty(elementAtt.ElementName) ? pro.Name : elementAtt.ElementName, pro.GetValue(item, null) == null ? string.Empty : BitConverter.ToString(((pro.GetValue(item, null) as byte[]))).Replace("-", ""));
                                 columns.Add(xa);
                             }
                             else
