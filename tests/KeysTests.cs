@@ -132,6 +132,9 @@ namespace BackEnd.Tests
             Assert.Equal(id, encoder.Keys.OrderBy(i => i));
             Assert.Equal(2, encoder[id[2]].DailySlots.Monday.Count); // every day's slot and its own
             Assert.Equal(Hex(lockName), Hex(encoder[id[0]].LockSystemName));
+            // the renewable weekly right goes onto the key cut to the end of its cycle
+            var image = Dormenia.Communication.AccessRightUtil.GenerateKeyRenewAccessRights(name, name, new System.Collections.Generic.List<AccessRight> { encoder[id[2]] });
+            Assert.NotEqual("FFFFFFFF", Hex(image.WeeklyRights[id[2]].EndDateTime));
 
             Assert.Equal(2, cm.CheckKeyAccessRightExist(Cs, 7, "s", 0, keyId, lockId, 0, EnumAccessRightType.KeyAccessRight));
             Assert.Equal(1, cm.CheckKeyAccessRightExist(Cs, 7, "s", id[0], keyId, lockId, 0, EnumAccessRightType.KeyAccessRight));

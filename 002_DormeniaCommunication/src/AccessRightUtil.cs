@@ -58,10 +58,10 @@ namespace Dormenia.Communication
                 var accessRightContent = new WeeklyAccessRightContentStructure();
                 byte day = 0xFF;
                 byte[] startTime = ProtocolHelper.GetDateTimeBytes(DateTime.Parse(right.StartDate));
-                // Weekly rights always get the "0" end date, so they are written with the
-                // open-ended 0xFF end bytes whatever end date they had, including one set by
-                // ConvertRenewableAccessRights.
-                right.EndDate = "0";
+                // Weekly rights with no end date get the "0" end date and are written with the
+                // open-ended 0xFF end bytes. A set end date, including one set by
+                // ConvertRenewableAccessRights, is kept.
+                if (string.IsNullOrEmpty(right.EndDate)) right.EndDate = "0";
                 byte[] endTime = right.EndDate == "0" ? new byte[] { 0xFF, 0xFF, 0xFF, 0xFF } : ProtocolHelper.GetDateTimeBytes(DateTime.Parse(right.EndDate));
                 var daySlice = GetWeeklySlices(right);
                 if (right.LockID > 0)
