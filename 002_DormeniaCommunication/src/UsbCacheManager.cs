@@ -169,6 +169,9 @@ namespace Dormenia.Communication
 
             SortedList<int, byte[]> tempCache = CombineCache(cacheType);        
 
+            if (tempCache == null)
+                return rtn;
+
             if ((cacheType == EnumCacheType.UserKeyLogCache && tempCache.Count == 161) ||
                 (cacheType == EnumCacheType.LockLogCache && tempCache.Count == 180) ||
                 (cacheType == EnumCacheType.EventCache && tempCache.Count == 251))
