@@ -285,21 +285,23 @@ namespace Dormenia.Communication
             byte[] bytes = StringUtil.stringToByteArray(hexText.ToString());
             byte[] aesKeyBytes = StringUtil.stringToByteArray(AESKey.ToString());
 
-            // Copies the parsed bytes from index 0 and zero-fills the rest of the buffer.
-            for (int i = 0; i < sendBuf.Length; i++)
+            // Copies the parsed bytes from index 0 of a block-aligned payload and zero-fills the rest of it.
+            byte[] payload = new byte[(sendBuf.Length - 1) / 16 * 16];
+            for (int i = 0; i < payload.Length; i++)
             {
                 if (i < bytes.Length)
-                    sendBuf[i] = bytes[i];
+                    payload[i] = bytes[i];
                 else
-                    sendBuf[i] = 0x00;
+                    payload[i] = 0x00;
             }
 
             byte[] encrypted;
             // This path uses an AES-256 key built from the hex key text.
             Aes oodAes = new Aes(Aes.KeySize.Aes256, aesKeyBytes);
-            oodAes.CipherBlock(sendBuf, out encrypted);
+            oodAes.CipherBlock(payload, out encrypted);
+            Array.Copy(encrypted, 0, sendBuf, 1, encrypted.Length);
 
-            sendResult = sendRecvOneReport(encrypted, ref rcvBuf, ref nbytesRecv);
+            sendResult = sendRecvOneReport(sendBuf, ref rcvBuf, ref nbytesRecv);
 
             return sendResult;
         }
