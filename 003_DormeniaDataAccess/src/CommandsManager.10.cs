@@ -394,6 +394,7 @@ namespace Dormenia.DataAccess
                     // output parameters.
                     if (!string.IsNullOrEmpty(parameters[3].Value.ToString()))
                         errorRowID = Int32.Parse(parameters[3].Value.ToString());
+                    FunctionFactory.GetBusinessException(Int32.Parse(errorParameter.Value.ToString()));
                 }
             }
             catch (BusinessException ex)
@@ -441,6 +442,7 @@ namespace Dormenia.DataAccess
                     // An empty output leaves the caller's errorRowID unchanged.
                     if (!string.IsNullOrEmpty(parameters[3].Value.ToString()))
                         errorRowID = Int32.Parse(parameters[3].Value.ToString());
+                    FunctionFactory.GetBusinessException(Int32.Parse(errorParameter.Value.ToString()));
                 }
             }
             catch (BusinessException ex)
