@@ -590,8 +590,8 @@ namespace Dormenia.DataAccess
 
                 using (SqlConnection conn = new SqlConnection(connectString))
                 {
-                    // The procedure's error output parameter is sent, but this method never reads
-                    // it back.
+                    // The procedure's error output parameter is sent and read back once the
+                    // reader is closed.
                     SqlDataReader reader = DBHelper.ExecuteDataReader(conn, "usp_resetLockgroupsInfo", CommandType.StoredProcedure, parameterList);
                     resultList.Clear();
                     while (reader.Read())
@@ -610,6 +610,8 @@ namespace Dormenia.DataAccess
                     // Otherwise the caller's value is kept. Output values are valid only after
                     // reader.Close() above.
                     if (!string.IsNullOrEmpty(parameterList[3].Value.ToString())) errorRowID = int.Parse(parameterList[3].Value.ToString());
+
+                    FunctionFactory.GetBusinessException(int.Parse(prmError.Value.ToString()));
                 }
             }
             catch (BusinessException ex)
