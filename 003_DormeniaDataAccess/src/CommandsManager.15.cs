@@ -286,13 +286,13 @@ namespace Dormenia.DataAccess
                                                 duration = duration + Messages.GetMessageByKey("rpt_Log_Minute") + " ";
                                             }
                                         }
-                                        else
+                                        else if (string.IsNullOrEmpty(duration))
                                         {
-                                            // When the leftover minutes are exactly zero, the
-                                            // singular minute text is still appended. A duration
-                                            // of exactly 2 hours (120 minutes) therefore shows the
-                                            // hours text followed by the one-minute text, and a
-                                            // zero-minute visit shows only the one-minute text.
+                                            // When the whole duration is zero, the singular minute
+                                            // text is shown so the cell is not left empty. A
+                                            // duration of exactly 2 hours (120 minutes) shows only
+                                            // the hours text, and a zero-minute visit shows only
+                                            // the one-minute text.
                                             duration = duration + Messages.GetMessageByKey("rpt_Log_Minute") + " ";
                                         }
                                     }
