@@ -593,8 +593,9 @@ BEGIN
 END //
 
 -- each lock a key is barred from (blacklists): syncStatus needUpdate until a transfer key takes it,
--- pending while that transfer key has not reported the lock's key status (ACSYSEVENT_KEYSTATUS), ok after
-CREATE OR REPLACE PROCEDURE usp_ACGetBlacklistedLocksKeys(OUT return_value BIGINT)
+-- pending while that transfer key has not reported the lock's key status (ACSYSEVENT_KEYSTATUS), ok after;
+-- the locks of the department (0: all)
+CREATE OR REPLACE PROCEDURE usp_ACGetBlacklistedLocksKeys(IN deptid INT, OUT return_value BIGINT)
 BEGIN
     SELECT l.name AS lockNameLang1, k.name AS keyNameLang1,
            CASE WHEN b.sent = 0 THEN 'needUpdate'
@@ -602,6 +603,8 @@ BEGIN
                              AND e.lockSystemName = HEX(l.systemName) AND e.eventType = 'ACSYSEVENT_KEYSTATUS') THEN 'ok'
                 ELSE 'pending' END AS syncStatus
     FROM blacklists b JOIN `keys` k ON k.id = b.keyId JOIN locks l ON l.id = b.lockId
+    LEFT JOIN lockgroups g ON g.id = l.lockGroupId
+    WHERE IFNULL(deptid, 0) IN (0, g.deptId)
     ORDER BY l.id, k.id;
     SET return_value = 0;
 END //

@@ -120,6 +120,9 @@ namespace BackEnd.Tests
             Assert.Throws<FileNotFoundException>(() => cm.GetListOfDeletedUserKeysByCondition(Cs, account, "s", dept, "", ""));
             Assert.Throws<FileNotFoundException>(() => cm.GetListOfBlacklistedUserKeys(Cs, account, "s", dept, "", ""));
             Assert.Throws<FileNotFoundException>(() => cm.GetBlacklistedLocksKeysData(Cs, dept, EnumSystemStatus.PendingBlacklistLocks));
+            // another department sees none of this department's barred locks
+            int otherDept = Insert("insert into departments (nameLang1) values (@p0)", "E" + tag);
+            Assert.Empty(cm.GetBlacklistedLocksKeysData(Cs, otherDept, EnumSystemStatus.PendingBlacklistLocks));
         }
 
         [Fact]

@@ -238,6 +238,7 @@ namespace Dormenia.DataAccess
             try
             {
                 List<SqlParameter> sqlParams = new List<SqlParameter>();
+                sqlParams.Add(new SqlParameter("@deptid", deptId));
                 sqlParams.Add(errorCode);
                 using (SqlConnection conn = new SqlConnection(connectString))
                 {
