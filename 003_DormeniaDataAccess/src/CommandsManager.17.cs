@@ -181,7 +181,7 @@ namespace Dormenia.DataAccess
                     // TA32,TA30
                     if (key.UserKeyType.Equals(Messages.GetMessageByKey("English", "cgsPlusKey")))
                     {
-                        UpdateAccessRightStatus(connectString, key.AccountID, key.SessionID, key.ID, arIdString);
+                        UpdateAccessRightStatus(connectString, key.AccountID, key.SessionID, newKeyId, arIdString);
                     }
                 }
             }
