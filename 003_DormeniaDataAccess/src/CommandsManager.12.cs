@@ -159,10 +159,9 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                // This rethrow parses error.Value again. If the failure happened before the
-                // procedure set that value, int.Parse can throw here and replace the original
-                // exception.
-                throw new BusinessException(1047, Messages.GetMessageByKey(1047), ex, int.Parse(error.Value.ToString()));
+                // This rethrow parses error.Value again, or gives 0 if the failure happened
+                // before the procedure set that value.
+                throw new BusinessException(1047, Messages.GetMessageByKey(1047), ex, (error.Value == null || error.Value == DBNull.Value) ? 0 : int.Parse(error.Value.ToString()));
             }
             return list;
         }

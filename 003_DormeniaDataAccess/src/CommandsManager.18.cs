@@ -217,10 +217,9 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                // If the failure happened before the procedure set the error parameter, this
-                // int.Parse can itself throw. That exception would escape instead of the
-                // BusinessException.
-                throw new BusinessException(1000223, Messages.GetMessageByKey(1000223), ex, int.Parse(error.Value.ToString()));
+                // If the failure happened before the procedure set the error parameter, 0 is
+                // passed.
+                throw new BusinessException(1000223, Messages.GetMessageByKey(1000223), ex, (error.Value == null || error.Value == DBNull.Value) ? 0 : int.Parse(error.Value.ToString()));
             }
 
             return vendors;
