@@ -558,6 +558,7 @@ namespace Dormenia.DataAccess
                 // set to 0.
                 paramTransKeyID.Value = 0;
                 sqlParams.Add(paramTransKeyID);
+                sqlParams.Add(errorCode);
                 using (SqlConnection conn = new SqlConnection(connectString))
                 {
                     SqlDataReader dataReader = DBHelper.ExecuteDataReader(conn, "DormeniaX_createTransKeys", CommandType.StoredProcedure, sqlParams);
@@ -577,6 +578,7 @@ namespace Dormenia.DataAccess
                     // instead of throwing on int.Parse.
                     if (!string.IsNullOrEmpty(paramTransKeyID.Value.ToString()))
                         output = int.Parse(paramTransKeyID.Value.ToString());
+                    FunctionFactory.GetBusinessException(int.Parse(errorCode.Value.ToString()));
                 }
             }
             catch (BusinessException bee)

@@ -160,7 +160,12 @@ namespace Dormenia.DataAccess
                         deptList.Add(deptment);
                     }
                     reader.Close();
+                    FunctionFactory.GetBusinessException(int.Parse(errerCodeParamter.Value.ToString()));
                 }
+            }
+            catch (BusinessException be)
+            {
+                throw be;
             }
             catch (Exception e)
             {
@@ -531,8 +536,10 @@ namespace Dormenia.DataAccess
                 parameters.Add(new SqlParameter("@session", sessionID));
                 // The XML is passed as its string value from SqlXml.Value.
                 parameters.Add(new SqlParameter("@reportgroups", sqlXml.Value));
+                parameters.Add(errorCodeParamter);
 
                 DBHelper.ExecuteCommand(connectString, "usp_createEmailgroups", CommandType.StoredProcedure, parameters);
+                FunctionFactory.GetBusinessException(int.Parse(errorCodeParamter.Value.ToString()));
             }
             catch (BusinessException be)
             {

@@ -14,7 +14,6 @@ namespace Dormenia.DataAccess
 
         public void InsertNewEmailUsers(string connectString, SqlXml sqlXml, int accountID, string sessionID)
         {
-            // The error parameter is created here but is not added to the parameter list.
             SqlParameter invokeErrorParameter = CreateErrorParameter();
             try
             {
@@ -23,8 +22,10 @@ namespace Dormenia.DataAccess
                 paramList.Add(new SqlParameter("@session", sessionID));
                 // The XML is passed as its string value.
                 paramList.Add(new SqlParameter("@emailUserGroups", sqlXml.Value));
+                paramList.Add(invokeErrorParameter);
 
                 DBHelper.ExecuteCommand(connectString, "usp_createEmailUsers", CommandType.StoredProcedure, paramList);
+                FunctionFactory.GetBusinessException(int.Parse(invokeErrorParameter.Value.ToString()));
             }
             catch (BusinessException bex)
             {
