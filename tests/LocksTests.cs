@@ -183,6 +183,8 @@ namespace BackEnd.Tests
             List<byte[]> fresh = cm.GetNewLockSystems(cs, 3);
             Assert.Equal(3, fresh.Select(Hex).Distinct().Count());
             Assert.DoesNotContain(fresh, n => n.Length != 3 || cm.GetAllLocksSystem(cs).Any(m => m.SequenceEqual(n)));
+            // a database that can't be reached gives its own error
+            Assert.Throws<System.Data.SqlClient.SqlException>(() => cm.GetAllLocksSystem(cs.Replace("14330", "1")));
 
             // a right in force on the lock keeps it, and its asset type, as they are
             Assert.Equal(1, cm.CheckIsAllowDeleteLocks(cs, Account, "s", ids[0]));

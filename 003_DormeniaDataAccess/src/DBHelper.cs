@@ -377,6 +377,9 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
+                WriteLine("ExecuteDataReader Exception: " + System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss:fff tt"));
+                WriteLine(ex.Message);
+                throw;
             }
             return reader;
         }
