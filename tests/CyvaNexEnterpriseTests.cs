@@ -150,6 +150,11 @@ namespace BackEnd.Tests
             token = NewToken();
             InIosHost(SendIosNew, token, 200, 33, "Message", "Site S-77 left open");
             Assert.Contains("\"alert\":{\"title\":\"Dormenia Mobile\",\"body\":\"Site S-77 left open\"}}", Recorded("ApplePush", "token=" + token));
+            token = NewToken();
+            InIosHost(SendIosNew, token, 200, 34, "Message", "Café Zürich left open");
+            Assert.Contains("\"body\":\"Café Zürich left open\"}}", Recorded("ApplePush", "token=" + token));
+            // a send that fails (here no client certificate beside the test's program) answers so
+            Assert.Equal("{\"success\":0}", PushNotificationHelper.IosPushNotification(NewToken(), Pairs("User", "Ann", "SiteId", "S-77"), 250, 35));
 
             // the test sender's fixed token, in the simple frame (command 0)
             InIosHost(SendIosCheck, null);

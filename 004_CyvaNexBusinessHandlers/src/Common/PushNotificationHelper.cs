@@ -102,6 +102,7 @@ namespace CyvaNex.BusinessHandlers.Common
                 string jsonResult = ex.Message;
                 
                 LoggerWritter.WriteLine(ex.ToString(), false);                
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
             }
 
             sb.AppendLine("Result:" + resultMessage);
@@ -359,9 +360,10 @@ namespace CyvaNex.BusinessHandlers.Common
 
                 // The 38 bytes are the token item header (id 1 plus a 2-byte length), a 32-byte
                 // token and the payload item header (id 2 plus a 2-byte length). The sum is right
-                // only for a 64-hex-character device token. For example, an aps of 120 characters
+                // only for a 64-hex-character device token. For example, an aps of 120 UTF-8 bytes
                 // gives a frame length of 158.
-                int frameLength = 38 + aps.Length;
+                byte[] apsBytes = Encoding.UTF8.GetBytes(aps);
+                int frameLength = 38 + apsBytes.Length;
 
                 writeIntBytesAsBigEndian(writer, frameLength, 4);
 
@@ -384,12 +386,11 @@ namespace CyvaNex.BusinessHandlers.Common
 
                 writer.Write((byte)2);
 
-                writeIntBytesAsBigEndian(writer, aps.Length, 2);
+                writeIntBytesAsBigEndian(writer, apsBytes.Length, 2);
 
-                // Encoding.ASCII emits exactly one byte per character and turns non-ASCII
-                // characters into '?'. That keeps the byte count equal to the aps.Length written
-                // in the length prefix just above.
-                writer.Write(Encoding.ASCII.GetBytes(aps), 0, aps.Length);
+                // The UTF-8 bytes are written whole, so the byte count equals the apsBytes.Length
+                // written in the length prefix just above.
+                writer.Write(apsBytes, 0, apsBytes.Length);
 
                 writer.Flush();
 
@@ -406,10 +407,12 @@ namespace CyvaNex.BusinessHandlers.Common
             {
                 // Handshake and certificate failures land here, and only the message is logged.
                 LoggerWritter.WriteLineForWinService(e.Message, false);
+                result = "{\"success\":0}";
             }
             catch (Exception e)
             {
                 LoggerWritter.WriteLineForWinService(e.Message, false);
+                result = "{\"success\":0}";
             }
 
             sb.AppendLine("------------------------------------");
@@ -418,8 +421,8 @@ namespace CyvaNex.BusinessHandlers.Common
 
             LoggerWritter.WriteLineForWinService("Ios Push Notification send method end", false);
 
-            // This value is returned on every path, including after an exception has been logged.
-            return result = "{\"success\":1}";
+            // Success is returned only when no exception was caught above.
+            return string.IsNullOrEmpty(result) ? "{\"success\":1}" : result;
         }
 
         /// <summary>
@@ -528,7 +531,8 @@ namespace CyvaNex.BusinessHandlers.Common
                     aps = "{\"aps\":" + alert + ",\"data\":" + data + "}";
                 }
 
-                int frameLength = 38 + aps.Length;
+                byte[] apsBytes = Encoding.UTF8.GetBytes(aps);
+                int frameLength = 38 + apsBytes.Length;
 
                 writeIntBytesAsBigEndian(writer, frameLength, 4);
 
@@ -549,9 +553,9 @@ namespace CyvaNex.BusinessHandlers.Common
 
                 writer.Write((byte)2);
 
-                writeIntBytesAsBigEndian(writer, aps.Length, 2);
+                writeIntBytesAsBigEndian(writer, apsBytes.Length, 2);
 
-                writer.Write(Encoding.ASCII.GetBytes(aps), 0, aps.Length);
+                writer.Write(apsBytes, 0, apsBytes.Length);
 
                 writer.Flush();
 
@@ -565,10 +569,12 @@ namespace CyvaNex.BusinessHandlers.Common
             catch (AuthenticationException ex)
             {
                 LoggerWritter.WriteLineForWinService(ex.Message, false);
+                result = "{\"success\":0}";
             }
             catch (Exception ex)
             {
                 LoggerWritter.WriteLineForWinService(ex.Message, false);
+                result = "{\"success\":0}";
             }
 
             sb.AppendLine("------------------------------------");
@@ -577,7 +583,7 @@ namespace CyvaNex.BusinessHandlers.Common
 
             LoggerWritter.WriteLineForWinService("Ios Push Notification send method end", false);
 
-            return result = "{\"success\":1}";
+            return string.IsNullOrEmpty(result) ? "{\"success\":1}" : result;
         }
 
         /// <summary>
@@ -702,6 +708,7 @@ namespace CyvaNex.BusinessHandlers.Common
             {
                 string errorMsg = e.Message;
                 LoggerWritter.WriteLine(errorMsg, false);
+                if (e is WebException && ((WebException)e).Response != null) ((WebException)e).Response.Dispose();
             }
             return resultPush;
         }
