@@ -283,6 +283,8 @@ namespace BackEnd.Tests
             Assert.Equal("30-minute|10-hour|Unblock", string.Join("|", new[] { EnumCodeType._30M, EnumCodeType._10H, EnumCodeType._Unblocked }
                 .Select(t => CgsCodeMsgMgr.GetCodeTypeMessage("English", t))));
             Assert.Equal("This code has expired.", CgsCodeMsgMgr.GetLeftTimeMessage(DateTime.Today, DateTime.Today));
+            Assert.Equal("This code has expired.", CgsCodeMsgMgr.GetLeftTimeMessage(DateTime.Today, DateTime.Today.AddMinutes(-5)));
+            Assert.Equal("", CgsCodeMsgMgr.GetLeftTimeMessage(DateTime.Today, DateTime.Today.AddHours(2)));
             Assert.Equal(3, CGScodeSupportClass.GetCgsCodeType(EnumCodeType._10M));
             Assert.Equal("1111111226", CGScodeSupportClass.DigitConverterExt(47));
         }

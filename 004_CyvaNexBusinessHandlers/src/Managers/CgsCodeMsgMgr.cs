@@ -121,10 +121,8 @@ namespace CyvaNex.BusinessHandlers.Managers
         {
             string message = string.Empty;
             TimeSpan span = endTime - startTime;
-            // Only the Minutes and Seconds parts of the span are compared. Hours, days,
-            // milliseconds and the sign are ignored, so a span of exactly 2:00:00 also counts as
-            // expired, and so does one of zero.
-            if (span.Minutes == 0 && span.Seconds == 0) //already expired
+            // The whole span is compared, so a span of zero or less counts as expired.
+            if (span <= TimeSpan.Zero) //already expired
             {
                 message = MessageReader.GetMessageByKey(language, "CodeIsExpired");
             }
