@@ -230,6 +230,7 @@ namespace CyvaNex.BusinessHandlers.Managers
                         }
                         reader.Close();
                     }
+                    if (reader != null) reader.Close();
 
                     var apiResult = int.Parse(returnCodeValue.Value == null ? "0" : returnCodeValue.Value.ToString());
                     // A return value of 300 means the query would give more than 10000 rows. Any
