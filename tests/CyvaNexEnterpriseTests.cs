@@ -602,6 +602,19 @@ namespace BackEnd.Tests
             var info = Codes(ServiceInvokeMgr.CallCGSCodeGeneration(501, "O", "S-1", "35000001", 114.1, 22.3, EnumServiceType.AndriodApp, EnumCodeType._8H, "English", "Cabinet"), "CallCGSCodeGeneration");
             AssertCodes(info, "S-1", "O", "Cabinet");
             Assert.StartsWith("8-hour code to open site S-1", info.Description);
+
+            // a server whose culture writes a decimal comma sends the same location
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                AssertCodes(Codes(ServiceInvokeMgr.GetCgsPlusCodeForApp(501, 5, "1234", "35000001", 114.1, 22.3, 5f, "English", "O", "S-1"), "GetCgsPlusCodeForApp"),
+                    "S-1", "O", "Front Gate");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using GarvaRix;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Security;
@@ -101,6 +102,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 // The message ends with the endpoint URL, which helps with configuration errors
                 // but shows the service address to whoever reads the result.
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
@@ -144,6 +146,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
@@ -226,6 +229,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
@@ -257,9 +261,8 @@ namespace CyvaNex.BusinessHandlers.Managers
                 HttpWebRequest req = CreateSOAPWebRequest();
                 originalUrl = req.Address.ToString();
                 XmlDocument soapEnvelopeXml = new XmlDocument();
-                // longitude, latitude and processedMsg are formatted with the current culture.
-                // Under a comma-decimal culture the service gets "1,5" rather than "1.5", and a
-                // bool becomes "True" or "False".
+                // longitude and latitude are formatted with the invariant culture, and processedMsg
+                // is written as a lowercase XML boolean, so the server culture does not matter.
                 soapEnvelopeXml.LoadXml(@"<?xml version=""1.0"" encoding=""utf-8""?>  
                             <soap:Envelope xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:soap=""http://schemas.xmlsoap.org/soap/envelope/"">
                              <soap:Body>  
@@ -268,15 +271,15 @@ namespace CyvaNex.BusinessHandlers.Managers
                                       <oprType>" + SecurityElement.Escape(oprType) + @"</oprType>
                                       <siteID>" + SecurityElement.Escape(siteID) + @"</siteID>
                                       <IMEI>" + SecurityElement.Escape(IMEI) + @"</IMEI>
-                                      <longitude>" + longitude + @"</longitude>
-                                      <latitude>" + latitude + @"</latitude>
+                                      <longitude>" + longitude.ToString(CultureInfo.InvariantCulture) + @"</longitude>
+                                      <latitude>" + latitude.ToString(CultureInfo.InvariantCulture) + @"</latitude>
                                       <serviceType>" + serviceType + @"</serviceType>
                                       <codeType>" + codeType + @"</codeType>
                                       <language>" + SecurityElement.Escape(language) + @"</language>
                                       <assetTypeName>" + SecurityElement.Escape(assetTypeName) + @"</assetTypeName>
                                       <Ticket>" + SecurityElement.Escape(Ticket) + @"</Ticket>
                                       <workflowbasstName>" + SecurityElement.Escape(workflowbasstName) + @"</workflowbasstName>
-                                      <processedMsg>" + processedMsg + @"</processedMsg>
+                                      <processedMsg>" + (processedMsg ? "true" : "false") + @"</processedMsg>
                                     </CallCGSCodeGeneration>
                               </soap:Body>  
                             </soap:Envelope>");
@@ -295,6 +298,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
@@ -333,7 +337,7 @@ namespace CyvaNex.BusinessHandlers.Managers
                 HttpWebRequest req = CreateSOAPWebRequest();
                 originalUrl = req.Address.ToString();
                 XmlDocument soapEnvelopeXml = new XmlDocument();
-                // The double and float values here are also formatted with the current culture,
+                // The double and float values here are also formatted with the invariant culture,
                 // like those in CallCGSCodeGeneration.
                 soapEnvelopeXml.LoadXml(@"<?xml version=""1.0"" encoding=""utf-8""?>  
                             <soap:Envelope xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:soap=""http://schemas.xmlsoap.org/soap/envelope/"">
@@ -343,9 +347,9 @@ namespace CyvaNex.BusinessHandlers.Managers
                                           <codeType>" + codeType + @"</codeType>
                                           <PIN>" + SecurityElement.Escape(PIN) + @"</PIN>
                                           <IMEI>" + SecurityElement.Escape(IMEI) + @"</IMEI>
-                                          <longitude>" + longitude + @"</longitude>
-                                          <latitude>" + latitude + @"</latitude>
-                                          <accuracy>" + accuracy + @"</accuracy>
+                                          <longitude>" + longitude.ToString(CultureInfo.InvariantCulture) + @"</longitude>
+                                          <latitude>" + latitude.ToString(CultureInfo.InvariantCulture) + @"</latitude>
+                                          <accuracy>" + accuracy.ToString(CultureInfo.InvariantCulture) + @"</accuracy>
                                           <language>" + SecurityElement.Escape(language) + @"</language>
                                           <Operation>" + SecurityElement.Escape(Operation) + @"</Operation>
                                           <SiteId>" + SecurityElement.Escape(SiteId) + @"</SiteId>
@@ -368,6 +372,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
@@ -489,6 +494,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
@@ -542,6 +548,7 @@ namespace CyvaNex.BusinessHandlers.Managers
             catch (Exception ex)
             {
                 LoggerWritter.WriteCommand("Web service connection problem for calling web method code request:exception stack:" + ex.StackTrace, 1);
+                if (ex is WebException && ((WebException)ex).Response != null) ((WebException)ex).Response.Dispose();
                 result = "Web service connection problem. " + ex.Message.ToString() + ' ' + originalUrl;
             }
             return result;
