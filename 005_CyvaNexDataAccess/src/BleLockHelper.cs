@@ -42,14 +42,22 @@ namespace CyvaNex.DataAccess
             }
             // The reader is only assigned when spName is non-empty. spName is set just above, so
             // the branch is always taken.
-            while (reader.Read())
+            try
             {
-                result = Convert.ToString(reader["Result"]);
-                resDesc = Convert.ToString(reader["ResDesc"]);
-                // Result and ResDesc are added in pairs. Callers read the description at the index
-                // after its result.
-                swaplock.Add(result);
-                swaplock.Add(resDesc);
+                while (reader.Read())
+                {
+                    result = Convert.ToString(reader["Result"]);
+                    resDesc = Convert.ToString(reader["ResDesc"]);
+                    // Result and ResDesc are added in pairs. Callers read the description at the index
+                    // after its result.
+                    swaplock.Add(result);
+                    swaplock.Add(resDesc);
+                }
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
             return swaplock;
         }
@@ -74,9 +82,17 @@ namespace CyvaNex.DataAccess
                 reader = SqlDataHelper.ExecuteDataReader(connect, spName, CommandType.StoredProcedure, objParm);
             }
             // Only the last row's Result is kept. With no rows the method returns an empty string.
-            while (reader.Read())
+            try
             {
-                result = Convert.ToString(reader["Result"]);
+                while (reader.Read())
+                {
+                    result = Convert.ToString(reader["Result"]);
+                }
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
             }
             return result;
         }
