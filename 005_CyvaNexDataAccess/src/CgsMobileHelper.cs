@@ -76,6 +76,7 @@ namespace CyvaNex.DataAccess
                 }
                 else
                 {
+                    if (reader != null) reader.Close();
                     result = (int)paramOut.Value;
                 }
 
