@@ -7,6 +7,7 @@ namespace CyvaNex.DataAccess
     using System.Configuration;
     using System.Data;
     using System.Data.SqlClient;
+    using System.Globalization;
     using System.Linq;
     using Dormenia.Common.Entities;
     using Dormenia.Common.Entities.AssetSynchronization;
@@ -660,6 +661,11 @@ namespace CyvaNex.DataAccess
                 }
                 else
                 {
+                    if (dr != null)
+                    {
+                        dr.Close();
+                    }
+
                     errorIndex = (int)parmResultCode.Value;
                 }
             }
@@ -744,7 +750,7 @@ namespace CyvaNex.DataAccess
                         string connectString = ConfigurationManager.AppSettings["ConnectString"];
                         using (SqlConnection connect = new SqlConnection(connectString))
                         {
-                            string sql = string.Format("select dbo.ufn_IsMobileClosedToSite({0},{1},{2}) as IsValidArea", lockGroupId, longitude, latitude);
+                            string sql = string.Format(CultureInfo.InvariantCulture, "select dbo.ufn_IsMobileClosedToSite({0},{1},{2}) as IsValidArea", lockGroupId, longitude, latitude);
                             SqlCommand command = new SqlCommand();
                             command.CommandText = sql;
                             command.CommandType = CommandType.Text;
