@@ -41,6 +41,7 @@ namespace CyvaNex.DataAccess
                 smeData.Add(Result);
                 smeData.Add(Description);
             }
+            dataReader.Close();
             return smeData;
         }
 
@@ -69,6 +70,7 @@ namespace CyvaNex.DataAccess
                 smeData.Add(Result);
                 smeData.Add(Description);
             }
+            dataReader.Close();
             return smeData;
         }
 
@@ -97,6 +99,7 @@ namespace CyvaNex.DataAccess
                 smeData.Add(Result);
                 smeData.Add(Description);
             }
+            dataReader.Close();
             return smeData;
         }
 
