@@ -529,6 +529,8 @@ namespace GarvaRix
             }
             catch (Exception ex)
             {
+                EvmeRen.Class.ExceptionLogging.SendErrorToText("Execution end with error");
+                EvmeRen.Class.ExceptionLogging.SendErrorToText(ex.ToString());
                 return returnValue;
             }
             finally
@@ -721,6 +723,8 @@ namespace GarvaRix
             }
             catch (Exception ex)
             {
+                EvmeRen.Class.ExceptionLogging.SendErrorToText("Execution end with error");
+                EvmeRen.Class.ExceptionLogging.SendErrorToText(ex.ToString());
                 return null;
             }
             finally
