@@ -1251,8 +1251,8 @@ namespace Dormenia.Communication
             }
         }
         /// <summary>
-        /// Result mapping: Failed when initialization fails, Canceled when the clock or rights step
-        /// fails, Success otherwise. An exception leaves the result as it was. The finally block
+        /// Result mapping: Failed when initialization fails, AccessRightsFailed when the clock or rights step
+        /// fails, Success otherwise. An exception is mapped the same way and returns false. The finally block
         /// always releases EventProcessCreateUserkey so the waiting service call returns.
         /// </summary>
         private bool InitializeNewKeyWithAccessRights(UserKey key)
@@ -1290,7 +1290,8 @@ namespace Dormenia.Communication
             {
                 WriteLine("InitializeNewKeyWithAccessRights():Exception: message=" + ex.Message);
                 WriteLine("InitializeNewKeyWithAccessRights():Exception: Stacktrace=" + ex.StackTrace);
-
+                serviceInstance.CreateUserKeyResult = bResult ? EnumCreateUserKeyResult.AccessRightsFailed : EnumCreateUserKeyResult.Failed;
+                bResult = false;
             }
             finally
             {
@@ -1363,6 +1364,7 @@ namespace Dormenia.Communication
             bool bResult = false;
 
             int step = 1;
+            bool bLogResult = true;
             if (encoderBridge.CurrentKeyInfo.IsUserKey)
             {
                 List<UserKeyLogStructure> ulogs = new List<UserKeyLogStructure>();
@@ -1424,6 +1426,7 @@ namespace Dormenia.Communication
                             }
                         }
                     }
+                    bLogResult = bResult;
                     Logger.WriteCommand("GetAccessAndEventLogs(). GetLockLogs step done, bResult=" + bResult);
                     // Events get up to 2 attempts, 50 ms apart. If both fail, an exception is
                     // thrown instead of returning false.
@@ -1452,7 +1455,7 @@ namespace Dormenia.Communication
                                         "make sure transfer key is sleep and then re-handshake with key.",
                                         this.encoderBridge.CurrentKeyInfo.SleepTime / 1000.0));
                                     bResult = this.HandShakeWithKey(3);
-                                    return bResult;
+                                    return bResult && bLogResult;
                                 }
                                 break;
                             }
@@ -1469,6 +1472,7 @@ namespace Dormenia.Communication
                 }
             }
 
+            bResult = bResult && bLogResult;
             WriteLine("GetAccessAndEventLogs(): leaving....., bResult=" + bResult);
             return bResult;
         }

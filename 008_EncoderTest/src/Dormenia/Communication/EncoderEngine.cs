@@ -1840,7 +1840,7 @@ namespace Dormenia.Communication
             {
                 WriteLine("InitializeNewKeyWithAccessRights():Exception: message=" + ex.Message);
                 WriteLine("InitializeNewKeyWithAccessRights():Exception: Stacktrace=" + ex.StackTrace);
-               
+                result = false;
             }
             finally
             {
@@ -1988,6 +1988,7 @@ namespace Dormenia.Communication
                     }
 
                     Logger.WriteCommand("GetAccessAndEventLogs(). GetLockLogs step done, bResult=" + result);
+                    bool logResult = result;
 
                     // Events get two attempts, unlike logs, which get one.
                     retry = 2;
@@ -2017,7 +2018,7 @@ namespace Dormenia.Communication
                                     Thread.Sleep(encoderBridge.CurrentKeyInfo.SleepTime);
                                     Logger.WriteCommand(string.Format("Update transfer key events time out, sleep {0} second to make sure transfer key is sleep and then re-handshake with key.", encoderBridge.CurrentKeyInfo.SleepTime / 1000D));
                                     result = HandShakeWithKey(3);
-                                    return result;
+                                    return result && logResult;
                                 }
 
                                 break;
@@ -2033,8 +2034,8 @@ namespace Dormenia.Communication
                         dbEnginee.UpdateTransferKeyEvents(encoderBridge.CurrentKeyInfo.KeySysName, 0, 0, new List<LockEventStructure>());
                         Thread.Sleep(50);
                     }
-                    // When event_num is 0 this also rethrows a log download failure, because
-                    // result still holds the log outcome.
+                    // A log download failure is rethrown even when the events were read.
+                    result = result && logResult;
                     if (!result)
                         throw new Exception("GetAccessAndEventLogs(): get locklogs and lockevents with retry failed......");
 
