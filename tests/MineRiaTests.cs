@@ -140,6 +140,11 @@ namespace BackEnd.Tests
                 right.DailySlots.Everyday.Add(new Slot { StartTime = "08:00", EndTime = "17:00" });
                 key.AccessRightList.Add(right);
             }
+            // refused while the engine is paused, the key is not left for the encoder to write
+            var paused = new global::MineRia.MineRia { IsReady = false };
+            Assert.Equal(EnumCreateUserKeyResult.Failed, paused.CreateUserKey(key));
+            Assert.Null(paused.Key);
+
             File.WriteAllText(Hosts.EncoderKeyFile, "blank");
             try
             {

@@ -200,7 +200,10 @@ namespace MineRia
             createUserKeyResult = EnumCreateUserKeyResult.Failed;
 
             if (isReady == false)
+            {
+                key = null;
                 return createUserKeyResult;
+            }
 
             // One minute plus one second per access right; for example, 5 rights give 65000 ms.
             if (uKey.AccessRightList != null)
@@ -223,7 +226,10 @@ namespace MineRia
             operationResult = false;
 
             if (isReady == false)
+            {
+                transKey = null;
                 return operationResult;
+            }
 
             // Fixed one minute limit; the time does not grow with the size of the trans key.
             eventProcessCreateTransKey.WaitOne(60000);
@@ -282,7 +288,10 @@ namespace MineRia
             operationResult = false;
 
             if (isReady == false)
+            {
+                key = null;
                 return operationResult;
+            }
 
             // A null rights list counts as zero, giving the base limit of 60000 ms.
             int num = userKey.AccessRightList == null ? 0 : userKey.AccessRightList.Count;
