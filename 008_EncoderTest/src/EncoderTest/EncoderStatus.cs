@@ -31,9 +31,8 @@ namespace EncoderTest
                     if (encoderStatusWindow == null)
                     {
                         encoderStatusWindow = new EncoderStatusWindow();
-                        // ShowDialog returns only when this window closes, so the caller's update
-                        // is applied after that.
-                        encoderStatusWindow.ShowDialog();
+                        // Show returns at once, so the caller's update is applied to the open window.
+                        encoderStatusWindow.Show();
                     }
                 }
 
