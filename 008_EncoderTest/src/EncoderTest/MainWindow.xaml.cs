@@ -123,7 +123,7 @@ namespace EncoderTest
                 enableControl(btn_pause, true);
                 // bPause keeps a user pause across reconnects. Attaching resumes only when the
                 // user has not paused, while detaching always pauses.
-                if (!bPause)
+                if (!bPause && App.encoderEngine != null)
                     App.encoderEngine.ResumeEngine();
             }
             else
@@ -135,7 +135,8 @@ namespace EncoderTest
                 enableControl(btn_sendAes, false);
                 enableControl(btn_handshake, false);
                 enableControl(btn_pause, false);
-                App.encoderEngine.PauseEngine();
+                if (App.encoderEngine != null)
+                    App.encoderEngine.PauseEngine();
             }
         }
 
