@@ -1,5 +1,6 @@
 -- 003 Dormenia.DataAccess: accounts and sign-in, roles and menus, database and system settings,
--- timezones (CommandsManager.2/.3/.4/.15/.16). Parameter names as the C# sends them; RETURN values
+-- timezones (CommandsManager.Login, .Accounts, .RolesAndDepartments, .SettingsAndStations,
+-- .SystemStatusAndTransKeys). Parameter names as the C# sends them; RETURN values
 -- (@errorIndex) are OUT return_value. Table columns are always qualified in the procedures, because
 -- a parameter of the same name would win over an unqualified column. A count the C# casts with
 -- (int) is selected from an INT variable (MariaDB's COUNT is a BIGINT).

@@ -1,7 +1,8 @@
 -- 103 Dormenia.DataAccess: locks, lock groups (sites) and the administration of transfer keys
--- (CommandsManager.10, .11, .16), on 006's tables, so that a lock or transfer key made here is one
--- the encoder service and GarvaRix then find. Parameter names as the C# sends them; RETURN values
--- are OUT return_value; table columns are always qualified (a parameter of the same name wins).
+-- (CommandsManager.Locks, .LockGroups, .SystemStatusAndTransKeys), on 006's tables, so that a lock
+-- or transfer key made here is one the encoder service and GarvaRix then find. Parameter names as the
+-- C# sends them; RETURN values are OUT return_value; table columns are always qualified (a parameter
+-- of the same name wins).
 --
 -- Names: 006's name column is a row's nameLang1. System names: a lock's and a lock group's are 3
 -- bytes, unique over both tables (a key's right names one or the other); a transfer key's 5 bytes,
