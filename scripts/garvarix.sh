@@ -9,9 +9,9 @@ case "$1" in
 start)
     "$0" stop
     mkdir -p "$RUN/site/bin" "$RUN/tmp"
-    cp "$ROOT"/006_GarvaRix/site/* "$RUN/site/"
-    cp "$ROOT"/006_GarvaRix/bin/Debug/net48/*.dll "$RUN/site/bin/"
-    sed "s#RUN#$RUN#g" "$ROOT/006_GarvaRix/nginx.conf" > "$RUN/nginx.conf"
+    cp "$ROOT"/GarvaRix/site/* "$RUN/site/"
+    cp "$ROOT"/GarvaRix/bin/Debug/net48/*.dll "$RUN/site/bin/"
+    sed "s#RUN#$RUN#g" "$ROOT/GarvaRix/nginx.conf" > "$RUN/nginx.conf"
     MONO_IOMAP=all setsid fastcgi-mono-server4 /applications=/:"$RUN/site" /socket=tcp:127.0.0.1:9005 \
         /logfile="$RUN/fastcgi.log" /loglevels=Error > "$RUN/fastcgi.out" 2>&1 < /dev/null &
     echo $! > "$RUN/fastcgi.pid"

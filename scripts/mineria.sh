@@ -16,7 +16,7 @@ start)
     mkdir -p "$RUN"
     rm -f "$RUN/encoder-key.xml"
     cd "$RUN"
-    ENCODER_KEY_FILE="$RUN/encoder-key.xml" MONO_IOMAP=all setsid mono "$ROOT/007_MineRia/bin/Debug/net48/MineRia.exe" \
+    ENCODER_KEY_FILE="$RUN/encoder-key.xml" MONO_IOMAP=all setsid mono "$ROOT/MineRia/bin/Debug/net48/MineRia.exe" \
         < /dev/null > "$RUN/mineria.log" 2>&1 &
     echo $! > "$RUN/mineria.pid"
     for i in $(seq 1 60); do
