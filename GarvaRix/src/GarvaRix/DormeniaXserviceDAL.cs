@@ -204,25 +204,25 @@ namespace EvmeRen.Data
         public void DormeniaXserviceInsUpdLoad(DormeniaXparam obj, SqlCommand comm)
         {
             comm.CommandType = CommandType.StoredProcedure;
-            comm.Parameters.AddWithValue("@transferkeyid", (object)obj.transferkeyid);
-            comm.Parameters.AddWithValue("@transferkeyname", (object)obj.transferkeyname);
+            comm.Parameters.AddWithValue("@transferkeyid", obj.transferkeyid);
+            comm.Parameters.AddWithValue("@transferkeyname", obj.transferkeyname);
             // Byte arrays are sent as VarBinary, and null arrays become DBNull so the column is
             // stored as SQL NULL.
             comm.Parameters.AddWithValue("@systemname", (object)obj.systemname ?? DBNull.Value).SqlDbType = System.Data.SqlDbType.VarBinary;
             comm.Parameters.AddWithValue("@systemcode", (object)obj.systemcode ?? DBNull.Value).SqlDbType = System.Data.SqlDbType.VarBinary;
-            comm.Parameters.AddWithValue("@systempassword", (object)obj.systempassword);
-            comm.Parameters.AddWithValue("@userid",(object)obj.userid);
-            comm.Parameters.AddWithValue("@systemip", (object)obj.systemip);
-            comm.Parameters.AddWithValue("@processtype", (object)obj.processtype);
-            comm.Parameters.AddWithValue("@hardwaretype", (object)obj.hardwaretype);
-            comm.Parameters.AddWithValue("@hardwarestatus", (object)obj.hardwarestatus);
-            comm.Parameters.AddWithValue("@transferkeyOperationStatus", (object)obj.transferkeyOperationStatus);
-            comm.Parameters.AddWithValue("@BulkKeyID", (object)obj.BulkKeyID);
-            comm.Parameters.AddWithValue("@Mode", (object)obj.Mode);
-            comm.Parameters.AddWithValue("@Username", (object)obj.Username);
+            comm.Parameters.AddWithValue("@systempassword", obj.systempassword);
+            comm.Parameters.AddWithValue("@userid", obj.userid);
+            comm.Parameters.AddWithValue("@systemip", obj.systemip);
+            comm.Parameters.AddWithValue("@processtype", obj.processtype);
+            comm.Parameters.AddWithValue("@hardwaretype", obj.hardwaretype);
+            comm.Parameters.AddWithValue("@hardwarestatus", obj.hardwarestatus);
+            comm.Parameters.AddWithValue("@transferkeyOperationStatus", obj.transferkeyOperationStatus);
+            comm.Parameters.AddWithValue("@BulkKeyID", obj.BulkKeyID);
+            comm.Parameters.AddWithValue("@Mode", obj.Mode);
+            comm.Parameters.AddWithValue("@Username", obj.Username);
             // Output parameter with no explicit size; the procedure's value is not read back by
             // either caller.
-            comm.Parameters.AddWithValue("@Retval", (object)obj.Retval).Direction = ParameterDirection.Output;
+            comm.Parameters.AddWithValue("@Retval", obj.Retval).Direction = ParameterDirection.Output;
 
         }
     }
