@@ -133,7 +133,7 @@ namespace Dormenia.DataAccess {
                 throw ex;
             }
             catch (Exception ex) {
-                throw new BusinessException(CommandException.GetAllAccountsError, Messages.GetMessageByKey(CommandException.GetAllAccountsError.ToString()), ex, (pErrDes.Value == null || pErrDes.Value == DBNull.Value) ? 0 : int.Parse(pErrDes.Value.ToString()));
+                throw new BusinessException(CommandException.GetAllAccountsError, Messages.GetMessageByKey(CommandException.GetAllAccountsError.ToString()), ex, FunctionFactory.NullToZero(pErrDes.Value));
             }
 
             return returnList;
@@ -226,7 +226,7 @@ namespace Dormenia.DataAccess {
                 throw ex;
             }
             catch (Exception ex) {
-                throw new BusinessException(CommandException.GetAllAccountsError, Messages.GetMessageByKey(CommandException.GetAllAccountsError.ToString()), ex, (pErrDes.Value == null || pErrDes.Value == DBNull.Value) ? 0 : int.Parse(pErrDes.Value.ToString()));
+                throw new BusinessException(CommandException.GetAllAccountsError, Messages.GetMessageByKey(CommandException.GetAllAccountsError.ToString()), ex, FunctionFactory.NullToZero(pErrDes.Value));
             }
 
             return returnValue;

@@ -219,7 +219,7 @@ namespace Dormenia.DataAccess
             {
                 // If the failure happened before the procedure set the error parameter, 0 is
                 // passed.
-                throw new BusinessException(1000223, Messages.GetMessageByKey(1000223), ex, (error.Value == null || error.Value == DBNull.Value) ? 0 : int.Parse(error.Value.ToString()));
+                throw new BusinessException(1000223, Messages.GetMessageByKey(1000223), ex, FunctionFactory.NullToZero(error.Value));
             }
 
             return vendors;

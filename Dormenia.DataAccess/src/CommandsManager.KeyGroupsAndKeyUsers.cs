@@ -294,7 +294,7 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, (errorParam.Value == null || errorParam.Value == DBNull.Value) ? 0 : int.Parse(errorParam.Value.ToString()));
+                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, FunctionFactory.NullToZero(errorParam.Value));
             }
 
             return lstKeyUser;
@@ -355,7 +355,7 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, (errorParam.Value == null || errorParam.Value == DBNull.Value) ? 0 : int.Parse(errorParam.Value.ToString()));
+                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, FunctionFactory.NullToZero(errorParam.Value));
 
             }
 
@@ -417,7 +417,7 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, (errorParam.Value == null || errorParam.Value == DBNull.Value) ? 0 : int.Parse(errorParam.Value.ToString()));
+                throw new BusinessException(1056, Messages.GetMessageByKey(1056), ex, FunctionFactory.NullToZero(errorParam.Value));
 
             }
 

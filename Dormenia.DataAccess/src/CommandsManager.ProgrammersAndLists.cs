@@ -161,7 +161,7 @@ namespace Dormenia.DataAccess
             {
                 // This rethrow parses error.Value again, or gives 0 if the failure happened
                 // before the procedure set that value.
-                throw new BusinessException(1047, Messages.GetMessageByKey(1047), ex, (error.Value == null || error.Value == DBNull.Value) ? 0 : int.Parse(error.Value.ToString()));
+                throw new BusinessException(1047, Messages.GetMessageByKey(1047), ex, FunctionFactory.NullToZero(error.Value));
             }
             return list;
         }

@@ -374,7 +374,7 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                throw new BusinessException(1046, Messages.GetMessageByKey(1046), ex, (outErrParam.Value == null || outErrParam.Value == DBNull.Value) ? 0 : int.Parse(outErrParam.Value.ToString()));
+                throw new BusinessException(1046, Messages.GetMessageByKey(1046), ex, FunctionFactory.NullToZero(outErrParam.Value));
             }
 
             return departs;
@@ -549,7 +549,7 @@ namespace Dormenia.DataAccess
             {
                 // The handler adds the procedure's return value as an extra argument. It holds
                 // whatever status was set before the failure, or 0 when none was set.
-                throw new BusinessException(1021, Messages.GetMessageByKey(1021), ex, (outErrParam.Value == null || outErrParam.Value == DBNull.Value) ? 0 : int.Parse(outErrParam.Value.ToString()));
+                throw new BusinessException(1021, Messages.GetMessageByKey(1021), ex, FunctionFactory.NullToZero(outErrParam.Value));
             }
             return departs;
         }
@@ -607,7 +607,7 @@ namespace Dormenia.DataAccess
             }
             catch (Exception ex)
             {
-                throw new BusinessException(1021, Messages.GetMessageByKey(1021), ex, (outErrParam.Value == null || outErrParam.Value == DBNull.Value) ? 0 : int.Parse(outErrParam.Value.ToString()));
+                throw new BusinessException(1021, Messages.GetMessageByKey(1021), ex, FunctionFactory.NullToZero(outErrParam.Value));
             }
             return deptList;
         }
