@@ -558,7 +558,7 @@ namespace CyvaNex.BusinessHandlers.Common
                                                     foreach (var step in openedStepsDonePart)
                                                     {
                                                         RequestCodeSteps isBlocked = openedSteps.Find(l => l.AssetTypeName == step.AssetTypeName && l.Operation == "C");
-                                                        if (isBlocked.ID > 0)
+                                                        if (isBlocked != null && isBlocked.ID > 0)
                                                         {
                                                             if (isBlocked.IsDone)
                                                             {
