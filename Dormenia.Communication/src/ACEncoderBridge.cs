@@ -649,8 +649,8 @@ namespace Dormenia.Communication
                 catch (Exception e)
                 {
                     // A NACK on step 2 is absorbed by reconnecting the encoder (6 attempts) and
-                    // redoing the key handshake (4 attempts). The method still returns false
-                    // afterwards, because the failed send already cleared issuccess.
+                    // redoing the key handshake (4 attempts). Those calls set issuccess again, so
+                    // it is cleared afterwards and the method returns false.
                     if (e.Message.Contains("NACK is return."))
                     {
                         Logger.Write("DeleteAccessRight: NACK is return, ignore... Trying to handshakewithkey to resume for next command.");
@@ -668,6 +668,7 @@ namespace Dormenia.Communication
                                 throw e;
                             }
                         }
+                        issuccess = false;
                     }
                     else
                         throw e;
