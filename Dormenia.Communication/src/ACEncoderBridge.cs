@@ -1349,8 +1349,7 @@ namespace Dormenia.Communication
                         seqno = curPackNo + 1;
                     }
                     UsbCacheManager.OutputCurrentCache(UsbCacheManager.EnumCacheType.LockLogCache);
-                    // If the cache is incomplete here, nothing throws. The method returns false
-                    // without sending GetLockLogs2.
+                    // An incomplete cache throws, so the catch below still sends GetLockLogs2.
                     if (UsbCacheManager.IsFullCache(UsbCacheManager.EnumCacheType.LockLogCache, ref allmessages))
                     {
                         byte[] fixmessages = new byte[allmessages.Length];
@@ -1367,6 +1366,10 @@ namespace Dormenia.Communication
 
                             UsbCacheManager.ClearCurrentCache(UsbCacheManager.EnumCacheType.LockLogCache);
                         }
+                    }
+                    else
+                    {
+                        throw new Exception("Failed to receive the complete lock log");
                     }
 
                 }
